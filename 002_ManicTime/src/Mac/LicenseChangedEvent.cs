@@ -1,0 +1,9 @@
+namespace ManicTime.Mac
+{
+    /// <summary>
+    /// Carries no data; the event type itself is the whole message.
+    /// </summary>
+    public class LicenseChangedEvent
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Foundation;
+using System.CodeDom.Compiler;
+
+namespace ManicTime.Mac
+{
+    [Register ("PreferencesView")]
+    partial class PreferencesView
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.Socket
+{
+    public class SocketDocumentRetreiver : IDocumentRetreiver
+    {
+        private readonly DocumentSocketServer response;
+
+        public SocketDocumentRetreiver()
+        {
+            this.response = new DocumentSocketServer();
+        }
+        public DocumentInfo GetDocument(ApplicationInfo application)
+        {
+            return DocumentSocketServer.GetDocument(application.ProcessPath, application.ProcessId);
+        }
+    }
+}
