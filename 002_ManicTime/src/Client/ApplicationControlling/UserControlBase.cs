@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ApplicationControlling;
+
+public partial class UserControlBase
+{
+}

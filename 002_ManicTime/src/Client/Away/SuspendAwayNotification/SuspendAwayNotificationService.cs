@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Away.SuspendAwayNotification;
+
+public partial class SuspendAwayNotificationService
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.AuthMethodSelectionView;
+
+public partial interface IAuthMethodSelectionConfigurationView
+{
+}

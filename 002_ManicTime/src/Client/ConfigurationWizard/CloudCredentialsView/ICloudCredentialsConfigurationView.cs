@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.CloudCredentialsView;
+
+public partial interface ICloudCredentialsConfigurationView
+{
+}

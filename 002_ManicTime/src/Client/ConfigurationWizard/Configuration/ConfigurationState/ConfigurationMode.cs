@@ -1,0 +1,8 @@
+namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
+public enum ConfigurationMode
+{
+    Initial,
+    ServerConfiguration,
+    ClosableUpdate,
+}

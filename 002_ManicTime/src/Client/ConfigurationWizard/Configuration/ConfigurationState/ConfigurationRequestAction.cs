@@ -1,0 +1,7 @@
+namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
+public enum ConfigurationRequestAction
+{
+    MakeNextStep,
+    CancelStep,
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
+public partial class UnauthorizedException
+{
+}

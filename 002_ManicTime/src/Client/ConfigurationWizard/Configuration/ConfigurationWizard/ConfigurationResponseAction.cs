@@ -1,0 +1,6 @@
+namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
+
+public enum ConfigurationResponseAction
+{
+    EditServer,
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
+
+public static partial class ViewConfigurationResult
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.Configuration;
+
+public partial class LicenseChanged
+{
+}

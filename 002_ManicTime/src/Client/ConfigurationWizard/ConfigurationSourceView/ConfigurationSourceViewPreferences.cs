@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.ConfigurationSourceView;
+
+public partial class ConfigurationSourceViewPreferences
+{
+}

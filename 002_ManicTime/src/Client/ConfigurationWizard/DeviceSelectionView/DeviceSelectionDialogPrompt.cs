@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
+
+public static partial class DeviceSelectionDialogPrompt
+{
+}

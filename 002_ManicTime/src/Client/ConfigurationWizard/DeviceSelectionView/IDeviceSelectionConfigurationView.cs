@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
+
+public partial interface IDeviceSelectionConfigurationView
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.FinishConfigurationView;
+
+public partial interface IFinishConfigurationView
+{
+}

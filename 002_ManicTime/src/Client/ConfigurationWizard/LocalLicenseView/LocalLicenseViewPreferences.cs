@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.LocalLicenseView;
+
+public partial class LocalLicenseViewPreferences
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.PublishSettingsView;
+
+public partial interface IPublishSettingsConfigurationView
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.ServerAddressView;
+
+public partial interface IServerAddressConfigurationView
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
+
+public partial class TestServerConnection
+{
+}

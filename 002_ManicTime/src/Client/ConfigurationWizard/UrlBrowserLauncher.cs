@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ConfigurationWizard;
+
+public partial class UrlBrowserLauncher
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.DataExport;
+
+public partial interface ITimelineService
+{
+}

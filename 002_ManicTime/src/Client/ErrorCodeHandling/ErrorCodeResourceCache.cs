@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ErrorCodeHandling;
+
+public partial class ErrorCodeResourceCache
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client;
+
+public static partial class ExceptionInfo
+{
+}

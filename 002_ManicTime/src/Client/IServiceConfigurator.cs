@@ -1,0 +1,5 @@
+namespace ManicTime;
+
+public partial interface IServiceConfigurator
+{
+}

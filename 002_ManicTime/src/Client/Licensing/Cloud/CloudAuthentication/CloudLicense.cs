@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Licensing.Cloud.CloudAuthentication;
+
+public partial class CloudLicense
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Licensing.Cloud;
+
+public partial class CloudCommunication
+{
+}

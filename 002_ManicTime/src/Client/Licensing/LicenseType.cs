@@ -1,0 +1,10 @@
+namespace ManicTime.Client.Licensing;
+
+public enum LicenseType
+{
+    Trial,
+    SubscriptionCloud,
+    SubscriptionFixed,
+    Professional,
+    Community,
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Licensing.LicenseWindowPublishing;
+
+public partial class LicenseWindowPublisherService
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ServerClientSettings;
+
+public partial class ServerUnauthorizedAuthenticationTypesCache
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ServerCommunication.MultiMethodAuth;
+
+public partial class MultiMethodAuthenticationException
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.ServerStatus;
+
+public partial class ServerStatusCache
+{
+}

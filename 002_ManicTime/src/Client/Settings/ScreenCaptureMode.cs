@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Settings;
+
+public static partial class ScreenCaptureMode
+{
+}

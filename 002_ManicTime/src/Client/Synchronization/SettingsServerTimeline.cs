@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Synchronization;
+
+public partial class SettingsServerTimeline
+{
+}

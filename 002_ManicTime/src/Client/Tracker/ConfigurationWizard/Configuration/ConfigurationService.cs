@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
+
+public partial class ConfigurationService
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.Desktop;
+
+public static partial class DesktopClientApplication
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.EventTracking.Events;
+
+public partial class ApplicationChanged
+{
+}

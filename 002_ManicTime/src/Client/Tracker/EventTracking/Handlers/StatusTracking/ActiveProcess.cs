@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+
+public partial class ActiveProcess
+{
+}

@@ -1,0 +1,7 @@
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+
+public enum ApplicationStatus
+{
+    NonProductive,
+    Productive,
+}

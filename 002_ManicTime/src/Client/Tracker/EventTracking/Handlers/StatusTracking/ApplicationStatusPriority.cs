@@ -1,0 +1,6 @@
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+
+public enum ApplicationStatusPriority
+{
+    High,
+}

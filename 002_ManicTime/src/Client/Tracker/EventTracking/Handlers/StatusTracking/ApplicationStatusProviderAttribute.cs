@@ -1,0 +1,6 @@
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+
+[AttributeUsage(AttributeTargets.Class)]
+public partial class ApplicationStatusProviderAttribute : Attribute
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+public partial class ApplicationInfo
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.Ipc;
+
+public partial class SseConnectionManager
+{
+}

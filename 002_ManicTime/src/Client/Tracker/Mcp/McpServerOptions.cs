@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.Mcp;
+
+public partial class McpServerOptions
+{
+}

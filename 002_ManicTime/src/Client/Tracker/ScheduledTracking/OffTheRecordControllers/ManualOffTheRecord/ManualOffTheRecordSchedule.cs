@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.ManualOffTheRecord;
+
+public partial class ManualOffTheRecordSchedule
+{
+}

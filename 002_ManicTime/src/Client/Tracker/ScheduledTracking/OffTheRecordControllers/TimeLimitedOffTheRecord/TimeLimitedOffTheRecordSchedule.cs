@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.TimeLimitedOffTheRecord;
+
+public partial class TimeLimitedOffTheRecordSchedule
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.ScheduledTracking;
+
+public partial class ScheduledOffTheRecordStateChanged
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker;
+
+public static partial class Schedulers
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.Synchronization;
+
+public partial interface IServerCompleteSynchronizationService
+{
+}

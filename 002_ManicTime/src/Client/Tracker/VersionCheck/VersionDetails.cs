@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Tracker.VersionCheck;
+
+public partial class VersionDetails
+{
+}

@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Web;
+
+public partial class FileLoggerWriter
+{
+}

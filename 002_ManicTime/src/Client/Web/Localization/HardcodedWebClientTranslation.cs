@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Web.Localization;
+
+public static partial class HardcodedWebClientTranslation
+{
+}

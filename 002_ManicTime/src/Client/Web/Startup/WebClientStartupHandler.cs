@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Web.Startup;
+
+public static partial class WebClientStartupHandler
+{
+}

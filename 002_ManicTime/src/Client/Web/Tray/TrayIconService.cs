@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Web.Tray;
+
+public partial class TrayIconService
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+public partial interface IGlobalAppSettingsSnapshot
+{
+}

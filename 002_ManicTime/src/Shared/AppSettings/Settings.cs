@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+public static partial class Settings
+{
+}

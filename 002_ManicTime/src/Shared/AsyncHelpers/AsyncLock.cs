@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.AsyncHelpers;
+
+public partial class AsyncLock
+{
+}

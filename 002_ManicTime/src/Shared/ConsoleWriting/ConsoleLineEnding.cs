@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.ConsoleWriting;
+
+public static partial class ConsoleLineEnding
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.DataExport.File;
+
+public partial class FileDataExportService
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.ErrorReports;
+
+public partial class ErrorReportService
+{
+}

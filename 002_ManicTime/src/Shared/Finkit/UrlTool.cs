@@ -1,0 +1,5 @@
+namespace Finkit.ManicTime.Shared;
+
+public static partial class UrlTool
+{
+}

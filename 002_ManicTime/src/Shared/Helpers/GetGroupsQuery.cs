@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Helpers;
+
+public static partial class GetGroupsQuery
+{
+}

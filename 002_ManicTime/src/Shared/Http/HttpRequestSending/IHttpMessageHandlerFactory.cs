@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Http.HttpRequestSending;
+
+public partial interface IHttpMessageHandlerFactory
+{
+}

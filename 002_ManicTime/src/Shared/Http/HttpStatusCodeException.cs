@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Http;
+
+public partial class HttpStatusCodeException
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared;
+
+public static partial class IOHelper
+{
+}

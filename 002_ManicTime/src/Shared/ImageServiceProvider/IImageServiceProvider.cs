@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.ImageServiceProvider;
+
+public partial interface IImageServiceProvider
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.ImageServiceProvider.ImageSharp.ImageSharpImageServiceProvider;
+
+public partial class DisableMemoryAllocator
+{
+}

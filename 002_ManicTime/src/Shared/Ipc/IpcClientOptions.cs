@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Ipc;
+
+public static partial class IpcClientOptions
+{
+}

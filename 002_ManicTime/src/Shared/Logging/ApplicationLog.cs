@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Logging;
+
+public static partial class ApplicationLog
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared;
+
+public partial class ManicTimeAuthenticationException
+{
+}

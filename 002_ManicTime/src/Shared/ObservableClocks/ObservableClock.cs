@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.ObservableClocks;
+
+public static partial class ObservableClock
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Reporting.ActivityReport;
+
+public partial class ReportGroupList
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Screenshots.Settings;
+
+public partial class TrackerScreenshotSettings
+{
+}

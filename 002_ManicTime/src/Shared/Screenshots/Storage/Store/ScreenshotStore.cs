@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Screenshots.Storage.Store;
+
+public partial class ScreenshotStore
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.StartupServices;
+
+public partial class SystemTimeZoneStartupService
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.SystemInformation;
+
+public static partial class SystemInfo
+{
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.TimeProviders;
+
+public static partial class SettingsTimeProvider
+{
+}

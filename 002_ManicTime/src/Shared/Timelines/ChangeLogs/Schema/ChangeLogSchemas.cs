@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema;
+
+public static partial class ChangeLogSchemas
+{
+}
