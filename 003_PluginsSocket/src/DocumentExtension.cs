@@ -30,7 +30,7 @@ namespace Plugins.Socket
         protected override void OnClose(CloseEventArgs e) {
         }
 
-        protected override void OnError(ErrorEventArgs e) {
+        protected override void OnError(WebSocketSharp.ErrorEventArgs e) {
         }
     }
 }

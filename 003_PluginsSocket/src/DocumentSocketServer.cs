@@ -1,4 +1,5 @@
 using Finkit.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.Helpers;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,8 @@
 namespace ManicTime.Client;
 
-public static partial class Clock
+public class Clock
 {
+    public static Clock System { get; } = new();
+
+    public DateTimeOffset Now() => DateTimeOffset.Now;
 }

@@ -1,5 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
+
 namespace ManicTime;
 
-public partial interface IServiceConfigurator
+public interface IServiceConfigurator
 {
+    void ConfigureServices(IServiceCollection services);
 }

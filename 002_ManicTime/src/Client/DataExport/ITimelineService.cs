@@ -1,5 +1,9 @@
+using Oblatix.ManicTime.Shared.Helpers;
+using Oblatix.ManicTime.Shared.Timelines;
+
 namespace ManicTime.Client.DataExport;
 
-public partial interface ITimelineService
+public interface ITimelineService
 {
+    Task<IReadOnlyList<Timeline>> GetTimelinesAsync(CancellationToken cancellationToken);
 }

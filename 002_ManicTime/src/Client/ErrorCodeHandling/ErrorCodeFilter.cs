@@ -1,5 +1,10 @@
+using Oblatix.ManicTime.Shared.SystemInformation;
+
 namespace ManicTime.Client.ErrorCodeHandling;
 
-public static partial class ErrorCodeFilter
+public class ErrorCodeFilter
 {
+    // license: License.Current (its type is the licensing side's).
+    public static ErrorCodeFilter CreateFromErrorCodeAndClientInfo(ErrorCodeInfo errorCodeInfo, SystemInfo systemInfo, object license)
+        => throw new NotImplementedException("issue 5");
 }

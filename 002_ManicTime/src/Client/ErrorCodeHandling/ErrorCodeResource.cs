@@ -1,5 +1,7 @@
 namespace ManicTime.Client.ErrorCodeHandling;
 
-public partial class ErrorCodeResource
+public class ErrorCodeResource
 {
+    public string Message { get; set; }
+    public string? HelpUrl { get; set; }
 }

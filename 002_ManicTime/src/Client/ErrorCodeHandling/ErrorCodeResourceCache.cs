@@ -1,5 +1,6 @@
 namespace ManicTime.Client.ErrorCodeHandling;
 
-public partial class ErrorCodeResourceCache
+public class ErrorCodeResourceCache
 {
+    public ErrorCodeResource? GetHelp(ErrorCodeFilter filter, string language) => throw new NotImplementedException("issue 5");
 }

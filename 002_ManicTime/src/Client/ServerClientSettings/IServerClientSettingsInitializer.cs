@@ -1,5 +1,6 @@
 namespace ManicTime.Client.ServerClientSettings;
 
-public partial interface IServerClientSettingsInitializer
+public interface IServerClientSettingsInitializer
 {
+    Task<bool> InitializeServerClientSettingsAsync(bool serverSettingsForced, CancellationToken cancellationToken);
 }

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.ServerClientSettings;
 
-public partial class ServerClientSettingsService
+public class ServerClientSettingsService
 {
+    public Task UpdateClientSettings(CancellationToken cancellationToken = default) => throw new NotImplementedException("issue 6");
 }

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.ServerClientSettings;
 
-public partial class ServerUnauthorizedAuthenticationTypesCache
+public class ServerUnauthorizedAuthenticationTypesCache
 {
+    public void UpdateAuthenticationTypes(IEnumerable<string> authenticationTypes) => throw new NotImplementedException("issue 6");
 }

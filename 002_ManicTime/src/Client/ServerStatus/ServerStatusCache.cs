@@ -1,5 +1,8 @@
+using ManicTime.Client.Web.Localization;
+
 namespace ManicTime.Client.ServerStatus;
 
-public partial class ServerStatusCache
+public class ServerStatusCache
 {
+    public ServerStatusViewItem GetServerStatusViewItem(HardcodedWebClientTranslation translation) => throw new NotImplementedException("issue 6");
 }

@@ -1,5 +1,8 @@
+using System.Reactive.Concurrency;
+
 namespace ManicTime.Client.Tracker;
 
-public static partial class Schedulers
+public static class Schedulers
 {
+    public static IScheduler TaskPool => TaskPoolScheduler.Default;
 }

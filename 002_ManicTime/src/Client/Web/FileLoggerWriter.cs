@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Web;
 
-public partial class FileLoggerWriter
+/// <summary>Writes the application log to a file in the data folder.</summary>
+public class FileLoggerWriter
 {
 }

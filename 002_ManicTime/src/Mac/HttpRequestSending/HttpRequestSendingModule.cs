@@ -10,7 +10,7 @@ public class HttpRequestSendingModule : Module
     {
         // Both are shared singletons; the launcher starts the web interface process over IPC.
         builder.RegisterType<MacHttpMessageHandlerFactory>()
-            .As<IHttpMessageHandlerFactory>()
+            .As<Oblatix.ManicTime.Shared.Http.HttpRequestSending.IHttpMessageHandlerFactory>()
             .SingleInstance();
         builder.RegisterType<MacIpcListenerProcessLauncher>().As<IIpcListenerProcessLauncher>().SingleInstance();
     }

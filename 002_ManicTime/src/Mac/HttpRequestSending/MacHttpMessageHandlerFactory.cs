@@ -4,7 +4,7 @@ using Oblatix.ManicTime.Shared.Http.HttpRequestSending;
 
 namespace ManicTime.Mac.HttpRequestSending;
 
-public class MacHttpMessageHandlerFactory : IHttpMessageHandlerFactory
+public class MacHttpMessageHandlerFactory : Oblatix.ManicTime.Shared.Http.HttpRequestSending.IHttpMessageHandlerFactory
 {
     public HttpMessageHandler Create(ICredentials? credentials, string hostUrl)
     {

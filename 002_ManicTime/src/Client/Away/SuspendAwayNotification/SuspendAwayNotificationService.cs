@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Away.SuspendAwayNotification;
 
-public partial class SuspendAwayNotificationService
+public class SuspendAwayNotificationService
 {
+    public Task ResumeAwayNotificationAsync(CancellationToken cancellationToken) => throw new NotImplementedException("issue 5");
 }

@@ -1,5 +1,3 @@
 namespace ManicTime.Client.ServerCommunication.MultiMethodAuth;
 
-public partial class MultiMethodAuthenticationException
-{
-}
+public class MultiMethodAuthenticationException(string message, Exception? innerException = null) : Exception(message, innerException);

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Tracker.Ipc;
 
-public partial interface IIpcListenerProcessLauncher
+public interface IIpcListenerProcessLauncher
 {
+    Task LaunchAsync(CancellationToken cancellationToken = default);
 }

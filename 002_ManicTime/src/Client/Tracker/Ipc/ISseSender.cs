@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Tracker.Ipc;
 
-public partial interface ISseSender
+public interface ISseSender
 {
+    void Send(object message);
 }

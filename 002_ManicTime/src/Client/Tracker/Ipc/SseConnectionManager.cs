@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Tracker.Ipc;
 
-public partial class SseConnectionManager
+public class SseConnectionManager
 {
+    public Task WaitUntilNoConnectionsAsync(CancellationToken cancellationToken) => throw new NotImplementedException("issue 6");
 }

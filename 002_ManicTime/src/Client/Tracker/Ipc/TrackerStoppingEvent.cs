@@ -1,5 +1,5 @@
 namespace ManicTime.Client.Tracker.Ipc;
 
-public partial class TrackerStoppingEvent
+public class TrackerStoppingEvent
 {
 }

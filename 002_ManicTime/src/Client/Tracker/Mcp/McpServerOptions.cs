@@ -1,5 +1,8 @@
+using Oblatix.ManicTime.Shared.Ipc;
+
 namespace ManicTime.Client.Tracker.Mcp;
 
-public partial class McpServerOptions
+public class McpServerOptions(IpcClientOptions ipcClientOptions)
 {
+    public IpcClientOptions IpcClientOptions { get; } = ipcClientOptions;
 }

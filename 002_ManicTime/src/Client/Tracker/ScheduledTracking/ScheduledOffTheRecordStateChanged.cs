@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Tracker.ScheduledTracking;
 
-public partial class ScheduledOffTheRecordStateChanged
+public class ScheduledOffTheRecordStateChanged(bool isOffTheRecord)
 {
+    public bool IsOffTheRecord { get; } = isOffTheRecord;
 }

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Tracker.Synchronization;
 
-public partial interface IServerCompleteSynchronizationService
+public interface IServerCompleteSynchronizationService
 {
+    Task SynchronizeServerAsync(string serverId, CancellationToken cancellationToken);
 }

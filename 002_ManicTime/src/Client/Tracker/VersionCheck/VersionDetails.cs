@@ -1,5 +1,7 @@
 namespace ManicTime.Client.Tracker.VersionCheck;
 
-public partial class VersionDetails
+public class VersionDetails
 {
+    public string Version { get; set; }
+    public string DownloadUrl { get; set; }
 }

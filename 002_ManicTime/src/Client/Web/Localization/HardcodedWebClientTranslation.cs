@@ -1,5 +1,11 @@
 namespace ManicTime.Client.Web.Localization;
 
-public static partial class HardcodedWebClientTranslation
+/// <summary>The web client's texts, in English only.</summary>
+public class HardcodedWebClientTranslation
 {
+    public static HardcodedWebClientTranslation Instance { get; } = new();
+
+    private HardcodedWebClientTranslation()
+    {
+    }
 }

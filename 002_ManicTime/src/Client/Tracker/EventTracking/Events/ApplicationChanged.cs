@@ -1,5 +1,8 @@
 namespace ManicTime.Client.Tracker.EventTracking.Events;
 
-public partial class ApplicationChanged
+public class ApplicationChanged
 {
+    public string? ProcessName { get; set; }
+    public string? ProcessPath { get; set; }
+    public int? ProcessId { get; set; }
 }

@@ -1,5 +1,7 @@
 namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 
-public partial class ActiveProcess
+public class ActiveProcess
 {
+    public string? ProcessPath { get; set; }
+    public int? ProcessId { get; set; }
 }

@@ -1,6 +1,7 @@
 namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 
 [AttributeUsage(AttributeTargets.Class)]
-public partial class ApplicationStatusProviderAttribute : Attribute
+public class ApplicationStatusProviderAttribute : Attribute
 {
+    public ApplicationStatusPriority ApplicationStatusPriority { get; set; }
 }

@@ -1,5 +1,7 @@
 namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
-public partial class ApplicationInfo
+public class ApplicationInfo
 {
+    public string? ProcessPath { get; set; }
+    public int? ProcessId { get; set; }
 }

@@ -1,5 +1,9 @@
 namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
-public partial class DocumentInfo
+public class DocumentInfo
 {
+    public string Name { get; set; }
+    public string Document { get; set; }
+    public string DocumentType { get; set; }
+    public string? DocumentGroup { get; set; }
 }

@@ -1,5 +1,8 @@
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+
 namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
-public partial interface IApplicationStatusProvider
+public interface IApplicationStatusProvider
 {
+    ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle);
 }

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
-public partial interface IDocumentRetreiver
+public interface IDocumentRetreiver
 {
+    DocumentInfo? GetDocument(ApplicationInfo application);
 }

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.ManualOffTheRecord;
 
-public partial class ManualOffTheRecordSchedule
+public class ManualOffTheRecordSchedule
 {
+    public void SetOffTheRecord(bool offTheRecord) => throw new NotImplementedException("issue 4");
 }

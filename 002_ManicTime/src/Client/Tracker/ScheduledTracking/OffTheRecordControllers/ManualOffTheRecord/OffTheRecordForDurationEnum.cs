@@ -1,5 +1,8 @@
 namespace ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.ManualOffTheRecord;
 
-public static partial class OffTheRecordForDurationEnum
+public enum OffTheRecordForDurationEnum
 {
+    FifteenMinutes,
+    OneHour,
+    UntilTomorrow,
 }

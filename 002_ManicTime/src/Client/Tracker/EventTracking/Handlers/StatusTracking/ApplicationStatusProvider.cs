@@ -1,5 +1,0 @@
-namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
-
-public partial class ApplicationStatusProvider
-{
-}
