@@ -1,5 +1,7 @@
 namespace ManicTime.Client.Settings;
 
-public static partial class ScreenCaptureMode
+public enum ScreenCaptureMode
 {
+    ActiveWindow,
+    FullScreen
 }

@@ -1,5 +1,8 @@
 namespace ManicTime.Client.Settings;
 
-public static partial class TimelineHome
+/// <summary>Where a timeline lives: on this device (published to the server) or on the server.</summary>
+public enum TimelineHome
 {
+    Device,
+    Server
 }

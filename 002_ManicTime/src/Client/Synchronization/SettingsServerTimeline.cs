@@ -1,5 +1,5 @@
+using ManicTime.Client.Settings;
+
 namespace ManicTime.Client.Synchronization;
 
-public partial class SettingsServerTimeline
-{
-}
+public record SettingsServerTimeline(string SchemaName, TimelineHome Home);

@@ -1,5 +1,9 @@
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
-public partial interface IDynamicSettingsSource
+/// <summary>
+/// A layer of settings; observers get the new list whenever it changes.
+/// </summary>
+public interface IDynamicSettingsSource : IObservable<IReadOnlyList<ScopedDynamicSettings>>, IDisposable
 {
+    IReadOnlyList<ScopedDynamicSettings> Settings { get; }
 }

@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared.AppSettings;
-
-public partial class FileSettingsSource
-{
-}

@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared.AppSettings;
-
-public static partial class SettingsScope
-{
-}
