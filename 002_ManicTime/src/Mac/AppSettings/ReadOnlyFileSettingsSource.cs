@@ -94,5 +94,8 @@ namespace ManicTime.Mac.AppSettings
 	}
 
 	// AppDelegate's name for this source: not watched (read on Refresh) and throwing on text that does not parse.
-	public class FileSettingsSource(string filePath, bool watchForChanges, bool throwOnInvalid) : ReadOnlyFileSettingsSource(filePath);
+	public class FileSettingsSource : ReadOnlyFileSettingsSource
+	{
+		public FileSettingsSource(string filePath, bool watchForChanges, bool throwOnInvalid) : base(filePath) { }
+	}
 }
