@@ -1,5 +1,8 @@
 namespace Oblatix.ManicTime.Shared;
 
-public partial class ManicTimeAuthenticationException
+public class ManicTimeAuthenticationException : Exception
 {
+    public ManicTimeAuthenticationException(string message, Exception innerException = null) : base(message, innerException)
+    {
+    }
 }

@@ -1,5 +1,6 @@
 namespace Oblatix.ManicTime.Shared;
 
-public static partial class Paths
+public static class Paths
 {
+    public static string ApplicationDir => AppContext.BaseDirectory;
 }

@@ -1,5 +1,7 @@
 namespace Oblatix.ManicTime.Shared.ConsoleWriting;
 
-public static partial class ConsoleLineEnding
+public enum ConsoleLineEnding
 {
+    None,
+    WriteLine
 }

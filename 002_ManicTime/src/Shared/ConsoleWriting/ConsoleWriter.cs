@@ -1,5 +1,8 @@
 namespace Oblatix.ManicTime.Shared.ConsoleWriting;
 
-public static partial class ConsoleWriter
+public static class ConsoleWriter
 {
+    public static IConsoleWriterOutput Output { get; set; } = new MemoryConsoleWriterOutput();
+
+    public static void Error(string text) => Output.Write(text, ConsoleLineEnding.WriteLine, ConsoleWriterEntryType.Error);
 }

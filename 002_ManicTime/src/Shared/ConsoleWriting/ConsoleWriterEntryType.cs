@@ -1,5 +1,9 @@
 namespace Oblatix.ManicTime.Shared.ConsoleWriting;
 
-public static partial class ConsoleWriterEntryType
+public enum ConsoleWriterEntryType
 {
+    Normal,
+    Warning,
+    Success,
+    Error
 }

@@ -1,5 +1,8 @@
 namespace Oblatix.ManicTime.Shared.ConsoleWriting;
 
-public partial class MemoryConsoleWriterEntry
+public class MemoryConsoleWriterEntry(string entry, ConsoleLineEnding lineEnding, ConsoleWriterEntryType entryType)
 {
+    public string Entry { get; } = entry;
+    public ConsoleLineEnding LineEnding { get; } = lineEnding;
+    public ConsoleWriterEntryType EntryType { get; } = entryType;
 }

@@ -1,5 +1,6 @@
 namespace Oblatix.ManicTime.Shared.ImageServiceProvider;
 
-public partial interface IImageServiceProvider
+public interface IImageServiceProvider
 {
+    int GetAverageColor(byte[] image);
 }

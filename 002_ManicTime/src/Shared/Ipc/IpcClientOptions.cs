@@ -1,5 +1,10 @@
 namespace Oblatix.ManicTime.Shared.Ipc;
 
-public static partial class IpcClientOptions
+public class IpcClientOptions
 {
+    private IpcClientOptions(string unixDomainSocketPath) => UnixDomainSocketPath = unixDomainSocketPath;
+
+    public string UnixDomainSocketPath { get; }
+
+    public static IpcClientOptions CreateUnixDomainSocket(string socketPath) => new(socketPath);
 }

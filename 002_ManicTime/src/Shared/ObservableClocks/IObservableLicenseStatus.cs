@@ -1,5 +1,8 @@
+using ManicTime.Client.Licensing;
+
 namespace Oblatix.ManicTime.Shared.ObservableClocks;
 
-public partial interface IObservableLicenseStatus
+public interface IObservableLicenseStatus
 {
+    LicenseStatus LicenseStatus { get; }
 }

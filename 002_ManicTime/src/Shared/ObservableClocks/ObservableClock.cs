@@ -1,5 +1,8 @@
+using Oblatix.ManicTime.Shared.TimeProviders;
+
 namespace Oblatix.ManicTime.Shared.ObservableClocks;
 
-public static partial class ObservableClock
+public static class ObservableClock
 {
+    public static DateTimeOffset Now => SettingsTimeProvider.Current.GetLocalNow();
 }

@@ -1,5 +1,8 @@
 namespace Oblatix.ManicTime.Shared.StartupServices;
 
-public partial interface IStartupService
+public interface IStartupService
 {
+    Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken);
+
+    Task StopAsync(CancellationToken cancellationToken);
 }

@@ -1,5 +1,9 @@
 namespace Oblatix.ManicTime.Shared.StartupServices;
 
-public partial class SettingsServerMigratorStartupService
+public class SettingsServerMigratorStartupService : IStartupService
 {
+    public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) =>
+        throw new NotImplementedException("issue 6");
+
+    public Task StopAsync(CancellationToken cancellationToken) => throw new NotImplementedException("issue 6");
 }

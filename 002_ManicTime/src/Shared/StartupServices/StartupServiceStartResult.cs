@@ -3,5 +3,5 @@ namespace Oblatix.ManicTime.Shared.StartupServices;
 public enum StartupServiceStartResult
 {
     Default,
-    Success,
+    Success
 }

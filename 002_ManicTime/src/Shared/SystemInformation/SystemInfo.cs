@@ -1,5 +1,6 @@
 namespace Oblatix.ManicTime.Shared.SystemInformation;
 
-public static partial class SystemInfo
+public static class SystemInfo
 {
+    public static DotnetCoreSystemInfo Current { get; set; }
 }

@@ -1,5 +1,6 @@
 namespace Oblatix.ManicTime.Shared.TimeProviders;
 
-public static partial class SettingsTimeProvider
+public static class SettingsTimeProvider
 {
+    public static TimeProvider Current { get; set; } = TimeProvider.System;
 }

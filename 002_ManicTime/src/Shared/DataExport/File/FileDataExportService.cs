@@ -1,5 +1,7 @@
 namespace Oblatix.ManicTime.Shared.DataExport.File;
 
-public partial class FileDataExportService
+public class FileDataExportService
 {
+    public Task<IFileDataExporter> OpenAsync(string filePath, ExportType exportType, ExportSettings exportSettings, CancellationToken cancellationToken) =>
+        throw new NotImplementedException("issue 4");
 }

@@ -1,5 +1,8 @@
+using System.Net;
+
 namespace Oblatix.ManicTime.Shared.Http.HttpRequestSending;
 
-public partial interface IHttpMessageHandlerFactory
+public interface IHttpMessageHandlerFactory
 {
+    HttpMessageHandler Create(ICredentials credentials, string hostUrl);
 }

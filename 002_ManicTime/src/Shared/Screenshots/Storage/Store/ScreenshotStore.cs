@@ -1,5 +1,6 @@
 namespace Oblatix.ManicTime.Shared.Screenshots.Storage.Store;
 
-public partial class ScreenshotStore
+public class ScreenshotStore
 {
+    public string GetRootDirectory() => throw new NotImplementedException("issue 5");
 }

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.ConsoleWriting;
+
+public interface IConsoleWriterOutput
+{
+    void Write(string entry, ConsoleLineEnding lineEnding, ConsoleWriterEntryType entryType);
+}

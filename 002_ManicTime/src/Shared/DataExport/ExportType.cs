@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.DataExport;
+
+public enum ExportType
+{
+    Csv
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.DataExport.File;
+
+public interface IFileDataExporter : IDisposable
+{
+    Task WriteLineAsync(object[] values, CancellationToken cancellationToken);
+}

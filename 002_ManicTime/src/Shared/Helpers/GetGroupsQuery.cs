@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared.Helpers;
-
-public static partial class GetGroupsQuery
-{
-}

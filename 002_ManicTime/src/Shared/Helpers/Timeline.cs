@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared.Helpers;
-
-public partial class Timeline
-{
-}

@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared;
-
-public static partial class IOHelper
-{
-}

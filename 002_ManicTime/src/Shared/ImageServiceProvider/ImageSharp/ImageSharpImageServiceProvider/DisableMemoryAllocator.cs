@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared.ImageServiceProvider.ImageSharp.ImageSharpImageServiceProvider;
-
-public partial class DisableMemoryAllocator
-{
-}

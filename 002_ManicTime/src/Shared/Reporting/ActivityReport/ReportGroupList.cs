@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared.Reporting.ActivityReport;
-
-public partial class ReportGroupList
-{
-}

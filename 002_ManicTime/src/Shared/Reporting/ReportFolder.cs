@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.Reporting;
+
+public class ReportFolder
+{
+    public int FolderId { get; init; }
+}

@@ -1,5 +1,0 @@
-namespace Oblatix.ManicTime.Shared.StartupServices;
-
-public partial class SystemTimeZoneStartupService
-{
-}
