@@ -92,4 +92,10 @@ namespace ManicTime.Mac.AppSettings
 			}
 		}
 	}
+
+	// AppDelegate's name for this source: not watched (read on Refresh) and throwing on text that does not parse.
+	public class FileSettingsSource : ReadOnlyFileSettingsSource
+	{
+		public FileSettingsSource(string filePath, bool watchForChanges, bool throwOnInvalid) : base(filePath) { }
+	}
 }
