@@ -9,7 +9,7 @@ using Oblatix.ManicTime.Shared.SystemInformation;
 using Oblatix.ManicTime.Shared.Time;
 using Foundation;
 using ManicTime.Client.Away.SuspendAwayNotification;
-using ManicTime.Client.ConfigurationWizard.Configuration;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.ScheduledTracking;
 using ManicTime.Client.Settings;

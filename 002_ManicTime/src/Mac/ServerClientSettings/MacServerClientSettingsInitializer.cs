@@ -6,6 +6,7 @@ using Oblatix.ManicTime.Shared.AsyncHelpers;
 using Oblatix.ManicTime.Shared.ConsoleWriting;
 using Oblatix.ManicTime.Shared.Http;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Licensing.LicenseWindowPublishing;
 using ManicTime.Client.ServerClientSettings;
