@@ -1,5 +1,5 @@
 namespace ManicTime.Client;
 
-public partial class SharedComponent
+public class SharedComponent
 {
 }

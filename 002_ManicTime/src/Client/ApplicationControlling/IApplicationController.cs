@@ -1,5 +1,12 @@
 namespace ManicTime.Client.ApplicationControlling;
 
-public partial interface IApplicationController
+/// <summary>Runs the client for the app's lifetime and ends it.</summary>
+public interface IApplicationController
 {
+    /// <summary>True when tracking runs; false when the run ended in console output only.</summary>
+    Task<bool> RunAsync(string[] args);
+
+    Task ExitAsync();
+
+    event EventHandler Exited;
 }

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.ConfigurationWizard;
 
-public partial interface IBrowserLauncher
+/// <summary>Opens a URL for the user (a web sign-in).</summary>
+public interface IBrowserLauncher
 {
 }

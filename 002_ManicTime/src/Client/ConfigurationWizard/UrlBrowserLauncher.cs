@@ -1,5 +1,5 @@
 namespace ManicTime.Client.ConfigurationWizard;
 
-public partial class UrlBrowserLauncher
+public class UrlBrowserLauncher : IBrowserLauncher
 {
 }

@@ -1,5 +1,7 @@
 namespace ManicTime.Client.Licensing;
 
-public partial interface ILLProvider
+/// <summary>Where the legacy license is kept: key, license path, fallback path.</summary>
+public interface ILLProvider
 {
+    (byte[], string, string) GetLLData();
 }

@@ -1,5 +1,7 @@
 namespace ManicTime.Client.Licensing;
 
-public partial interface ILU
+/// <summary>Makes a license from the user's choice.</summary>
+public interface ILU
 {
+    License Create(CreateLicense createLicense);
 }

@@ -1,5 +1,15 @@
 namespace ManicTime.Client.Licensing;
 
-public partial class LicenseStatus
+public enum LicenseStatus
 {
+    Valid,
+    NoLicense,
+    TrialExpired,
+    LicenseRequired,
+    OfflineLicenseEnabled,
+}
+
+public static class LicenseStatusExtensions
+{
+    public static bool IsValid(this LicenseStatus licenseStatus) => throw new NotImplementedException("issue 3");
 }

@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.AuthMethodSelectionView;
 
-public partial interface IAuthMethodSelectionConfigurationView
+public interface IAuthMethodSelectionConfigurationView : IConfigurationView
 {
 }

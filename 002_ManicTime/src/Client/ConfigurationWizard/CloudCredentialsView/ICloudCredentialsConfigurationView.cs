@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.CloudCredentialsView;
 
-public partial interface ICloudCredentialsConfigurationView
+public interface ICloudCredentialsConfigurationView : IConfigurationView
 {
 }

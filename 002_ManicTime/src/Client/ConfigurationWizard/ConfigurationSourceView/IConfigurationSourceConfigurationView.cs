@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.ConfigurationSourceView;
 
-public partial interface IConfigurationSourceConfigurationView
+public interface IConfigurationSourceConfigurationView : IConfigurationView
 {
 }

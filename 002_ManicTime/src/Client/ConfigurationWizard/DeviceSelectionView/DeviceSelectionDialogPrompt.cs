@@ -1,5 +1,8 @@
 namespace ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
 
-public static partial class DeviceSelectionDialogPrompt
+/// <summary>Ordered: values below DeviceAlreadyPublished are reported as ServerKnowsThisDevice.</summary>
+public enum DeviceSelectionDialogPrompt
 {
+    ServerKnowsThisDevice,
+    DeviceAlreadyPublished,
 }

@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
 
-public partial interface IDeviceSelectionConfigurationView
+public interface IDeviceSelectionConfigurationView : IConfigurationView
 {
 }

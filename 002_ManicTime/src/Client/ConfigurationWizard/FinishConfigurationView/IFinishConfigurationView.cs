@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.FinishConfigurationView;
 
-public partial interface IFinishConfigurationView
+public interface IFinishConfigurationView : IConfigurationView
 {
 }

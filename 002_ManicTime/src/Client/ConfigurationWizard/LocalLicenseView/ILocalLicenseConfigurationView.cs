@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.LocalLicenseView;
 
-public partial interface ILocalLicenseConfigurationView
+public interface ILocalLicenseConfigurationView : IConfigurationView
 {
 }

@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.PublishSettingsView;
 
-public partial interface IPublishSettingsConfigurationView
+public interface IPublishSettingsConfigurationView : IConfigurationView
 {
 }

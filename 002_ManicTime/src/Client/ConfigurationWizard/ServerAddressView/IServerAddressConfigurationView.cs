@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.ServerAddressView;
 
-public partial interface IServerAddressConfigurationView
+public interface IServerAddressConfigurationView : IConfigurationView
 {
 }

@@ -1,5 +1,7 @@
 namespace ManicTime.Client.ConfigurationWizard.ServerAddressView;
 
-public partial class ServerAddressViewPreferences
+public class ServerAddressViewPreferences
 {
+    public bool Skip { get; init; }
+    public string Url { get; init; }
 }

@@ -1,5 +1,7 @@
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
+
 namespace ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 
-public partial interface IServerCredentialsConfigurationView
+public interface IServerCredentialsConfigurationView : IConfigurationView
 {
 }

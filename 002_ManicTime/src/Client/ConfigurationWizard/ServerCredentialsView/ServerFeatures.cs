@@ -1,5 +1,9 @@
 namespace ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 
-public static partial class ServerFeatures
+/// <summary>Server features the client depends on, with the first server version that has each.</summary>
+public static class ServerFeatures
 {
+    public const string ServerTagTimeline = nameof(ServerTagTimeline);
+
+    public static Version GetMinServerVersionForFeature(string feature) => throw new NotImplementedException("issue 6");
 }

@@ -1,5 +1,10 @@
 namespace ManicTime.Client.Licensing.Cloud;
 
-public partial class CloudCommunication
+/// <summary>Talking to the cloud server.</summary>
+public class CloudCommunication
 {
+    /// <summary>The server credentials of a cloud subscription.</summary>
+    public class CloudCredentials
+    {
+    }
 }

@@ -1,5 +1,9 @@
+using ManicTime.Client.Licensing.Cloud.CloudAuthentication;
+
 namespace ManicTime.Client.Licensing.Cloud;
 
-public static partial class CloudLicenseWebTokenReader
+/// <summary>Reads the cloud license server's token.</summary>
+public static class CloudLicenseWebTokenReader
 {
+    public static CloudLicense Read(string licenseData) => throw new NotImplementedException("issue 7");
 }

@@ -1,5 +1,5 @@
 namespace ManicTime.Client.Licensing.LicenseWindowPublishing;
 
-public partial class LicenseWindowClosedEvent
+public class LicenseWindowClosedEvent
 {
 }

@@ -1,5 +1,7 @@
 namespace ManicTime.Client.Licensing.LicenseWindowPublishing;
 
-public partial class LicenseWindowPublisherService
+/// <summary>Tells when the license wizard must be shown.</summary>
+public class LicenseWindowPublisherService
 {
+    public IObservable<ShowLicenseWindowEvent> Observe() => throw new NotImplementedException("issue 3");
 }

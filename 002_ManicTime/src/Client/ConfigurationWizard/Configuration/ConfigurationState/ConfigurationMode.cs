@@ -3,6 +3,8 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 public enum ConfigurationMode
 {
     Initial,
+    Normal,
+    License,
     ServerConfiguration,
     ClosableUpdate,
 }

@@ -2,7 +2,9 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 
 public enum ConfigurationOpenReason
 {
-    Initial,
     None,
+    Initial,
+    Manual,
     CredentialsRequired,
+    LicenseWindowClosed,
 }

@@ -1,5 +1,8 @@
 namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 
-public partial class ConfigurationSource
+public enum ConfigurationSource
 {
+    Local,
+    Server,
+    Cloud,
 }

@@ -1,5 +1,9 @@
 namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 
-public partial class UnauthorizedException
+/// <summary>The server refused the stored credentials.</summary>
+public class UnauthorizedException : Exception
 {
+    public UnauthorizedException() { }
+
+    public UnauthorizedException(string message, Exception innerException = null) : base(message, innerException) { }
 }

@@ -1,5 +1,5 @@
 namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
 
-public partial class ConfigurationWizardController
+public class ConfigurationWizardController
 {
 }

@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Licensing.Cloud.CloudAuthentication;
 
-public partial class CloudLicense
+public class CloudLicense
 {
+    public string Email { get; init; }
 }

@@ -1,5 +1,15 @@
 namespace ManicTime.Client.Licensing.Cloud.CloudAuthentication;
 
-public partial class OIDCAuthenticationBrowser
+/// <summary>Shows the sign-in page through openUrl and waits for the sign-in's answer.</summary>
+public class OIDCAuthenticationBrowser
 {
+    public OIDCAuthenticationBrowser(
+        Action<string> openUrl,
+        CancellationToken cancellationToken,
+        string loginHint,
+        string culture,
+        bool embedded,
+        object theme,
+        string responseHtml)
+        => throw new NotImplementedException("issue 7");
 }

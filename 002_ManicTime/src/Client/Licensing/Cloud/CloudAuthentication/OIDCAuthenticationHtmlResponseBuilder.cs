@@ -1,5 +1,6 @@
 namespace ManicTime.Client.Licensing.Cloud.CloudAuthentication;
 
-public static partial class OIDCAuthenticationHtmlResponseBuilder
+public static class OIDCAuthenticationHtmlResponseBuilder
 {
+    public static string BuildDefaultHtmlTemplate(string title, string message) => throw new NotImplementedException("issue 7");
 }

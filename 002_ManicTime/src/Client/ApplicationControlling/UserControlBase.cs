@@ -1,5 +1,0 @@
-namespace ManicTime.Client.ApplicationControlling;
-
-public partial class UserControlBase
-{
-}

@@ -1,5 +1,0 @@
-namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
-
-public partial interface IConfigurationViewCommandInvoker
-{
-}

@@ -1,5 +1,0 @@
-namespace ManicTime.Client.ConfigurationWizard.Configuration;
-
-public partial class LicenseChanged
-{
-}

@@ -1,5 +1,0 @@
-namespace ManicTime.Client;
-
-public partial class LicenseProvider
-{
-}

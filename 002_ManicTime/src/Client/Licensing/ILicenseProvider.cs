@@ -1,0 +1,5 @@
+namespace ManicTime.Client.Licensing;
+
+public interface ILicenseProvider
+{
+}

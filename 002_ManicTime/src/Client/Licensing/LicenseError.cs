@@ -1,0 +1,7 @@
+namespace ManicTime.Client.Licensing;
+
+public enum LicenseError
+{
+    InvalidLicense,
+    ExpiredInitialProductUpgrades,
+}
