@@ -1,7 +1,7 @@
 using AppKit;
 using Oblatix.ManicTime.Shared;
 using Foundation;
-using ManicTime.Client.ConfigurationWizard.Configuration;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.Licensing.Cloud;
 using ManicTime.Client.Licensing;
 using ManicTime.Mac.ConfigurationWizard;
@@ -38,7 +38,7 @@ namespace ManicTime.Mac
         public AboutViewController(SynchronizationContext synchronizationContext,
                                    ILR lr,
                                    ConfigurationWizardWindowController configurationWizardWindowController,
-                                   IObservable<LicenseChanged> licenseChangedEvents) : base("AboutView")
+                                   IObservable<LicenseChangedEvent> licenseChangedEvents) : base("AboutView")
         {
             _synchronizationContext = synchronizationContext;
             _lr = lr;
@@ -46,7 +46,7 @@ namespace ManicTime.Mac
             _licenseChangedEventSubscription = licenseChangedEvents.Subscribe(OnLicenseChangedEvent);
         }
 
-        public void OnLicenseChangedEvent(LicenseChanged _)
+        public void OnLicenseChangedEvent(LicenseChangedEvent _)
         {
             // License events can arrive on any thread, so the refresh is posted to the UI
             // synchronization context before any AppKit controls are touched.

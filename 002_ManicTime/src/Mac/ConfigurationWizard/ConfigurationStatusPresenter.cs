@@ -33,7 +33,7 @@ public class ConfigurationStatusPresenter(
         _btnErrorDetails.Activated -= BtnErrorDetailsOnActivated;
     }
 
-    public void SetStatus(string statusText, Exception exception)
+    public void SetStatus(string statusText = null, Exception exception = null)
     {
         _statusText = statusText;
         _lastException = exception;

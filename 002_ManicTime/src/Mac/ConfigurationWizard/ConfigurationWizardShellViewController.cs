@@ -333,7 +333,7 @@ public class ConfigurationWizardShellViewController : NSWindowController
 
                     // A view with OverrideNextStepKeyDefault keeps the positive button disabled
                     // here and enables it itself through the registered callbacks.
-                    var overrideNextStepCommand = nextView is UserControlBase { OverrideNextStepKeyDefault: true };
+                    var overrideNextStepCommand = nextView is IConfigurationViewCommandInvoker { OverridesNextCommand: true };
 
                     InvokeOnMainThread(() =>
                     {
@@ -374,9 +374,9 @@ public class ConfigurationWizardShellViewController : NSWindowController
 
                     if (nextView is IConfigurationViewCommandInvoker commandInvoker)
                     {
-                        commandInvoker.RegisterCommands(
-                            revokeCommandsCancellationToken,
+                        commandInvoker.SetInvokeCommands(
                             SetIsRefreshingEnabled,
+                            ref _onCancelTaskHandler,
                             SetPositiveButtonEnabled,
                             SetNegativeButtonEnabled);
                     }

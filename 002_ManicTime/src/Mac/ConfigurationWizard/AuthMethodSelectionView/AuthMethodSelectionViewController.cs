@@ -14,7 +14,7 @@ using ManicTime.Client.ServerCommunication.MultiMethodAuth;
 namespace ManicTime.Mac.ConfigurationWizard.AuthMethodSelectionView;
 
 [Register("AuthMethodSelectionViewController")]
-public partial class AuthMethodSelectionViewController : NSViewController, IAuthMethodSelectionConfigurationView
+public partial class AuthMethodSelectionViewController : NSViewController, IAuthMethodSelectionConfigurationView, IConfigurationViewCommandInvoker
 {
     private readonly ConfigurationService _configurationService;
     private readonly ConfigurationStatusPresenter _statusPresenter;

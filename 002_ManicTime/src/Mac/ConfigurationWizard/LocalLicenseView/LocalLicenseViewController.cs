@@ -3,8 +3,8 @@ using Client = ManicTime.Client;
 using Configuration = ManicTime.Client.ConfigurationWizard.Configuration;
 using Foundation;
 using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
-using Licensing = ManicTime.Client.Licensing;
-using Plugins = ManicTime.Client.Tracker.ConfigurationWizard;
+using ClientLicensing = ManicTime.Client.Licensing;
+using TrackerWizard = ManicTime.Client.Tracker.ConfigurationWizard;
 
 namespace ManicTime.Mac.ConfigurationWizard.LocalLicenseView;
 
@@ -13,8 +13,8 @@ public class LocalLicenseViewController:
   NSViewController,
   ILocalLicenseConfigurationView
 {
-  private readonly Plugins.Configuration.ConfigurationService _configurationService;
-  private readonly Licensing.ILU _lu;
+  private readonly TrackerWizard.Configuration.ConfigurationService _configurationService;
+  private readonly ClientLicensing.ILU _lu;
 
   #region NSS
 
@@ -31,7 +31,7 @@ public class LocalLicenseViewController:
     Initialize();
   }
 
-  public LocalLicenseViewController(Plugins.Configuration.ConfigurationService configurationService, Licensing.ILU lu):
+  public LocalLicenseViewController(TrackerWizard.Configuration.ConfigurationService configurationService, ClientLicensing.ILU lu):
     base("LocalLicenseView", NSBundle.MainBundle)
   {
     _configurationService = configurationService;
@@ -72,7 +72,7 @@ public class LocalLicenseViewController:
     var currentLicense = _preferences.License;
     // Without a stored license a trial is created only to read its days left and fill the trial
     // label; it is not saved here.
-    var validLicense = currentLicense ?? _lu.Create(Licensing.CreateLicense.Trial);
+    var validLicense = currentLicense ?? _lu.Create(ClientLicensing.CreateLicense.Trial);
 
     string? message = null;
 

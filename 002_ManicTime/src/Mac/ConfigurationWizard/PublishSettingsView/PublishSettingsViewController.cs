@@ -1,16 +1,14 @@
 using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Helpers.Wizards;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
 using ManicTime.Client.ConfigurationWizard.PublishSettingsView;
 using ManicTime.Client.Synchronization;
 using ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
-using ManicTime.Mac.Base.Wizard;
 using Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema;
 
 namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView;
 
-public partial class PublishSettingsViewController : NSViewController, IPublishSettingsConfigurationView
+public partial class PublishSettingsViewController : NSViewController, IPublishSettingsConfigurationView, IConfigurationViewCommandInvoker, IOverrideResponseAction
 {
     private readonly ConfigurationService _configurationService;
     private PublishSettingsViewPreferences _preferences;
