@@ -1,5 +1,0 @@
-namespace ManicTime.Client.ConfigurationWizard.CloudCredentialsView;
-
-public partial class Themes
-{
-}
