@@ -4,7 +4,6 @@ namespace ManicTime.Client.ErrorCodeHandling;
 
 public class ErrorCodeFilter
 {
-    // license: License.Current (its type is the licensing side's).
-    public static ErrorCodeFilter CreateFromErrorCodeAndClientInfo(ErrorCodeInfo errorCodeInfo, DotnetCoreSystemInfo systemInfo, object license)
+    public static ErrorCodeFilter CreateFromErrorCodeAndClientInfo(ErrorCodeInfo errorCodeInfo, DotnetCoreSystemInfo systemInfo, License license)
         => throw new NotImplementedException("issue 5");
 }
