@@ -1,6 +1,6 @@
 using Autofac;
 using ManicTimeTracker.Mac;
-using Oblatix.ManicTime.Shared.ImageServiceProvider;
+using ManicTime.Client.Tracker.TimelineCommandGenerators.TimelineFactories;
 
 namespace Plugins.Mac;
 

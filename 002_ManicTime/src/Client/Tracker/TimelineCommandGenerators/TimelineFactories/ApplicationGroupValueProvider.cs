@@ -1,6 +1,6 @@
 using ManicTime.Client.Tracker.EventTracking.Events;
 
-namespace Oblatix.ManicTime.Shared.ImageServiceProvider;
+namespace ManicTime.Client.Tracker.TimelineCommandGenerators.TimelineFactories;
 
 /// <summary>Colour and icons of an application's group.</summary>
 public abstract class ApplicationGroupValueProvider

@@ -1,4 +1,4 @@
-namespace ManicTime.Client.Tracker.Ipc;
+namespace Oblatix.ManicTime.Shared.UiHandlers.Shared.Services;
 
 public interface ISseSender
 {
