@@ -1,5 +1,9 @@
+using Oblatix.ManicTime.Shared.AppSettings;
+
 namespace Oblatix.ManicTime.Shared.DataExport.File;
 
-public partial class FileDataExportService
+public class FileDataExportService
 {
+    public Task<IFileDataExporter> OpenAsync(string filePath, ExportType exportType, DynamicSettings exportSettings, CancellationToken cancellationToken) =>
+        throw new NotImplementedException("issue 4");
 }
