@@ -1,5 +1,6 @@
-// Part of the macOS stand-in (a stand-in for Apple's AppKit, Foundation, ObjCRuntime, CoreGraphics, CoreFoundation and WebKit,
-// so the app runs on Linux; nothing is drawn). This file: NSApplication and its main-thread loop.
+// Part of the macOS stand-in: NSApplication and its main-thread loop.
+// The stand-in replaces Apple's AppKit, Foundation, ObjCRuntime, CoreGraphics, CoreFoundation and WebKit so that the app runs
+// on Linux: only the members the app calls, holding plain values; nothing is drawn. Its log is Console.Error.
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -54,6 +55,7 @@ namespace AppKit
         /// <summary>As a logout does: the delegate is asked on the main thread, and the loop ends if it agrees.</summary>
         static void OnSignal(PosixSignalContext context)
         {
+            if (!_running) return;
             context.Cancel = true;
             Log($"{context.Signal}: asking the application to terminate");
             Post(() => SharedApplication.Terminate(SharedApplication));
@@ -65,7 +67,10 @@ namespace AppKit
             Init();
             _mainThread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(Context);
-            var type = Assembly.GetEntryAssembly()?.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name == "AppDelegate");
+            Type[] types;
+            try { types = Assembly.GetEntryAssembly()?.GetTypes() ?? []; }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray()!; }
+            var type = types.FirstOrDefault(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name == "AppDelegate");
             _running = true;
             if (type != null) SharedApplication.Delegate = (NSApplicationDelegate)Activator.CreateInstance(type, true);
             Post(() => SharedApplication.Delegate?.DidFinishLaunching(new NSNotification("NSApplicationDidFinishLaunchingNotification", SharedApplication)));
