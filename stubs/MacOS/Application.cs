@@ -94,11 +94,14 @@ namespace AppKit
 
         public void ActivateIgnoringOtherApps(bool flag) => Active = true;
 
-        /// <summary>Calls the target's [Export]/[Action] method for the selector; without a target, the key window's
-        /// controller, the key window, the delegate and the application are tried in turn.</summary>
+        /// <summary>Calls the target's [Export]/[Action] method for the selector (a target without one throws, as an unrecognized
+        /// selector does); without a target, the key window's controller, the key window, the delegate and the application are tried.</summary>
         public bool SendAction(Selector theAction, NSObject theTarget, NSObject sender)
         {
-            NSObject[] chain = theTarget != null ? [theTarget] : [KeyWindow?.WindowController, KeyWindow, Delegate, this];
+            if (theTarget != null)
+                return Dispatch(theTarget, theAction.Name, sender) ? true
+                    : throw new InvalidOperationException($"-[{theTarget.GetType().Name} {theAction.Name}]: unrecognized selector sent to instance");
+            NSObject[] chain = [KeyWindow?.WindowController, KeyWindow, Delegate, this];
             return chain.Any(t => t != null && Dispatch(t, theAction.Name, sender));
         }
 
