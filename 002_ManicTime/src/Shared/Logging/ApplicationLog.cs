@@ -18,7 +18,7 @@ public static class ApplicationLog
 
     public static void WriteError(string source, Exception exception) => Write("ERROR", source + ": " + exception);
 
-    private static void Write(string level, string message)
+    public static void Write(string level, string message)
     {
         var line = $"{DateTimeOffset.Now:yyyy-MM-dd HH:mm:ss.fff zzz} {level} {message}";
         Action<string>[] writers;

@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using Oblatix.ManicTime.Shared.AppSettings;
 using ManicTime.Client.Settings;
 
@@ -9,5 +10,7 @@ public class TrayIconService(GlobalAppSettings appSettings)
 
     public bool ShouldShowTrayIcon() => ShouldShowTrayIcon(appSettings.GetSnapshot());
 
-    public IObservable<bool> Observe() => throw new NotImplementedException("issue 3");
+    /// <summary>The current value, then each change.</summary>
+    public IObservable<bool> Observe() =>
+        Observable.Defer(() => appSettings.Observe().Select(ShouldShowTrayIcon).StartWith(ShouldShowTrayIcon())).DistinctUntilChanged();
 }
