@@ -74,6 +74,7 @@ namespace AppKit
             _running = true;
             if (type != null) SharedApplication.Delegate = (NSApplicationDelegate)Activator.CreateInstance(type, true);
             Post(() => SharedApplication.Delegate?.DidFinishLaunching(new NSNotification("NSApplicationDidFinishLaunchingNotification", SharedApplication)));
+            StandInUser.ReadCommands();
             while (!_stopping)
             {
                 var action = Queue.Take();

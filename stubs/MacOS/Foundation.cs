@@ -41,6 +41,8 @@ namespace Foundation
     public class NSObject : IDisposable
     {
         NativeHandle _handle;
+        /// <summary>The [Outlet] name the nib loader bound this object to (for StandInUser).</summary>
+        internal string OutletName;
 
         public NSObject() { }
         public NSObject(NativeHandle handle) { }

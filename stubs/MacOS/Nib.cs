@@ -200,6 +200,7 @@ namespace AppKit
 
         static void SetOutlet(NSObject o, string name, NSObject value)
         {
+            if (value != null) value.OutletName = name;
             if (name == "window" && o is NSWindowController wc) { wc.Window = (NSWindow)value; return; }
             if (name == "view" && o is NSViewController vc) { vc.View = (NSView)value; return; }
             const BindingFlags flags = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

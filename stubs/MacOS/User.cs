@@ -1,7 +1,25 @@
 // Part of the macOS stand-in: events and their monitors, modal answers (alerts, save panels), the workspace, and StandInUser,
 // the stand-in's one input class.
+//
+// The user on standard input: when NSApplication.Main runs with standard input redirected, each line read is a command run on
+// the main thread; every answer line on standard output starts with "[user] " (the stand-in's log stays on standard error).
+//   click <name>        mouse-down on the visible control whose outlet name, title or identifier is <name> (key window first,
+//                       then popovers, then other windows; a view on top of it that takes clicks gets it, as on screen), or
+//                       choose the visible menu item so named (a view's menu, a pop-up button's items)      -> ok | error: <why>
+//   status              click the (first) status item's button, as on the menu bar                           -> ok | error: <why>
+//   set <name> <text>   type <text> into the visible text field / combo box / text view (date picker: a date) by outlet name or identifier
+//   alert <index>       answer the next alert with button <index> (0 = first)                                -> ok
+//   save <path> | -     answer the next save panel with <path> (- = cancel)                                  -> ok
+//   menu <index>        choose item <index> in the next menu that pops up                                    -> ok
+//   dump                every visible window, front to back:   window "<title>" <controller class, else window class>
+//                       and beneath it each visible control and menu item:  <kind> <outlet name or -> "<text>" [disabled] [on]
+//                       (kinds: button checkbox radio popup statusbutton textfield securefield combobox label datepicker
+//                       textview table matrix control menuitem; line breaks in texts as \n), then:  end dump
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -45,6 +63,152 @@ namespace AppKit
 
         /// <summary>The app's status items (the menu bar holding them is not otherwise reachable).</summary>
         public static NSStatusItem[] StatusItems => NSStatusBar.SystemStatusBar.Items.ToArray();
+
+        internal static string OneLine(string s) => (s ?? "").Replace("\r", "").Replace("\n", "\\n");
+
+        /// <summary>Runs the commands read from redirected standard input (see the top of this file) until its end.</summary>
+        internal static void ReadCommands()
+        {
+            if (!Console.IsInputRedirected) return;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (Console.In.ReadLine() is { } line)
+                    {
+                        if ((line = line.Trim()).Length == 0) continue;
+                        string answer = null;
+                        try { NSApplication.RunOnMain(() => answer = Run(line)); }
+                        catch (Exception e)
+                        {
+                            NSApplication.Log($"command '{line}' failed: {e}");
+                            answer = "error: " + OneLine(e.Message);
+                        }
+                        Console.Out.Write(string.Concat(answer.Split('\n').Select(l => "[user] " + l + "\n")));
+                    }
+                }
+                catch (IOException) { }
+            }) { IsBackground = true, Name = "StandInUser" }.Start();
+        }
+
+        static string Run(string line)
+        {
+            var space = line.IndexOf(' ');
+            var (verb, rest) = space < 0 ? (line, "") : (line[..space], line[(space + 1)..].Trim());
+            switch (verb)
+            {
+                case "click": return ClickNamed(rest.Length > 1 && rest[0] == '"' && rest[^1] == '"' ? rest[1..^1] : rest);
+                case "status":
+                    if (StatusItems.FirstOrDefault() is not { } item) return "error: no status item";
+                    Click(item.Button);
+                    return "ok";
+                case "set": return Set(rest);
+                case "alert": NextAlertButton(int.Parse(rest, CultureInfo.InvariantCulture)); return "ok";
+                case "save": NextSavePanelPath(rest == "-" ? null : rest); return "ok";
+                case "menu": NextMenuItem(int.Parse(rest, CultureInfo.InvariantCulture)); return "ok";
+                case "dump":
+                    var lines = new List<string>();
+                    foreach (var w in Windows())
+                    {
+                        lines.Add($"window \"{OneLine(w.Title)}\" {(w.WindowController ?? (NSObject)w.ContentView.Controller ?? w).GetType().Name}");
+                        foreach (var e in Elements(w))
+                            lines.Add($"  {Kind(e)} {e.OutletName ?? "-"} \"{OneLine(Text(e))}\"{(Enabled(e) ? "" : " disabled")}{(On(e) ? " on" : "")}");
+                    }
+                    lines.Add("end dump");
+                    return string.Join("\n", lines);
+                default: return $"error: unknown command '{verb}'";
+            }
+        }
+
+        static string ClickNamed(string name)
+        {
+            switch (Find(name, true))
+            {
+                case null: return $"error: nothing visible is named '{name}'";
+                case var o when !Enabled(o): return $"error: '{name}' is disabled";
+                case NSMenuItem item:
+                    var popUp = Windows().SelectMany(w => Visible(w.ContentView)).OfType<NSPopUpButton>().FirstOrDefault(p => p.Menu == item.Menu);
+                    popUp?.SelectItem(item);
+                    item.Menu.PerformActionForItem(Array.IndexOf(item.Menu.Items, item));
+                    if (item.Action == null && popUp?.Action != null) NSApplication.SharedApplication.SendAction(popUp.Action, popUp.Target, popUp);
+                    return "ok";
+                case NSView view:
+                    Click(HitView(view));
+                    return "ok";
+                default: return $"error: '{name}' cannot be clicked";
+            }
+        }
+
+        static string Set(string rest)
+        {
+            var space = rest.IndexOf(' ');
+            var (name, text) = space < 0 ? (rest, "") : (rest[..space], rest[(space + 1)..]);
+            switch (Find(name, false))
+            {
+                case var o when o != null && !Enabled(o): return $"error: '{name}' is disabled";
+                case NSComboBox box:
+                    var index = box.Items.FindIndex(v => v.ToString() == text);
+                    if (index >= 0) box.SelectItem(index);
+                    else box.StringValue = text;
+                    return "ok";
+                case NSDatePicker picker:
+                    var date = DateTimeOffset.Parse(text, CultureInfo.InvariantCulture);
+                    picker.DateValue = NSDate.FromTimeIntervalSinceReferenceDate((date - new DateTimeOffset(2001, 1, 1, 0, 0, 0, TimeSpan.Zero)).TotalSeconds);
+                    return "ok";
+                case NSText view: view.Value = text; return "ok";
+                case NSTextField field: field.StringValue = text; return "ok";
+                default: return $"error: no visible text field is named '{name}'";
+            }
+        }
+
+        /// <summary>The visible windows: the key window, popovers, then the others, front to back.</summary>
+        static IEnumerable<NSWindow> Windows() => NSWindow.OnScreen.ToArray().OrderBy(w => w.IsKeyWindow ? 0 : w.Level == NSWindowLevel.PopUpMenu ? 1 : 2);
+
+        static IEnumerable<NSView> Visible(NSView v) => v.Hidden ? [] : v.Subviews.SelectMany(Visible).Prepend(v);
+
+        static IEnumerable<NSMenuItem> Items(NSMenu menu) => menu.Items.Where(i => !i.Hidden).SelectMany(i => i.Submenu == null ? [i] : Items(i.Submenu).Prepend(i));
+
+        static IEnumerable<NSObject> Elements(NSWindow w) =>
+            Visible(w.ContentView).SelectMany(v => (v is NSControl or NSText ? [v] : Array.Empty<NSObject>()).Concat(v.Menu == null ? [] : Items(v.Menu)));
+
+        static NSObject Find(string name, bool byTitle) => Windows().SelectMany(Elements).FirstOrDefault(o => o.OutletName == name
+            || (o is NSView v ? v.Identifier : (o as NSMenuItem)?.Identifier) == name
+            || byTitle && (o is NSButton b ? b.Title : (o as NSMenuItem)?.Title) == name);
+
+        /// <summary>The topmost visible view at the target's centre that takes mouse-downs itself (an overlay on a control gets its clicks).</summary>
+        static NSView HitView(NSView target)
+        {
+            var at = WindowRect(target);
+            if (target.Window is not { } window || at.Width <= 0 || at.Height <= 0) return target;
+            NFloat x = at.X + at.Width / 2, y = at.Y + at.Height / 2;
+            return Visible(window.ContentView).SkipWhile(v => v != target).LastOrDefault(v => WindowRect(v) is var r
+                && x >= r.X && x < r.X + r.Width && y >= r.Y && y < r.Y + r.Height
+                && (v == target || v.GetType().GetMethod(nameof(NSView.MouseDown))!.DeclaringType is { } d && d != typeof(NSView) && d != typeof(NSResponder))) ?? target;
+        }
+
+        static CGRect WindowRect(NSView v)
+        {
+            var r = v.Frame;
+            for (var s = v.Superview; s != null; s = s.Superview) r = new CGRect(r.X + s.Frame.X, r.Y + s.Frame.Y, r.Width, r.Height);
+            return r;
+        }
+
+        static string Kind(NSObject o) => o switch
+        {
+            NSMenuItem => "menuitem", NSPopUpButton => "popup", NSStatusBarButton => "statusbutton",
+            NSButton { ButtonType: NSButtonType.Switch } => "checkbox", NSButton { ButtonType: NSButtonType.Radio } => "radio", NSButton => "button",
+            NSComboBox => "combobox", NSSecureTextField => "securefield", NSTextField { Editable: true } => "textfield", NSTextField => "label",
+            NSDatePicker => "datepicker", NSTableView => "table", NSMatrix => "matrix", NSText => "textview", _ => "control",
+        };
+
+        static string Text(NSObject o) => o switch
+        {
+            NSMenuItem m => m.Title, NSPopUpButton p => p.SelectedItem?.Title, NSDatePicker d => d.DateValue?.ToString(),
+            NSTableView t => $"{t.RowCount} rows", NSMatrix m => m.SelectedCell?.Title, NSControl c => c.StringValue, NSText t => t.Value, _ => "",
+        };
+
+        static bool Enabled(NSObject o) => o is NSControl c ? c.Enabled : o is not NSMenuItem m || m.Enabled;
+        static bool On(NSObject o) => (o is NSButton b ? b.State : (o as NSMenuItem)?.State) == NSCellStateValue.On;
 
         internal static int TakeAlertButton() => Alerts.TryDequeue(out var i) ? i : 0;
         internal static string TakeSavePanelPath() => SavePaths.TryDequeue(out var p) ? p : null;
@@ -121,7 +285,7 @@ namespace AppKit
         {
             var index = StandInUser.TakeAlertButton();
             var titles = _buttons.Count == 0 ? ["OK"] : _buttons.Select(b => b.Title).ToArray();
-            NSApplication.Log($"alert ({AlertStyle}): \"{MessageText}\" \"{InformativeText}\" [{string.Join(", ", titles)}] -> {(index < titles.Length ? titles[index] : "#" + index)}");
+            NSApplication.Log($"alert ({AlertStyle}): \"{StandInUser.OneLine(MessageText)}\" \"{StandInUser.OneLine(InformativeText)}\" [{string.Join(", ", titles)}] -> {(index < titles.Length ? titles[index] : "#" + index)}");
             return (nint)NSAlertButtonReturn.First + index;
         }
     }
