@@ -1,6 +1,6 @@
 namespace Oblatix.ManicTime.Shared.Logging;
 
-/// <summary>Application log: lines go to the registered writers, or to standard error while there are none.</summary>
+/// <summary>Application log: lines go to standard error and to the registered writers.</summary>
 public static class ApplicationLog
 {
     private static readonly List<Action<string>> Writers = new();
@@ -23,8 +23,7 @@ public static class ApplicationLog
         var line = $"{DateTimeOffset.Now:yyyy-MM-dd HH:mm:ss.fff zzz} {level} {message}";
         Action<string>[] writers;
         lock (Writers) writers = Writers.ToArray();
-        if (writers.Length == 0)
-            Console.Error.WriteLine(line);
+        Console.Error.WriteLine(line);
         foreach (var writer in writers)
             writer(line);
     }

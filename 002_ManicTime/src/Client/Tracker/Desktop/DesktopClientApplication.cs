@@ -23,7 +23,8 @@ public static class DesktopClientApplication
             File.Delete(socketPath);
         builder.WebHost.ConfigureKestrel(options => options.ListenUnixSocket(socketPath));
         builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
-        builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+        // The host's lines go to the application log only (OnServicesConfigured).
+        builder.Logging.ClearProviders().AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
         return builder;
     }
 
