@@ -6,7 +6,7 @@ namespace ManicTime.Client;
 public class License
 {
     /// <summary>The license in use now; null when there is none.</summary>
-    public static License Current => throw new NotImplementedException("issue 3");
+    public static License Current { get; internal set; }
 
     public LicenseType LicenseType { get; init; }
     public string Name { get; init; }

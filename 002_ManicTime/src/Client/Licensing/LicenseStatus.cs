@@ -11,5 +11,6 @@ public enum LicenseStatus
 
 public static class LicenseStatusExtensions
 {
-    public static bool IsValid(this LicenseStatus licenseStatus) => throw new NotImplementedException("issue 3");
+    public static bool IsValid(this LicenseStatus licenseStatus) =>
+        licenseStatus is LicenseStatus.Valid or LicenseStatus.OfflineLicenseEnabled;
 }

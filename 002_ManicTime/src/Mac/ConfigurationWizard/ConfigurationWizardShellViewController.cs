@@ -331,6 +331,14 @@ public class ConfigurationWizardShellViewController : NSWindowController
                     if (_cancellationTokenSource.IsCancellationRequested)
                         return;
 
+                    // No next view: the last step is confirmed and the wizard is done.
+                    if (nextView == null)
+                    {
+                        _configurationSuccess = true;
+                        CloseWindow();
+                        return;
+                    }
+
                     // A view with OverrideNextStepKeyDefault keeps the positive button disabled
                     // here and enables it itself through the registered callbacks.
                     var overrideNextStepCommand = nextView is IConfigurationViewCommandInvoker { OverridesNextCommand: true };

@@ -10,8 +10,12 @@ using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 
 /// <summary>The wizard's state between steps: what each view is to show.</summary>
-public class ConfigurationState
+public record ConfigurationState
 {
+    public ConfigurationMode Mode { get; init; }
+    public ConfigurationOpenReason OpenReason { get; init; }
+    /// <summary>Where the configuration comes from; null until it is chosen.</summary>
+    public ConfigurationSource? Source { get; init; }
     public ConfigurationSourceViewPreferences ConfigurationSourceViewPreferences { get; init; }
     public LocalLicenseViewPreferences LocalLicenseViewPreferences { get; init; }
     public ServerAddressViewPreferences ServerAddressViewPreferences { get; init; }

@@ -1,6 +1,9 @@
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
+using ManicTime.Client.ConfigurationWizard.ConfigurationSourceView;
 using ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
+using ManicTime.Client.ConfigurationWizard.FinishConfigurationView;
+using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
 using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Licensing.Cloud.CloudAuthentication;
@@ -12,28 +15,65 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 /// The wizard's logic behind the views: each Configure… gives a view its preferences and buttons,
 /// each Confirm… turns its input into the next state (and saves what the wizard set up).
 /// </summary>
-public class ConfigurationService
+public class ConfigurationService(ILicenseProvider licenseProvider)
 {
-    public ConfigurationState InitializeState(ConfigurationMode configurationMode, ConfigurationOpenReason openReason)
-        => throw new NotImplementedException("issue 3");
+    /// <summary>A trial with this many days left or fewer is warned of.</summary>
+    private const int TrialWarningDays = 5;
 
-    public Task ExitAsync() => throw new NotImplementedException("issue 3");
+    /// <summary>Server configuration and a server's request for credentials go straight to the server.</summary>
+    public ConfigurationState InitializeState(ConfigurationMode configurationMode, ConfigurationOpenReason openReason) => new()
+    {
+        Mode = configurationMode,
+        OpenReason = openReason,
+        Source = configurationMode == ConfigurationMode.ServerConfiguration
+                 || openReason is ConfigurationOpenReason.CredentialsRequired or ConfigurationOpenReason.LicenseWindowClosed
+            ? ConfigurationSource.Server
+            : null,
+    };
+
+    /// <summary>Nothing of the local path runs on after the wizard.</summary>
+    public Task ExitAsync() => Task.CompletedTask;
 
     public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureConfigurationSourceView(ConfigurationState state)
-        => throw new NotImplementedException("issue 3");
+    {
+        var license = licenseProvider.Get();
+        var status = licenseProvider.GetStatus();
+        var preferences = new ConfigurationSourceViewPreferences
+        {
+            Context = status == LicenseStatus.TrialExpired ? ConfigurationSourceViewPreferences.ConfigurationSourceContext.TrialLicenseExpired
+                : license is { LicenseType: LicenseType.Trial, TrialDaysLeft: <= TrialWarningDays } ? ConfigurationSourceViewPreferences.ConfigurationSourceContext.ApproachingTrialsEnd
+                : ConfigurationSourceViewPreferences.ConfigurationSourceContext.Initial,
+            Skip = state.Source != null,
+            PredeterminedConfigurationSource = state.Source,
+        };
+        return (state with { ConfigurationSourceViewPreferences = preferences }, status.IsValid() ? ConfigurationButtons.Basic : ConfigurationButtons.StartupExit, null);
+    }
 
     public ConfigurationState ConfirmConfigurationSourceView(ConfigurationState state, ConfigurationSource configurationSource)
-        => throw new NotImplementedException("issue 3");
+        => state with { Source = configurationSource };
 
     public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureLocalLicenseView(ConfigurationState state)
-        => throw new NotImplementedException("issue 3");
+    {
+        var license = licenseProvider.Get();
+        var preferences = new LocalLicenseViewPreferences
+        {
+            License = license,
+            IsLicenseValid = licenseProvider.GetStatus().IsValid(),
+            CanChangeLicense = true,
+            Message = license is { LicenseType: LicenseType.Trial, TrialDaysLeft: > 0 and <= TrialWarningDays }
+                ? LocalLicenseViewPreferences.LocalLicenseMessage.TrialExpiresInDays
+                : null,
+        };
+        return (state with { LocalLicenseViewPreferences = preferences }, ConfigurationButtons.Basic, null);
+    }
 
     /// <summary>A refused license comes back as the error, with the state unchanged.</summary>
     public (ConfigurationState, LicenseError?) ConfirmLocalLicenseView(ConfigurationState state, CreateLicense license)
-        => throw new NotImplementedException("issue 3");
+        => (state, licenseProvider.Update(license));
 
     public Task<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)> ConfigureFinishConfigurationViewAsync(ConfigurationState state, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 3");
+        => Task.FromResult<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)>(
+            (state with { FinishViewPreferences = new FinishViewPreferences() }, ConfigurationButtons.BasicDefaultFocus, null));
 
     public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureServerAddressView(ConfigurationState state)
         => throw new NotImplementedException("issue 6");
