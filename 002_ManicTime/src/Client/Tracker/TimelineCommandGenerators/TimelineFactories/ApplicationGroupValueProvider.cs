@@ -11,5 +11,11 @@ public abstract class ApplicationGroupValueProvider
 
     public abstract byte[] Icon32(ApplicationChanged applicationChanged);
 
-    protected string FullPath(ApplicationChanged applicationChanged) => throw new NotImplementedException("issue 4");
+    /// <summary>The application's own path: the bundle (".app") that holds the process, else the process path.</summary>
+    protected string FullPath(ApplicationChanged applicationChanged)
+    {
+        var path = applicationChanged.ProcessPath;
+        var bundle = path?.IndexOf(".app/", StringComparison.OrdinalIgnoreCase) ?? -1;
+        return bundle < 0 ? path : path[..(bundle + 4)];
+    }
 }

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.ManualOffTheRecord;
 
-public class ManualOffTheRecordSchedule
+public class ManualOffTheRecordSchedule(OffTheRecordStateUpdater offTheRecordStateUpdater)
 {
-    public void SetOffTheRecord(bool offTheRecord) => throw new NotImplementedException("issue 4");
+    public void SetOffTheRecord(bool offTheRecord) => offTheRecordStateUpdater.SetOffTheRecord(offTheRecord);
 }
