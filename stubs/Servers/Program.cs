@@ -37,12 +37,13 @@ app.MapPost("/errorReports", async (HttpRequest request) =>
 
 // Update check: the version of an application from the data file.
 var versions = options.GetValueOrDefault("versions", Path.Combine(AppContext.BaseDirectory, "versions.json"));
-app.MapGet("/versions/{applicationName}", (string applicationName) =>
+app.MapGet("/versions/{**applicationName}", (string applicationName) =>
     JsonNode.Parse(File.ReadAllText(versions), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })?[applicationName] is { } v
         ? Results.Text(v.ToJsonString(), "application/json") : Results.NotFound());
 
+app.Start();
 Console.WriteLine($"Servers stand-in listening on {baseUrl}");
-app.Run();
+app.WaitForShutdown();
 
 namespace Servers
 {

@@ -1,10 +1,26 @@
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace ManicTime.Client.ServerClientSettings;
 
-public class InitializeServerClientSettingsStartupService : IStartupService
+/// <summary>
+/// Fetches the server's client settings at start when a server is configured; when the deployment file says
+/// "forceServerClientSettings", the start ends without them.
+/// </summary>
+public class InitializeServerClientSettingsStartupService(GlobalAppSettings appSettings, IServerClientSettingsInitializer initializer) : IStartupService
 {
-    public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => throw new NotImplementedException("issue 6");
+    public const string ForcedKey = "forceServerClientSettings";
 
-    public Task StopAsync(CancellationToken cancellationToken) => throw new NotImplementedException("issue 6");
+    public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+    {
+        var snapshot = appSettings.GetSnapshot();
+        var forced = snapshot.Get<bool>(ForcedKey);
+        if (snapshot.GetServer() == null && !forced)
+            return StartupServiceStartResult.Success;
+        return await initializer.InitializeServerClientSettingsAsync(forced, cancellationToken).ConfigureAwait(false)
+            ? StartupServiceStartResult.Success
+            : StartupServiceStartResult.Default;
+    }
+
+    public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 }

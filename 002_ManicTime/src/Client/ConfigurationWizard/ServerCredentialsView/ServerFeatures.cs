@@ -5,5 +5,9 @@ public static class ServerFeatures
 {
     public const string ServerTagTimeline = nameof(ServerTagTimeline);
 
-    public static Version GetMinServerVersionForFeature(string feature) => throw new NotImplementedException("issue 6");
+    public static Version GetMinServerVersionForFeature(string feature) => feature switch
+    {
+        ServerTagTimeline => new Version(4, 0),
+        _ => throw new ArgumentOutOfRangeException(nameof(feature), feature, null)
+    };
 }

@@ -1,0 +1,107 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
+using ManicTime.Client.DataExport;
+using ManicTime.Client.ServerCommunication;
+using ManicTime.Client.ServerStatus;
+using ManicTime.Client.Settings;
+using ManicTime.Client.Synchronization;
+using ManicTime.Client.Tracker.Synchronization;
+using ManicTime.Client.Web.Localization;
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Reporting;
+using Oblatix.ManicTime.Shared.Reporting.ActivityReport;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema;
+using Xunit;
+
+namespace ManicTime.Tests;
+
+/// <summary>The server client core against stubs/Servers, started here on a free loopback port.</summary>
+public sealed class ServerTests : IDisposable
+{
+    private readonly Process _server;
+    private readonly string _url;
+    private readonly string _dir = Directory.CreateTempSubdirectory("mt-server-").FullName;
+    private readonly ServerConnection _connection = new(new HandlerFactory());
+
+    public ServerTests()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        _url = $"http://127.0.0.1:{port}";
+        var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "ManicTime.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+        _server = Process.Start(new ProcessStartInfo("dotnet",
+            [Path.Combine(root, "stubs/Servers/bin", configuration, "net10.0/Servers.dll"), "--port", port.ToString(), "--user", "u", "--password", "p"])
+            { RedirectStandardOutput = true })!;
+        _server.StandardOutput.ReadLine(); // "listening on …"
+    }
+
+    public void Dispose()
+    {
+        _server.Kill();
+        _server.WaitForExit();
+        Directory.Delete(_dir, true);
+    }
+
+    private class HandlerFactory : Oblatix.ManicTime.Shared.Http.HttpRequestSending.IHttpMessageHandlerFactory
+    {
+        public HttpMessageHandler Create(ICredentials credentials, string hostUrl) => new HttpClientHandler();
+    }
+
+    [Fact]
+    public async Task TestConnectionChecksCredentials()
+    {
+        var test = new TestServerConnection(_connection);
+        var minVersion = ServerFeatures.GetMinServerVersionForFeature(ServerFeatures.ServerTagTimeline);
+
+        var server = await test.TestAsync(_url, "u", "p", minVersion, CancellationToken.None);
+        Assert.Equal(_url, server.Url);
+        await Assert.ThrowsAsync<ManicTimeAuthenticationException>(() => test.TestAsync(_url, "u", "wrong", minVersion, CancellationToken.None));
+    }
+
+    private class Timelines : ITimelineService, IActivityReportDatabase
+    {
+        public static readonly DateTimeOffset Start = DateTimeOffset.Now.AddSeconds(-1);
+
+        public Task<IReadOnlyList<Timeline>> GetTimelinesAsync(CancellationToken cancellationToken) =>
+            Task.FromResult<IReadOnlyList<Timeline>>([new Timeline { PublishKey = "apps", Schema = ChangeLogSchemas.Application }]);
+
+        public Task<IReadOnlyDictionary<string, IReadOnlyList<ActivityReportActivity>>> GetActivitiesAsync(
+            IReadOnlyCollection<string> publishKeys, DateTime fromTime, DateTime toTime, CancellationToken cancellationToken) =>
+            Task.FromResult<IReadOnlyDictionary<string, IReadOnlyList<ActivityReportActivity>>>(new Dictionary<string, IReadOnlyList<ActivityReportActivity>>
+            {
+                ["apps"] = [new ActivityReportActivity { ActivityId = 1, Name = "Safari", StartTime = Start, EndTime = Start.AddSeconds(1) }]
+            });
+
+        public IEntityReportDatabase EntityReportDatabase => null;
+    }
+
+    [Fact]
+    public async Task SyncPublishesActivitiesTheServerLists()
+    {
+        var appSettings = new GlobalAppSettings();
+        appSettings.Defaults = appSettings.Defaults.Update(GlobalAppSettingsExtensions.DataDirKey, _dir);
+        var server = new SettingsServer("s1", _url, new NetworkCredential("u", "p"),
+            [new SettingsServerTimeline(ChangeLogSchemas.Application.Type.Name, TimelineHome.Device)], false);
+        using (var updater = await appSettings.GetUpdaterAsync())
+        {
+            updater.SetServer(server);
+            await updater.CommitAsync();
+        }
+        var status = new ServerStatusCache();
+        var timelines = new Timelines();
+
+        await new ServerCompleteSynchronizationService(appSettings, _connection, status, timelines, timelines).SynchronizeServerAsync("s1", CancellationToken.None);
+
+        var device = Assert.Single(await _connection.GetDevicesAsync(_url, server.Credentials, CancellationToken.None));
+        Assert.Equal(appSettings.GetSnapshot().Get<ServerDevice>(ServerDevice.SettingsKey).Id, device.EnvironmentId);
+        Assert.Equal("Sent just now", status.GetServerStatusViewItem(HardcodedWebClientTranslation.Instance).DataSync.SentAgoText);
+    }
+}
