@@ -1,6 +1,7 @@
 using ManicTime.Client.DataExport;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using Oblatix.ManicTime.Shared.Timelines;
 
@@ -14,9 +15,9 @@ public static class LocalApiEndpoints
 {
     public static IEndpointRouteBuilder MapTrackerApi(this IEndpointRouteBuilder app)
     {
-        app.MapGet("/api/timelines", (ITimelineService timelines, CancellationToken ct) => timelines.GetTimelinesAsync(ct));
+        app.MapGet("/api/timelines", ([FromServices] ITimelineService timelines, CancellationToken ct) => timelines.GetTimelinesAsync(ct));
         app.MapGet("/api/timelines/{publishKey}/activities", async (string publishKey, DateTime from, DateTime to,
-            ITimelineService timelines, TimelineActivitiesReader reader, CancellationToken ct) =>
+            [FromServices] ITimelineService timelines, [FromServices] TimelineActivitiesReader reader, CancellationToken ct) =>
         {
             var timeline = (await timelines.GetTimelinesAsync(ct)).FirstOrDefault(t => t.PublishKey == publishKey);
             return timeline == null
