@@ -1,6 +1,9 @@
+using Oblatix.ManicTime.Shared.AppSettings;
+
 namespace Oblatix.ManicTime.Shared.Screenshots.Storage.Store;
 
-public class ScreenshotStore
+/// <summary>Screenshots are kept under "Screenshots" in the data folder.</summary>
+public class ScreenshotStore(GlobalAppSettings appSettings)
 {
-    public string GetRootDirectory() => throw new NotImplementedException("issue 5");
+    public string GetRootDirectory() => Path.Combine(appSettings.GetSnapshot().DataDir(), "Screenshots");
 }
