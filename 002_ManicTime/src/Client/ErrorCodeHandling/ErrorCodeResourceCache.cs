@@ -1,3 +1,4 @@
+using System.Resources;
 using ManicTime.Client.Licensing;
 using Newtonsoft.Json;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -5,7 +6,7 @@ using Oblatix.ManicTime.Shared.AppSettings;
 namespace ManicTime.Client.ErrorCodeHandling;
 
 /// <summary>
-/// The help texts of known error codes, read once from ErrorCodes.json (embedded in this assembly). A help page is
+/// The help texts of known error codes, read once from ErrorCodes.json (embedded through ErrorCodes.resx). A help page is
 /// the entry's helpPath under the "errorCodes.helpUrl" address; without that setting there is no Learn more link.
 /// </summary>
 public class ErrorCodeResourceCache(GlobalAppSettings appSettings)
@@ -14,8 +15,8 @@ public class ErrorCodeResourceCache(GlobalAppSettings appSettings)
 
     private static readonly Lazy<List<Entry>> Entries = new(() =>
     {
-        using var stream = typeof(ErrorCodeResourceCache).Assembly.GetManifestResourceStream("ErrorCodes.json");
-        return stream == null ? [] : JsonConvert.DeserializeObject<List<Entry>>(new StreamReader(stream).ReadToEnd())!;
+        var json = new ResourceManager("Oblatix.ManicTime.Shared.Client.ErrorCodeHandling.ErrorCodes", typeof(ErrorCodeResourceCache).Assembly).GetString("ErrorCodes");
+        return JsonConvert.DeserializeObject<List<Entry>>(json!)!;
     });
 
     /// <summary>The help for the code in the language (else English); null for an unknown code.</summary>
