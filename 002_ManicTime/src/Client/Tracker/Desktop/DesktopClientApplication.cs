@@ -1,8 +1,8 @@
 using Autofac.Extensions.DependencyInjection;
+using ManicTime.Client.Tracker.Mcp;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.SystemInformation;
@@ -37,8 +37,7 @@ public static class DesktopClientApplication
         });
         app.MapGet(EventsPath, (SseConnectionManager connections, CancellationToken cancellationToken) =>
             TypedResults.ServerSentEvents(connections.ConnectAsync(cancellationToken)));
-        foreach (var configurator in app.Services.GetServices<IEndpointConfigurator>())
-            configurator.MapEndpoints(app);
+        app.MapTrackerApi();
         return app;
     }
 }
