@@ -11,8 +11,8 @@ public class StartTests
     static readonly string[] Services =
     [
         "SettingsServerMigratorStartupService", "LegacySettingNamesUpgradeService", "InitializeServerClientSettingsStartupService",
-        "AutoStartupService", "CheckLicenseService", "CheckScreenshotPermissionsStartupService", "CheckAssistiveAccessService",
-        "SystemTimeZoneStartupService", "TrackerStoppingNotificationStartupService"
+        "ActivityTracker", "AutoStartupService", "CheckLicenseService", "CheckScreenshotPermissionsStartupService",
+        "CheckAssistiveAccessService", "SystemTimeZoneStartupService", "TrackerStoppingNotificationStartupService"
     ];
 
     [Fact]

@@ -4,6 +4,7 @@ namespace ManicTime.Client.ApplicationControlling;
 
 public class ApplicationController(StartupServiceRegistry startupServices) : IApplicationController
 {
+    private static readonly TimeSpan ExitWait = TimeSpan.FromSeconds(5);
     private readonly CancellationTokenSource _exiting = new();
     private readonly object _sync = new();
     private Task _exit;
@@ -12,8 +13,9 @@ public class ApplicationController(StartupServiceRegistry startupServices) : IAp
 
     public Task<bool> RunAsync(string[] args) => startupServices.StartAsync(_exiting.Token);
 
-    /// <summary>Once only. The app ends as soon as its terminate reply returns, so every caller waits here until the services
-    /// have stopped and Exited is raised; the stop runs on the thread pool, so it must not wait for the main thread.</summary>
+    /// <summary>Once only. The app ends as soon as its terminate reply returns, so the caller waits here until the services have
+    /// stopped and Exited is raised; the stop runs on the thread pool, and a stop that needs the (waiting) main thread is given
+    /// it back after ExitWait.</summary>
     public Task ExitAsync()
     {
         lock (_sync) _exit ??= Task.Run(async () =>
@@ -22,7 +24,7 @@ public class ApplicationController(StartupServiceRegistry startupServices) : IAp
             await startupServices.StopAsync(CancellationToken.None).ConfigureAwait(false);
             Exited?.Invoke(this, EventArgs.Empty);
         });
-        _exit.Wait();
+        _exit.Wait(ExitWait);
         return _exit;
     }
 }

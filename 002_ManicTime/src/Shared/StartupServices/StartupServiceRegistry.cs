@@ -1,5 +1,6 @@
 using Autofac;
 using ManicTime.Client.ServerClientSettings;
+using ManicTime.Client.Tracker.Tracking;
 using Oblatix.ManicTime.Shared.Logging;
 
 namespace Oblatix.ManicTime.Shared.StartupServices;
@@ -19,7 +20,7 @@ public class StartupServiceRegistry(ILifetimeScope scope) : IStartupServiceRegis
     public IStartupServiceRegistry AddWebClientStorageServices(Func<IStartupServiceRegistry, IStartupServiceRegistry> configure) =>
         configure(this);
 
-    public IStartupServiceRegistry AddWebClientServices() => Add<InitializeServerClientSettingsStartupService>();
+    public IStartupServiceRegistry AddWebClientServices() => Add<InitializeServerClientSettingsStartupService>().Add<ActivityTracker>();
 
     /// <summary>Starts the services in the order added; false when one ended the start (<see cref="StartupServiceStartResult.Stop"/>).</summary>
     public async Task<bool> StartAsync(CancellationToken cancellationToken)
