@@ -1,20 +1,23 @@
 // Part of the macOS stand-in: events and their monitors, modal answers (alerts, save panels), the workspace, and StandInUser,
 // the stand-in's one input class.
 //
-// The user on standard input: when NSApplication.Main runs with standard input redirected, each line read is a command run on
-// the main thread; every answer line on standard output starts with "[user] " (the stand-in's log stays on standard error).
-//   click <name>        mouse-down on the visible control whose outlet name, title or identifier is <name> (key window first,
-//                       then popovers, then other windows; a view on top of it that takes clicks gets it, as on screen), or
-//                       choose the visible menu item so named (a view's menu, a pop-up button's items)      -> ok | error: <why>
-//   status              click the (first) status item's button, as on the menu bar                           -> ok | error: <why>
-//   set <name> <text>   type <text> into the visible text field / combo box / text view (date picker: a date) by outlet name or identifier
-//   alert <index>       answer the next alert with button <index> (0 = first)                                -> ok
-//   save <path> | -     answer the next save panel with <path> (- = cancel)                                  -> ok
-//   menu <index>        choose item <index> in the next menu that pops up                                    -> ok
-//   dump                every visible window, front to back:   window "<title>" <controller class, else window class>
-//                       and beneath it each visible control and menu item:  <kind> <outlet name or -> "<text>" [disabled] [on]
-//                       (kinds: button checkbox radio popup statusbutton textfield securefield combobox label datepicker
-//                       textview table matrix control menuitem; line breaks in texts as \n), then:  end dump
+// The user on standard input: when NSApplication.Main runs with standard input redirected, each line read is a command, run on
+// the main thread; each answer line goes to standard output starting with "[user] " (the stand-in's log stays on standard error).
+// Windows are searched and dumped in this order: the key window, popovers, then the other visible windows, front to back.
+//   click <name>       mouse-down on the visible control whose outlet name, title or identifier is <name> (a view on top of it
+//                      that takes clicks gets it, as on screen), or choose the visible menu item so named (a view's menu,
+//                      a pop-up button's items)                                                  -> ok | error: <why>
+//   status             click the (first) status item's button, as on the menu bar              -> ok | error: <why>
+//   close [<title>]    the close button of the window so titled (no title: the key window)      -> ok | error: <why>
+//   set <name> <text>  type into the visible text field, combo box or text view (date picker: a date) named by outlet
+//                      name or identifier                                                        -> ok | error: <why>
+//   alert <index>      answer the next alert with button <index> (0 = the first)                -> ok
+//   save <path> | -    answer the next save panel with <path> (- = cancel)                      -> ok
+//   menu <index>       choose item <index> in the next menu that pops up                        -> ok
+//   dump               per window:   window "<title>" <controller class, else window class>
+//                      then per visible control and menu item:   <kind> <outlet name or -> "<text>" [disabled] [on]
+//                      (kinds: button checkbox radio popup statusbutton textfield securefield combobox label datepicker
+//                      textview table matrix control menuitem; a line break in a text shows as \n); last:   end dump
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
@@ -101,6 +104,11 @@ namespace AppKit
                 case "status":
                     if (StatusItems.FirstOrDefault() is not { } item) return "error: no status item";
                     Click(item.Button);
+                    return "ok";
+                case "close":
+                    if ((rest.Length == 0 ? NSApplication.SharedApplication.KeyWindow : Windows().FirstOrDefault(w => w.Title == rest)) is not { } window)
+                        return $"error: no visible window is titled '{rest}'";
+                    window.PerformClose(null);
                     return "ok";
                 case "set": return Set(rest);
                 case "alert": NextAlertButton(int.Parse(rest, CultureInfo.InvariantCulture)); return "ok";
