@@ -10,9 +10,8 @@ public class MacPluginsModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
-        // Loaded while the container is built on the main thread: AppKit's icon work is sent back to it.
-        builder.RegisterType<MacApplicationGroupValueProvider>().As<ApplicationGroupValueProvider>()
-            .WithParameter(TypedParameter.From(SynchronizationContext.Current!)).SingleInstance();
+        // Takes the core's main-thread SynchronizationContext: AppKit's icon work is sent to it.
+        builder.RegisterType<MacApplicationGroupValueProvider>().As<ApplicationGroupValueProvider>().SingleInstance();
         builder.RegisterType<MacActiveApplicationSource>().As<IActiveApplicationSource>().SingleInstance();
     }
 }

@@ -34,7 +34,7 @@ namespace Plugins.Socket
                     }
                     catch (InvalidOperationException ex)
                     {
-                        ApplicationLog.WriteError($"Document socket server: port {candidate}: {ex.GetBaseException().Message}");
+                        ApplicationLog.WriteInfo($"Document socket server: port {candidate}: {ex.GetBaseException().Message}");
                         continue;
                     }
                     _server = server;
@@ -42,6 +42,7 @@ namespace Plugins.Socket
                     ApplicationLog.WriteInfo($"Document socket server listening on ws://127.0.0.1:{port}/");
                     return;
                 }
+                ApplicationLog.WriteError("Document socket server: no free port");
             }
         }
     }

@@ -5,6 +5,7 @@ using ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.TimeLim
 using Oblatix.ManicTime.Shared.DataExport.File;
 using Oblatix.ManicTime.Shared.ImageServiceProvider;
 using Oblatix.ManicTime.Shared.ImageServiceProvider.ImageSharp;
+using Oblatix.ManicTime.Shared.TimeProviders;
 
 namespace ManicTime.Client.Tracker.Tracking;
 
@@ -20,5 +21,6 @@ public class TrackingModule : Module
         builder.RegisterType<TimeLimitedOffTheRecordSchedule>().SingleInstance();
         builder.RegisterType<FileDataExportService>().SingleInstance();
         builder.RegisterType<ImageSharpImageServiceProvider>().As<IImageServiceProvider>().SingleInstance();
+        builder.Register(_ => SettingsTimeProvider.Current).As<TimeProvider>();
     }
 }
