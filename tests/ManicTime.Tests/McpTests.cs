@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -7,8 +8,7 @@ namespace ManicTime.Tests;
 /// <summary>The app in MCP mode (`--mcp`) as a child process, spoken to over stdio.</summary>
 public sealed class McpTests : IDisposable
 {
-    private static readonly string AppDll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
-        "../../../../../002_ManicTime/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net10.0/ManicTime.dll"));
+    private static readonly string AppDll = Path.Combine(typeof(McpTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "AppDir").Value!, "ManicTime.dll");
 
     private readonly string _tmp = Directory.CreateTempSubdirectory("mt-mcp-").FullName;
     private Process? _process;
