@@ -43,7 +43,7 @@ public class VersionChecker(GlobalAppSettings appSettings, IHttpMessageHandlerFa
             return;
         try
         {
-            url = url.TrimEnd('/') + "/" + Uri.EscapeDataString(name);
+            url = url.TrimEnd('/') + "/" + name;
             using var client = new HttpClient(handlerFactory.Create(null, url));
             var details = JsonConvert.DeserializeObject<VersionDetails>(await client.GetStringAsync(url).ConfigureAwait(false));
             if (Version.TryParse(details?.Version, out var version) && version > SystemInfo.Current.ApplicationVersion)
