@@ -32,8 +32,8 @@ public static class DesktopClientApplication
     {
         app.MapGet(StatusPath, () => new
         {
-            version = SystemInfo.Current?.ApplicationVersion.ToString(),
-            startTime = SystemInfo.Current?.ApplicationStartTime
+            version = SystemInfo.Current.ApplicationVersion.ToString(),
+            startTime = SystemInfo.Current.ApplicationStartTime
         });
         app.MapGet(EventsPath, (SseConnectionManager connections, CancellationToken cancellationToken) =>
             TypedResults.ServerSentEvents(connections.ConnectAsync(cancellationToken)));
