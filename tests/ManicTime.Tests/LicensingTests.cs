@@ -72,4 +72,74 @@ public sealed class LicensingTests : IDisposable
         Assert.Equal("Jane Doe", provider.Get().Name);
         Assert.Equal(LicenseStatus.LicenseRequired, provider.GetStatus());
     }
+
+    // The wizard's steps run in the background: dumps until a visible line has the text (or, with present false, none has).
+    private static IReadOnlyList<string> DumpUntil(AppProcess app, string text, bool present = true)
+    {
+        for (var i = 0; ; i++)
+        {
+            var dump = app.Dump();
+            if (dump.Any(l => l.Contains(text)) == present || i == 100)
+                return dump;
+            Thread.Sleep(100);
+        }
+    }
+
+    private static void Click(AppProcess app, string name)
+    {
+        DumpUntil(app, name);
+        Assert.Equal("ok", app.Send("click " + name));
+    }
+
+    // From the wizard's first step: Local, Trial, Next, Ok; the window closes.
+    private static void StartTrial(AppProcess app)
+    {
+        Click(app, "btnLocalOption");
+        Click(app, "rbTrial");
+        Assert.Equal("ok", app.Send("click btnPositive"));
+        Assert.Contains(DumpUntil(app, "successfully completed"), l => l.Contains("ManicTime configuration has successfully completed"));
+        Assert.Equal("ok", app.Send("click btnPositive"));
+        Assert.DoesNotContain(DumpUntil(app, "ConfigurationWizard", false), l => l.Contains("ConfigurationWizard"));
+    }
+
+    [Fact]
+    public void WizardRefusesAKeyThenTheTrialMakesTheLicenseValid()
+    {
+        using var app = new AppProcess().Start();
+        Click(app, "btnLocalOption");
+        Click(app, "tbLicenseKey");
+        Assert.Equal("ok", app.Send("set tbLicenseName Jane Doe"));
+        Assert.Equal("ok", app.Send("set tbLicenseKey 20991231-AAAABBBB"));
+        Assert.Equal("ok", app.Send("click btnPositive"));
+        Assert.Contains("\"Invalid license\" \"Invalid license key or name.\"", app.WaitFor("alert"));
+        Assert.Contains(DumpUntil(app, "button btnPositive \"Next\""), l => l == "  textfield tbLicenseKey \"20991231-AAAABBBB\"");
+
+        Assert.Equal("ok", app.Send("click btnNegative"));
+        StartTrial(app);
+        Assert.Equal(0, app.Stop());
+
+        app.Start();
+        app.WaitFor("Starting TrackerStoppingNotificationStartupService");
+        Assert.DoesNotContain(app.Dump(), l => l.Contains("ConfigurationWizard"));
+        Assert.Equal(0, app.Stop());
+    }
+
+    [Fact]
+    public void AboutShowsTheTrialAndChangesTheLicense()
+    {
+        using var app = new AppProcess().Start();
+        StartTrial(app);
+        for (var i = 0; i < 100 && app.Send("status") != "ok"; i++)
+            Thread.Sleep(100);
+        Click(app, "menuAbout");
+
+        var about = DumpUntil(app, "LicenseName");
+        Assert.Contains("  label LicenseName \"Trial\"", about);
+        Assert.Contains($"  label License1_2 \"{LicenseProvider.TrialDays} days left\"", about);
+        Assert.DoesNotContain(about, l => l.Contains("License2_2"));
+
+        Click(app, "Change license");
+        Assert.Contains(DumpUntil(app, "btnLocalOption"), l => l.StartsWith("window") && l.EndsWith("ConfigurationWizardShellViewController"));
+        Assert.Equal(0, app.Stop());
+    }
 }

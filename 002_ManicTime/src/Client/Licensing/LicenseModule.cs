@@ -1,7 +1,5 @@
-using System.Reactive.Subjects;
 using Autofac;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
-using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 using ManicTime.Client.Licensing.Cloud;
 using ManicTime.Client.Licensing.Cloud.Settings;
 using ManicTime.Client.Licensing.LicenseWindowPublishing;
@@ -17,12 +15,9 @@ public class LicenseModule : Module
     {
         builder.RegisterType<LicenseProvider>().As<ILicenseProvider>().As<ILR>().As<ILU>().As<IObservableLicenseStatus>().SingleInstance();
         builder.RegisterType<LicenseWindowPublisherService>().SingleInstance();
-        builder.RegisterInstance(new Subject<LicenseWindowClosedEvent>())
-            .As<IObservable<LicenseWindowClosedEvent>>().As<IObserver<LicenseWindowClosedEvent>>();
         builder.RegisterType<ConfigurationService>();
         builder.RegisterType<ConfigurationWizardController>().SingleInstance();
         builder.RegisterType<CloudLicenseService>().SingleInstance();
         builder.RegisterType<CloudClient>().SingleInstance();
-        builder.RegisterType<TestServerConnection>();
     }
 }
