@@ -19,7 +19,7 @@ public class InitializeServerClientSettingsStartupService(GlobalAppSettings appS
             return StartupServiceStartResult.Success;
         return await initializer.InitializeServerClientSettingsAsync(forced, cancellationToken).ConfigureAwait(false)
             ? StartupServiceStartResult.Success
-            : StartupServiceStartResult.Default;
+            : StartupServiceStartResult.Stop;
     }
 
     public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
