@@ -4,7 +4,6 @@
 //   dotnet run --project stubs/Servers -- --port 8090 --user u --password p [--web-sign-in] [--client-settings file.json]
 //     [--reports dir] [--versions versions.json] [--server-version 2025.1.0]
 using System.Net;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Servers;
