@@ -107,7 +107,7 @@ namespace AppKit
                     return "ok";
                 case "close":
                     if ((rest.Length == 0 ? NSApplication.SharedApplication.KeyWindow : Windows().FirstOrDefault(w => w.Title == rest)) is not { } window)
-                        return $"error: no visible window is titled '{rest}'";
+                        return rest.Length == 0 ? "error: no key window" : $"error: no visible window is titled '{rest}'";
                     window.PerformClose(null);
                     return "ok";
                 case "set": return Set(rest);
