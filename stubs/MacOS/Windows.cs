@@ -1,4 +1,5 @@
 // Part of the macOS stand-in: AppKit's windows, window and view controllers, popovers, menus and the status bar.
+using System.Reflection;
 using System.Runtime.InteropServices;
 using CoreGraphics;
 using Foundation;
@@ -64,7 +65,13 @@ namespace AppKit
         public void OrderFrontRegardless() => Show();
         public void OrderOut(NSObject sender) => Hide();
         public void Miniaturize(NSObject sender) => IsMiniaturized = true;
-        public void PerformClose(NSObject sender) => Close();
+        /// <summary>The close button: asks the delegate's windowShouldClose: first, as macOS does.</summary>
+        public void PerformClose(NSObject sender)
+        {
+            var ask = Delegate?.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(m => m.GetCustomAttribute<ExportAttribute>()?.Selector == "windowShouldClose:");
+            if (ask == null || (bool)ask.Invoke(Delegate, [sender])) Close();
+        }
 
         /// <summary>Raises WillClose, then takes the window off screen (its views get ViewWillDisappear).</summary>
         public virtual void Close()
