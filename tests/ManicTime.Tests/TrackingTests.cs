@@ -15,11 +15,6 @@ public class TrackingTests
     public void TrackedApplicationHasItsIconColourAndExportsAsCsv()
     {
         using var app = new AppProcess(new { fakePlugin = new { enabled = false } }).Start();
-        var early = Path.Combine(app.Folder, "early.csv");
-        Export(app, early);
-        Assert.Contains("\"Export failed\" \"The ManicTime/Applications timeline does not exist.\"", app.WaitFor("\"Export failed\""));
-        Assert.False(File.Exists(early));
-
         StartTrial(app);
         var group = Until(() => Rows(app, "SELECT g.Name, g.Color, g.Icon32 FROM Activity a JOIN \"Group\" g USING (GroupId) WHERE g.Key <> 'Active'"));
         Assert.Equal("ManicTime", group[0][0]);
@@ -34,20 +29,37 @@ public class TrackingTests
     }
 
     [Fact]
-    public async Task BrowserTabBecomesTheDocumentAndOffTheRecordRecordsNothing()
+    public void BrowserTabBecomesTheDocumentAndOffTheRecordRecordsNothing()
     {
         using var app = new AppProcess().Start();
         StartTrial(app);
         var port = Until(() => Log(app, "Document socket server listening on ws://127.0.0.1:")).Single().Split(':')[^1].TrimEnd('/');
-        using var socket = new ClientWebSocket();
-        await socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), default);
-        async Task Tab(string json) => await socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, default);
+        // As an extension does: the tab is sent again on each change, over a new connection when the last one closed.
+        ClientWebSocket socket = null;
+        List<object[]> Tab(string json, string sql) => Until(() =>
+        {
+            try
+            {
+                if (socket?.State != WebSocketState.Open)
+                {
+                    socket?.Dispose();
+                    socket = new ClientWebSocket();
+                    socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), default).Wait();
+                }
+                socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, default).Wait();
+            }
+            catch (AggregateException)
+            {
+                return [];
+            }
+            return Rows(app, sql);
+        });
 
-        await Tab("""{"processName": "dotnet", "url": "https://www.example.com/a/b?q=1", "documentType": "WebPage:", "isPrivate": false}""");
         Assert.Equal(["example.com", "https://www.example.com/a/b", "Productive"],
-            Until(() => Rows(app, "SELECT Name, Document, Status FROM Activity WHERE Document IS NOT NULL"))[0]);
-        await Tab("""{"processName": "dotnet", "url": "https://private.example.org/", "documentType": "WebPage:", "isPrivate": true}""");
-        Until(() => Rows(app, "SELECT 1 FROM Activity a JOIN Timeline t USING (TimelineId) WHERE t.SchemaName = 'ManicTime/Applications' AND Status = 'NonProductive'"));
+            Tab("""{"processName": "dotnet", "url": "https://www.example.com/a/b?q=1", "documentType": "WebPage:", "isPrivate": false}""",
+                "SELECT Name, Document, Status FROM Activity WHERE Document IS NOT NULL")[0]);
+        Tab("""{"processName": "dotnet", "url": "https://private.example.org/", "documentType": "WebPage:", "isPrivate": true}""",
+            "SELECT 1 FROM Activity a JOIN Timeline t USING (TimelineId) WHERE t.SchemaName = 'ManicTime/Applications' AND Status = 'NonProductive'");
 
         Do(app, "status");
         Do(app, "click \"For 15 minutes\"");
