@@ -10,9 +10,39 @@ using Xunit;
 
 namespace ManicTime.Tests;
 
-/// <summary>Issue 5: the popup and its small windows, the core as the windows join it.</summary>
+/// <summary>Issue 5: the popup and its small windows, mostly through the whole app (AppProcess).</summary>
 public class PopupTests
 {
+    /// <summary>Opens the popup once the status item is there; returns the dump.</summary>
+    private static IReadOnlyList<string> OpenPopup(AppProcess app)
+    {
+        app.WaitFor("Listening on unix socket");
+        for (var i = 0; ; i++)
+        {
+            if (app.Send("status") == "ok" && app.Dump() is var dump && dump.Any(l => l.Contains("MainMenuPopupController")))
+                return dump;
+            if (i == 50) throw new TimeoutException(string.Join("\n", app.Output));
+            Thread.Sleep(200);
+        }
+    }
+
+    /// <summary>Whether the opened popup shows the text; it is closed again when not.</summary>
+    private static bool Shows(AppProcess app, string text)
+    {
+        var found = OpenPopup(app).Any(l => l.Contains(text));
+        if (!found) app.Send("status");
+        return found;
+    }
+
+    private static void Until(Func<bool> condition, AppProcess app)
+    {
+        for (var i = 0; !condition(); i++)
+        {
+            if (i == 300) throw new TimeoutException(string.Join("\n", app.Output));
+            Thread.Sleep(100);
+        }
+    }
+
     /// <summary>stubs/Servers on a free loopback port, with its error-report folder and versions file.</summary>
     private sealed class Servers : IDisposable
     {
@@ -41,6 +71,91 @@ public class PopupTests
             _process.WaitForExit();
             Directory.Delete(Dir, true);
         }
+    }
+
+    [Fact]
+    public void PopupHidesLicensedItemsWhileUnlicensed()
+    {
+        using var app = new AppProcess().Start();
+        var dump = OpenPopup(app);
+        Assert.Contains(dump, l => l.Contains("menuitem - \"Quit\""));
+        Assert.Contains(dump, l => l.Contains("btnAssistiveNotEnabledWarning"));
+        Assert.DoesNotContain(dump, l => l.Contains("menuAbout") || l.Contains("menuExport") || l.Contains("menuOpenDataFolder") || l.Contains("menuPreferences"));
+        Assert.Equal("ok", app.Send("click Quit"));
+        app.WaitForExit();
+    }
+
+    [Fact]
+    public void OffTheRecordAndBack()
+    {
+        using var app = new AppProcess().Start();
+        OpenPopup(app);
+        app.Send("menu 0");
+        Assert.Equal("ok", app.Send("click btnPopUpOffTheRecord"));
+        Until(() => Shows(app, "menuItemOffTheRecordState \"Go on the record\""), app);
+        Assert.Equal("ok", app.Send("click btnPopUpOffTheRecord"));
+        Until(() => Shows(app, "menuItemOffTheRecordState \"Go off the record\" on"), app);
+    }
+
+    /// <summary>Preferences load and save on close: an away value out of 1–120 is refused, launch at login goes to the plist.</summary>
+    [Fact]
+    public void PreferencesRoundTrip()
+    {
+        using var app = new AppProcess().Start();
+        Until(() => app.Dump().Any(l => l.Contains("btnLocalOption")), app);
+        foreach (var c in new[] { "click btnLocalOption", "click rbTrial", "click btnPositive", "click btnPositive" })
+            Assert.Equal("ok", app.Send(c));
+        Until(() => Shows(app, "btnPreferences"), app);
+        Assert.Equal("ok", app.Send("click Preferences"));
+        Assert.Equal("ok", app.Send("set txtAwayAfterXMinutesOfInactivity 200"));
+        Assert.Equal("ok", app.Send("click ctrlStartOnStartup"));
+        Assert.Equal("ok", app.Send("close Preferences"));
+        OpenPopup(app);
+        Assert.Equal("ok", app.Send("click Preferences"));
+        var dump = app.Dump();
+        Assert.Contains(dump, l => l.Contains("txtAwayAfterXMinutesOfInactivity \"5\""));
+        Assert.Contains(dump, l => l.EndsWith("ctrlStartOnStartup \"Start at login\""));
+        Assert.Matches(@"<key>RunAtLoad</key>\s*<false/>", File.ReadAllText(Path.Combine(app.Folder, "home/Library/LaunchAgents/com.data.mac.start.plist")));
+        Assert.Equal("ok", app.Send("set txtAwayAfterXMinutesOfInactivity 30"));
+        Assert.Equal("ok", app.Send("close Preferences"));
+        Assert.Contains("\"awayWhenInactiveFor\": 30", File.ReadAllText(Path.Combine(app.DataDir, "UserSettings.json")));
+    }
+
+    [Fact]
+    public void LaunchAgentWrittenAtStart()
+    {
+        using var app = new AppProcess().Start();
+        var plist = Path.Combine(app.Folder, "home/Library/LaunchAgents/com.data.mac.start.plist");
+        Until(() => File.Exists(plist), app);
+        Assert.Matches(@"<key>RunAtLoad</key>\s*<true/>", File.ReadAllText(plist));
+    }
+
+    [Fact]
+    public void AccessibilityDismissalIsStored()
+    {
+        using var app = new AppProcess().Start();
+        Until(() => app.Dump().Any(l => l.Contains("AssistiveViewController")), app);
+        Assert.Equal("ok", app.Send("click cbDontShowAgain"));
+        Assert.Equal("ok", app.Send("click Skip"));
+        var userSettings = Path.Combine(app.DataDir, "UserSettings.json");
+        Until(() => File.Exists(userSettings) && File.ReadAllText(userSettings).Contains("\"dontShowAccessibilityView\": true"), app);
+        app.Stop();
+        app.Start();
+        Assert.DoesNotContain(OpenPopup(app), l => l.Contains("AssistiveViewController") || l.Contains("btnAssistiveNotEnabledWarning"));
+    }
+
+    [Fact]
+    public void NewerVersionArmsTheLink()
+    {
+        using var servers = new Servers();
+        using var app = new AppProcess(new { automaticVersionCheck = new { enabled = true, url = servers.Url + "/versions", applicationName = "Tracker" } }).Start();
+        Until(() =>
+        {
+            OpenPopup(app);
+            Thread.Sleep(200);
+            app.Send("click btnVersionInfo");
+            return app.Output.Any(l => l.Contains($"open {servers.Url}/download"));
+        }, app);
     }
 
     /// <summary>ErrorService's choice: an error code with help (ErrorCodes.json) gets the nice window, any other the send-error window.</summary>
