@@ -19,7 +19,8 @@ public static class MacClientStartupServiceRegistryExtensions
         // notice is added last.
         return startupServiceRegistry
             .AddWebClientStorageServices(a => a
-                .AddSettingsUpgradeServices())
+                .AddSettingsUpgradeServices()
+                .Add<EnsureTagTimelineRegistrationStartupService>())
             .AddWebClientServices()
             .Add<AutoStartupService>()
             .Add<CheckLicenseService>()
