@@ -15,7 +15,7 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 /// The wizard's logic behind the views: each Configure… gives a view its preferences and buttons,
 /// each Confirm… turns its input into the next state (and saves what the wizard set up).
 /// </summary>
-public class ConfigurationService(ILicenseProvider licenseProvider)
+public partial class ConfigurationService(ILicenseProvider licenseProvider)
 {
     /// <summary>A trial with this many days left or fewer is warned of.</summary>
     private const int TrialWarningDays = 5;
@@ -71,42 +71,12 @@ public class ConfigurationService(ILicenseProvider licenseProvider)
     public (ConfigurationState, LicenseError?) ConfirmLocalLicenseView(ConfigurationState state, CreateLicense license)
         => (state, licenseProvider.Update(license));
 
-    public Task<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)> ConfigureFinishConfigurationViewAsync(ConfigurationState state, CancellationToken cancellationToken)
-        => Task.FromResult<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)>(
-            (state with { FinishViewPreferences = new FinishViewPreferences() }, ConfigurationButtons.BasicDefaultFocus, null));
-
-    public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureServerAddressView(ConfigurationState state)
-        => throw new NotImplementedException("issue 6");
-
-    public Task<ConfigurationState> ConfirmServerAddressViewAsync(ConfigurationState state, string url, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 6");
-
-    public Task<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)> ConfigureAuthMethodSelectionViewAsync(ConfigurationState state, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 6");
-
-    /// <summary>With no user name and password, signs in through the browser when webSignIn is set.</summary>
-    public Task<ConfigurationState> ConfirmAuthMethodSelectionViewAsync(ConfigurationState state, string username, string password, bool webSignIn, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 6");
-
-    /// <summary>Serves both the server credentials view and the cloud credentials view.</summary>
-    public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureCredentialsView(ConfigurationState state)
-        => throw new NotImplementedException("issue 6");
-
-    public Task<ConfigurationState> ConfirmServerCredentialsViewAsync(ConfigurationState state, SettingsServer settingsServer, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 6");
-
-    public Task<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)> ConfigureDeviceSelectionViewAsync(bool acknowledgeTakeoverPrompt, ConfigurationState state, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 6");
-
-    /// <summary>A null environment id publishes as a new device.</summary>
-    public ConfigurationState ConfirmDeviceSelectionView(ConfigurationState state, bool acknowledgeTakeover, string environmentId, DeviceSelectionViewPreferences preferences)
-        => throw new NotImplementedException("issue 6");
-
-    public Task<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)> ConfigurePublishSettingsViewAsync(ConfigurationState state, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 6");
-
-    public ConfigurationState ConfirmPublishSettingsView(ConfigurationState state, SettingsServerTimeline[] timelines, bool publishScreenshots, bool editServer)
-        => throw new NotImplementedException("issue 6");
+    public async Task<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)> ConfigureFinishConfigurationViewAsync(ConfigurationState state, CancellationToken cancellationToken)
+    {
+        if (state.Source == ConfigurationSource.Server && _server != null)
+            await SaveServerAsync(cancellationToken).ConfigureAwait(false);
+        return (state with { FinishViewPreferences = new FinishViewPreferences() }, ConfigurationButtons.BasicDefaultFocus, null);
+    }
 
     public Task<ConfigurationState> ConfirmCloudCredentialsViewAsync(ConfigurationState state, CloudAuthorizationData authorizationData, CancellationToken cancellationToken)
         => throw new NotImplementedException("issue 7");
