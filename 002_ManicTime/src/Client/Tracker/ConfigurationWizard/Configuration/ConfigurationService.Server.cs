@@ -22,7 +22,7 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 /// <summary>
 /// The server path: the server being set up is kept here between the steps and saved in settings when the wizard
 /// finishes. Opened for the stored server (server configuration), it goes straight to the publish settings, whose
-/// "Configure connection" (editServer) brings back the address step; opened because the server refused the stored
+/// "Configure connection" reopens it (manually) from the address step; opened because the server refused the stored
 /// credentials, it asks for them only.
 /// </summary>
 public partial class ConfigurationService
@@ -32,7 +32,6 @@ public partial class ConfigurationService
     private readonly ServerUnauthorizedAuthenticationTypesCache _authenticationTypes;
     private SettingsServer _server;
     private ServerDevice _device;
-    private bool _editServer;
 
     public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
         ServerUnauthorizedAuthenticationTypesCache authenticationTypes) : this(licenseProvider)
@@ -49,7 +48,7 @@ public partial class ConfigurationService
     private bool CredentialsOnly(ConfigurationState state) => state.OpenReason == ConfigurationOpenReason.CredentialsRequired && StoredServer != null;
 
     private bool StoredServerKept(ConfigurationState state) =>
-        CredentialsOnly(state) || (state.Mode == ConfigurationMode.ServerConfiguration && !_editServer && StoredServer != null);
+        CredentialsOnly(state) || (state.Mode == ConfigurationMode.ServerConfiguration && state.OpenReason != ConfigurationOpenReason.Manual && StoredServer != null);
 
     private static readonly (TimelineSchema Schema, TimelineHome Home)[] PublishableTimelines =
     [
@@ -168,11 +167,7 @@ public partial class ConfigurationService
     /// <summary>A null environment id publishes as a new device; an existing one is taken over once the user has acknowledged it.</summary>
     public ConfigurationState ConfirmDeviceSelectionView(ConfigurationState state, bool acknowledgeTakeover, string environmentId, DeviceSelectionViewPreferences preferences)
     {
-        if (preferences.Skip)
-            return state;
-        if (environmentId == null)
-            _device = new ServerDevice(Guid.NewGuid().ToString(), Environment.MachineName);
-        else if (!acknowledgeTakeover)
+        if (!preferences.Skip && environmentId != null && !acknowledgeTakeover)
             return state with
             {
                 DeviceSelectionViewPreferences = new DeviceSelectionViewPreferences
@@ -180,8 +175,10 @@ public partial class ConfigurationService
                     Environments = preferences.Environments, ShowTagMergeWarning = preferences.ShowTagMergeWarning, ShowTakeoverPromptOnConfirm = true,
                 }
             };
-        else
-            _device = new ServerDevice(environmentId, preferences.Environments.First(e => e.EnvironmentId == environmentId).DisplayName);
+        if (!preferences.Skip)
+            _device = environmentId == null
+                ? new ServerDevice(Guid.NewGuid().ToString(), Environment.MachineName)
+                : new ServerDevice(environmentId, preferences.Environments.First(e => e.EnvironmentId == environmentId).DisplayName);
         return state with { DeviceSelectionViewPreferences = preferences };
     }
 
@@ -209,7 +206,6 @@ public partial class ConfigurationService
 
     public ConfigurationState ConfirmPublishSettingsView(ConfigurationState state, SettingsServerTimeline[] timelines, bool publishScreenshots, bool editServer)
     {
-        _editServer |= editServer;
         _server = Server.SetTimelines(timelines).SetPublishScreenshots(publishScreenshots);
         return state;
     }
