@@ -158,8 +158,10 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             return ViewConfigurationResult.LoadWithConfiguration(buttons, responseAction);
         }
 
-        public Task<ConfigurationState> ConfirmAsync(ConfigurationState state, CancellationToken cancellationToken)
+        public async Task<ConfigurationState> ConfirmAsync(ConfigurationState state, CancellationToken cancellationToken)
         {
+            // Off the main thread: the takeover prompt below waits there for the user's answer.
+            await Task.CompletedTask.ConfigureAwait(ConfigureAwaitOptions.ForceYielding);
             // Control state is read on the main thread, and the value is returned once
             // InvokeOnMainThread has run the delegate.
             bool GetPublishAsNewDevice()
@@ -218,10 +220,10 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
 
                 // Confirms again with acknowledgement true, and that result replaces changedState
                 // from the first call.
-                return Task.FromResult(_configurationService.ConfirmDeviceSelectionView(state, true, environmentId, _preferences));
+                return _configurationService.ConfirmDeviceSelectionView(state, true, environmentId, _preferences);
             }
 
-            return Task.FromResult(changedState);
+            return changedState;
         }
 
         static string FormatLastUpdateTime(DateTimeOffset time)

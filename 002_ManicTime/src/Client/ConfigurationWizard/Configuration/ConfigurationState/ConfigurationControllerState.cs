@@ -64,8 +64,6 @@ public class ConfigurationControllerState
     {
         try
         {
-            // Off the main thread: views read their controls through it and wait there for the user's answers.
-            await Task.CompletedTask.ConfigureAwait(ConfigureAwaitOptions.ForceYielding);
             var state = _currentView == null ? _state : await _currentView.ConfirmAsync(_state, cancellationToken).ConfigureAwait(false);
             for (var step = _currentStep + 1; step < Steps(state.Source).Length; step++)
             {
