@@ -10,7 +10,8 @@ public class StartTests
     // AddMacClientServices' order.
     static readonly string[] Services =
     [
-        "SettingsServerMigratorStartupService", "LegacySettingNamesUpgradeService", "InitializeServerClientSettingsStartupService",
+        "SettingsServerMigratorStartupService", "LegacySettingNamesUpgradeService", "EnsureTagTimelineRegistrationStartupService",
+        "InitializeServerClientSettingsStartupService",
         "ActivityTracker", "AutoStartupService", "CheckLicenseService", "CheckScreenshotPermissionsStartupService",
         "CheckAssistiveAccessService", "SystemTimeZoneStartupService", "TrackerStoppingNotificationStartupService"
     ];
