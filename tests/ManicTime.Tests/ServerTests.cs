@@ -9,6 +9,7 @@ using ManicTime.Client.Settings;
 using ManicTime.Client.Synchronization;
 using ManicTime.Client.Tracker.Synchronization;
 using ManicTime.Client.Web.Localization;
+using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Reporting;
@@ -103,5 +104,26 @@ public sealed class ServerTests : IDisposable
         var device = Assert.Single(await _connection.GetDevicesAsync(_url, server.Credentials, CancellationToken.None));
         Assert.Equal(appSettings.GetSnapshot().Get<ServerDevice>(ServerDevice.SettingsKey).Id, device.EnvironmentId);
         Assert.Equal("Sent just now", status.GetServerStatusViewItem(HardcodedWebClientTranslation.Instance).DataSync.SentAgoText);
+    }
+
+    /// <summary>Job 10 as a user does it: a server in the deployment file, a trial started in the wizard, then Send now in the popup.</summary>
+    [Fact]
+    public async Task SendNowPublishesTodaysActivities()
+    {
+        var credentials = new JObject { ["$type"] = "System.Net.NetworkCredential, System.Net.Primitives", ["userName"] = "u", ["password"] = "p" };
+        using var app = new AppProcess(new { server = new { id = "s1", url = _url, credentials, timelines = new[] { new { schemaName = "ManicTime/Applications", home = "Device" } } } }).Start();
+        foreach (var command in new[] { "click btnLocalOption", "click rbTrial", "click btnPositive", "click btnPositive" })
+            await Until(async () => app.Send(command) == "ok");
+
+        using var client = _connection.CreateClient(_url, new NetworkCredential("u", "p"));
+        await Until(async () => app.Send("status") == "ok" && app.Send("click Send now") == "ok"
+            && (await client.GetStringAsync("api/devices")).Contains("\"name\":\"dotnet\""));
+        await Until(async () => app.Send("status") == "ok" && app.Dump().Contains("  label lblSentAt \"Sent just now\""));
+    }
+
+    private static async Task Until(Func<Task<bool>> done)
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(20); !await done(); await Task.Delay(300))
+            if (DateTime.UtcNow > end) throw new TimeoutException();
     }
 }
