@@ -1,3 +1,7 @@
 namespace ManicTime.Client.ServerCommunication.V3;
 
-public class ServerVersionNotSupportedException(string message) : Exception(message);
+public class ServerVersionNotSupportedException : Exception
+{
+    public ServerVersionNotSupportedException(string message) : base(message) =>
+        Data[ExceptionInfo.ErrorCodeKey] = "ServerVersionNotSupported";
+}
