@@ -4,6 +4,9 @@ using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
+// Each whole-app test runs its own app process; one at a time, so they neither share the machine's two cores nor the browser plug-in's ports.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ManicTime.Tests;
 
 /// <summary>

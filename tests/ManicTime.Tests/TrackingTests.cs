@@ -34,18 +34,16 @@ public class TrackingTests
         using var app = new AppProcess().Start();
         StartTrial(app);
         var port = Until(() => Log(app, "Document socket server listening on ws://127.0.0.1:")).Single().Split(':')[^1].TrimEnd('/');
-        // As an extension does: the tab is sent again on each change, over a new connection when the last one closed.
+        // The tab is sent again over a new connection until it shows: the socket library drops, and then stops reading,
+        // a connection whose first message comes while it is still opening it.
         ClientWebSocket socket = null;
         List<object[]> Tab(string json, string sql) => Until(() =>
         {
             try
             {
-                if (socket?.State != WebSocketState.Open)
-                {
-                    socket?.Dispose();
-                    socket = new ClientWebSocket();
-                    socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), default).Wait();
-                }
+                socket?.Dispose();
+                socket = new ClientWebSocket();
+                socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), default).Wait();
                 socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, default).Wait();
             }
             catch (AggregateException)

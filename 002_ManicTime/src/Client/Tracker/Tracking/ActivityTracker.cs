@@ -104,10 +104,11 @@ public class ActivityTracker(
             End(ref _document, now);
             return;
         }
-        var process = new ActiveProcess { ProcessPath = application.ProcessPath, ProcessId = application.ProcessId };
-        var status = _statusProviders.Select(p => p.GetApplicationStatus(process, IntPtr.Zero)).FirstOrDefault(s => s != null)?.ToString();
+        // The document first: a status read after it knows at least as much as the document.
         var info = new ApplicationInfo { ProcessPath = application.ProcessPath, ProcessId = application.ProcessId };
         var document = documentRetreivers.Select(r => r.GetDocument(info)).FirstOrDefault(d => d != null);
+        var process = new ActiveProcess { ProcessPath = application.ProcessPath, ProcessId = application.ProcessId };
+        var status = _statusProviders.Select(p => p.GetApplicationStatus(process, IntPtr.Zero)).FirstOrDefault(s => s != null)?.ToString();
 
         var name = application.ProcessName ?? Path.GetFileNameWithoutExtension(application.ProcessPath);
         var key = (application.ProcessPath ?? name).ToLowerInvariant();
