@@ -325,7 +325,16 @@ namespace AppKit
         public NSStackView(CGRect frameRect) : base(frameRect) { }
         public NSUserInterfaceLayoutOrientation Orientation { get; set; }
         public NSView[] Views => Subviews;
-        public void AddView(NSView view, NSStackViewGravity gravity) => AddSubview(view);
+        /// <summary>Adds the view after the others: below them when vertical (flipped, top down), to their right when horizontal.</summary>
+        public void AddView(NSView view, NSStackViewGravity gravity)
+        {
+            var last = Subviews.LastOrDefault()?.Frame;
+            var f = view.Frame;
+            view.Frame = Orientation == NSUserInterfaceLayoutOrientation.Vertical
+                ? new CGRect(f.X, last is { } l ? l.Y + l.Height : 0, f.Width, f.Height)
+                : new CGRect(last is { } r ? r.X + r.Width : 0, f.Y, f.Width, f.Height);
+            AddSubview(view);
+        }
     }
 
     public class NSTableColumn : NSObject

@@ -307,7 +307,8 @@ public class ConfigurationWizardShellViewController : NSWindowController
                 // Exit is fire-and-forget. The wizard resets to Initial mode at once instead of
                 // waiting for it.
                 _configurationService.ExitAsync().Forget();
-                Initialize(ConfigurationMode.Initial, ConfigurationOpenReason.Initial);
+                var editServer = CurrentConfigurationViewModel is IOverrideResponseAction { CustomResponseAction: ConfigurationResponseAction.EditServer };
+                Initialize(editServer ? ConfigurationMode.ServerConfiguration : ConfigurationMode.Initial, editServer ? ConfigurationOpenReason.Manual : ConfigurationOpenReason.Initial);
                 ResetControllerState();
 
                 // The follow-up step is started while this call still holds the lock, so it blocks
