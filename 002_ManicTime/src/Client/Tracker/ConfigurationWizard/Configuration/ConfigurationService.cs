@@ -15,7 +15,7 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 /// The wizard's logic behind the views: each Configure… gives a view its preferences and buttons,
 /// each Confirm… turns its input into the next state (and saves what the wizard set up).
 /// </summary>
-public class ConfigurationService(ILicenseProvider licenseProvider)
+public partial class ConfigurationService(ILicenseProvider licenseProvider)
 {
     /// <summary>A trial with this many days left or fewer is warned of.</summary>
     private const int TrialWarningDays = 5;
@@ -90,7 +90,7 @@ public class ConfigurationService(ILicenseProvider licenseProvider)
 
     /// <summary>Serves both the server credentials view and the cloud credentials view.</summary>
     public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureCredentialsView(ConfigurationState state)
-        => throw new NotImplementedException("issue 6");
+        => state.Source == ConfigurationSource.Cloud ? ConfigureCloudCredentialsView(state) : throw new NotImplementedException("issue 6");
 
     public Task<ConfigurationState> ConfirmServerCredentialsViewAsync(ConfigurationState state, SettingsServer settingsServer, CancellationToken cancellationToken)
         => throw new NotImplementedException("issue 6");
@@ -107,7 +107,4 @@ public class ConfigurationService(ILicenseProvider licenseProvider)
 
     public ConfigurationState ConfirmPublishSettingsView(ConfigurationState state, SettingsServerTimeline[] timelines, bool publishScreenshots, bool editServer)
         => throw new NotImplementedException("issue 6");
-
-    public Task<ConfigurationState> ConfirmCloudCredentialsViewAsync(ConfigurationState state, CloudAuthorizationData authorizationData, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 7");
 }
