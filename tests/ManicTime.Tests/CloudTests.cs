@@ -1,0 +1,67 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace ManicTime.Tests;
+
+/// <summary>The wizard's cloud path in the whole app, against stubs/Servers (sign-in stand-in, cloud licence server that refuses).</summary>
+public sealed class CloudTests
+{
+    private static IReadOnlyList<string> DumpUntil(AppProcess app, string text)
+    {
+        for (var i = 0; ; i++)
+        {
+            var dump = app.Dump();
+            if (dump.Any(l => l.Contains(text)) || i == 100)
+                return dump;
+            Thread.Sleep(100);
+        }
+    }
+
+    private static Process StartServers(int port)
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "ManicTime.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'))!;
+        var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
+        var servers = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(root, "stubs/Servers/bin", configuration!, "net10.0/Servers.dll"),
+            "--port", port.ToString()]) { RedirectStandardOutput = true })!;
+        servers.StandardOutput.ReadLine();
+        return servers;
+    }
+
+    [Fact]
+    public void RetrySignsInAgainAndASignInReachesTheRefusedLicence()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var url = $"http://127.0.0.1:{port}";
+        using var app = new AppProcess(new { cloud = new { authority = url, licenseServer = url + "/licenses/cloud" } }).Start();
+
+        // No sign-in server yet: the sign-in fails, Retry signs in again, that fails too and Cancel goes back to the first step.
+        DumpUntil(app, "btnCloudOption");
+        Assert.Equal("ok", app.Send("alert 1"));
+        Assert.Equal("ok", app.Send("click btnCloudOption"));
+        Assert.Contains("\"Connection failed\" [Cancel, Retry] -> Retry", app.WaitFor("Connection failed"));
+        app.WaitFor("\"Connection failed\" [Cancel, Retry] -> Cancel");
+        Assert.Contains(DumpUntil(app, "btnCloudOption"), l => l.Contains("btnCloudOption"));
+
+        var servers = StartServers(port);
+        try
+        {
+            Assert.Equal("ok", app.Send("click btnCloudOption"));
+            var dump = DumpUntil(app, "Licence refused.");
+            Assert.Contains(dump, l => l.Contains("Your cloud subscription was not confirmed: Licence refused."));
+            Assert.Contains(DumpUntil(app, "btnCloudOption"), l => l.Contains("btnCloudOption"));
+            Assert.False(File.Exists(Path.Combine(app.DataDir, "License.json")));
+            Assert.Equal(0, app.Stop());
+        }
+        finally
+        {
+            servers.Kill();
+            servers.WaitForExit();
+        }
+    }
+}
