@@ -5,8 +5,9 @@ using Duende.IdentityModel.OidcClient.Browser;
 namespace ManicTime.Client.Licensing.Cloud.CloudAuthentication;
 
 /// <summary>
-/// Shows the sign-in page through openUrl and waits for the sign-in's answer: the redirect to the loopback address the
-/// OIDC client gives as its end URL, which gets responseHtml (else a default page) back. Cancelling is the user's cancel.
+/// Shows the sign-in page (told the login hint, culture, whether it is embedded and the theme) through openUrl and waits
+/// for the sign-in's answer: the redirect to the loopback address the OIDC client gives as its end URL, which gets
+/// responseHtml (else a default page) back. Cancelling is the user's cancel.
 /// </summary>
 public class OIDCAuthenticationBrowser(
     Action<string> openUrl,
@@ -26,6 +27,8 @@ public class OIDCAuthenticationBrowser(
         var url = options.StartUrl;
         if (loginHint != null) url += "&login_hint=" + Uri.EscapeDataString(loginHint);
         if (culture != null) url += "&ui_locales=" + Uri.EscapeDataString(culture);
+        if (embedded) url += "&embedded=true";
+        if (theme != null) url += "&theme=" + Uri.EscapeDataString(theme.ToString()!.ToLowerInvariant());
         openUrl(url);
         try
         {
