@@ -77,7 +77,4 @@ public partial class ConfigurationService(ILicenseProvider licenseProvider)
             await SaveServerAsync(cancellationToken).ConfigureAwait(false);
         return (state with { FinishViewPreferences = new FinishViewPreferences() }, ConfigurationButtons.BasicDefaultFocus, null);
     }
-
-    public Task<ConfigurationState> ConfirmCloudCredentialsViewAsync(ConfigurationState state, CloudAuthorizationData authorizationData, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 7");
 }
