@@ -9,11 +9,11 @@ namespace ManicTime.Tests;
 /// <summary>The wizard's server path through the whole app, against stubs/Servers (user "u", password "p") on a free loopback port.</summary>
 public sealed class WizardServerTests : IDisposable
 {
-    private readonly Process _server;
-    private readonly string _url;
+    private Process _server;
+    private string _url;
     private readonly AppProcess _app = new();
 
-    public WizardServerTests()
+    private void StartServer(params string[] options)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -24,15 +24,15 @@ public sealed class WizardServerTests : IDisposable
         while (!File.Exists(Path.Combine(root, "ManicTime.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'))!;
         var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')))!;
         _server = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(root, "stubs/Servers/bin", configuration, "net10.0/Servers.dll"),
-            "--port", port.ToString(), "--user", "u", "--password", "p"]) { RedirectStandardOutput = true })!;
+            "--port", port.ToString(), "--user", "u", "--password", "p", ..options]) { RedirectStandardOutput = true })!;
         _server.StandardOutput.ReadLine();
     }
 
     public void Dispose()
     {
         _app.Dispose();
-        _server.Kill();
-        _server.WaitForExit();
+        _server?.Kill();
+        _server?.WaitForExit();
     }
 
     // The wizard's steps run in the background: dumps until a visible line has the text.
@@ -53,14 +53,21 @@ public sealed class WizardServerTests : IDisposable
         Assert.Equal("ok", _app.Send("click " + name));
     }
 
-    // From the start: Server, the stand-in's address, then the credentials step with the user typed in.
-    private void ToCredentials(string password)
+    // From the start: Server and the stand-in's address.
+    private void ToAddress(params string[] serverOptions)
     {
+        StartServer(serverOptions);
         _app.Start();
         Click("btnServerOption");
         DumpUntil("tbServerUrl");
         Assert.Equal("ok", _app.Send("set tbServerUrl " + _url));
         Click("btnPositive");
+    }
+
+    // Then the credentials step with the user typed in.
+    private void ToCredentials(string password)
+    {
+        ToAddress();
         DumpUntil("tbServerUsername");
         Assert.Equal("ok", _app.Send("set tbServerUsername u"));
         Assert.Equal("ok", _app.Send("set tbServerPassword " + password));
@@ -79,10 +86,9 @@ public sealed class WizardServerTests : IDisposable
         Assert.DoesNotContain("\"server\"", File.Exists(settings) ? File.ReadAllText(settings) : "");
     }
 
-    [Fact]
-    public void ServerPathEndsWithTheServerInSettings()
+    // From the device step: a new device, the publish settings, a trial and finish; the server as saved.
+    private JToken ToFinish()
     {
-        ToCredentials("p");
         Click("rbPublishAsNewDevice");
         Assert.Equal("ok", _app.Send("click btnPositive"));
         DumpUntil("Computer usage");
@@ -92,10 +98,25 @@ public sealed class WizardServerTests : IDisposable
         DumpUntil("successfully completed");
         Assert.Equal("ok", _app.Send("click btnPositive"));
         Assert.Equal(0, _app.Stop());
+        return JObject.Parse(File.ReadAllText(Path.Combine(_app.DataDir, "UserSettings.json")))["server"]!;
+    }
 
-        var server = JObject.Parse(File.ReadAllText(Path.Combine(_app.DataDir, "UserSettings.json")))["server"]!;
+    [Fact]
+    public void ServerPathEndsWithTheServerInSettings()
+    {
+        ToCredentials("p");
+        var server = ToFinish();
         Assert.Equal(_url, (string)server["url"]);
         Assert.Equal("u", (string)server["credentials"]!["userName"]);
         Assert.Equal(["ManicTime/Applications", "ManicTime/Documents", "ManicTime/ComputerUsage", "ManicTime/Tags"], server["timelines"]!.Select(t => (string)t["schemaName"]!));
+    }
+
+    [Fact]
+    public void WebSignInEndsWithTheServerInSettings()
+    {
+        ToAddress("--web-sign-in");
+        var server = ToFinish();
+        Assert.Equal(_url, (string)server["url"]);
+        Assert.NotEmpty((string)server["credentials"]!["accessToken"]!);
     }
 }

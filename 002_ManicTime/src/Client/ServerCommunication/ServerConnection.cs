@@ -10,7 +10,7 @@ using IHttpMessageHandlerFactory = Oblatix.ManicTime.Shared.Http.HttpRequestSend
 
 namespace ManicTime.Client.ServerCommunication;
 
-/// <summary>Requests to a sync server, each through the app's <see cref="IHttpMessageHandlerFactory"/>; user and password go as Basic.</summary>
+/// <summary>Requests to a sync server, each through the app's <see cref="IHttpMessageHandlerFactory"/>; user and password go as Basic, a web sign-in's token as Bearer.</summary>
 public class ServerConnection(IHttpMessageHandlerFactory handlerFactory)
 {
     private static readonly JsonSerializerSettings JsonSettings = new() { ContractResolver = new CamelCasePropertyNamesContractResolver() };
@@ -19,7 +19,9 @@ public class ServerConnection(IHttpMessageHandlerFactory handlerFactory)
     {
         var baseAddress = new Uri(url.Trim().TrimEnd('/') + "/");
         var client = new HttpClient(handlerFactory.Create(credentials, url)) { BaseAddress = baseAddress, Timeout = TimeSpan.FromSeconds(30) };
-        if (credentials?.GetCredential(baseAddress, "Basic") is { } c)
+        if (credentials is BearerCredential bearer)
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", bearer.AccessToken);
+        else if (credentials?.GetCredential(baseAddress, "Basic") is { } c)
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"{c.UserName}:{c.Password}")));
         return client;
     }

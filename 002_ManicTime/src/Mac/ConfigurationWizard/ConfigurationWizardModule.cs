@@ -1,4 +1,6 @@
+using AppKit;
 using Autofac;
+using Foundation;
 using Oblatix.ManicTime.Shared;
 using ManicTime.Client.ConfigurationWizard;
 
@@ -12,6 +14,6 @@ public class ConfigurationWizardModule : Module
         // rather than by the container.
         builder.RegisterType<ConfigurationWizardWindowController>().SingleInstance();
         builder.RegisterType<ConfigurationWizardShellViewController>().ExternallyOwned();
-        builder.RegisterType<UrlBrowserLauncher>().As<IBrowserLauncher>().SingleInstance();
+        builder.Register(_ => new UrlBrowserLauncher(url => NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url)))).As<IBrowserLauncher>().SingleInstance();
     }
 }

@@ -1,4 +1,8 @@
 using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Duende.IdentityModel.OidcClient;
+using ManicTime.Client.ConfigurationWizard;
 using ManicTime.Client.ConfigurationWizard.AuthMethodSelectionView;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
@@ -7,13 +11,17 @@ using ManicTime.Client.ConfigurationWizard.PublishSettingsView;
 using ManicTime.Client.ConfigurationWizard.ServerAddressView;
 using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 using ManicTime.Client.Licensing;
+using ManicTime.Client.Licensing.Cloud.CloudAuthentication;
+using ManicTime.Client.Licensing.Cloud.Settings;
 using ManicTime.Client.ServerClientSettings;
 using ManicTime.Client.ServerCommunication;
+using ManicTime.Client.ServerCommunication.MultiMethodAuth;
 using ManicTime.Client.ServerCommunication.V3;
 using ManicTime.Client.Settings;
 using ManicTime.Client.Synchronization;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Http;
+using IHttpMessageHandlerFactory = Oblatix.ManicTime.Shared.Http.HttpRequestSending.IHttpMessageHandlerFactory;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema;
 
@@ -23,19 +31,26 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 /// The server path: the server being set up is kept here between the steps and saved in settings when the wizard
 /// finishes. Opened for the stored server (server configuration), it goes straight to the publish settings, whose
 /// "Configure connection" reopens it (manually) from the address step; opened because the server refused the stored
-/// credentials, it asks for them only.
+/// credentials, it asks for them only. A server that offers the web sign-in (Bearer) names its sign-in authority; its
+/// access token becomes the server's credentials.
 /// </summary>
 public partial class ConfigurationService
 {
     private readonly GlobalAppSettings _appSettings;
     private readonly ServerConnection _connection;
     private readonly ServerUnauthorizedAuthenticationTypesCache _authenticationTypes;
+    private readonly IBrowserLauncher _browserLauncher;
+    private readonly IHttpMessageHandlerFactory _handlerFactory;
+    private string _authority;
     private SettingsServer _server;
     private ServerDevice _device;
 
     public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
-        ServerUnauthorizedAuthenticationTypesCache authenticationTypes) : this(licenseProvider)
+        ServerUnauthorizedAuthenticationTypesCache authenticationTypes, IBrowserLauncher browserLauncher, IHttpMessageHandlerFactory handlerFactory,
+        CloudLicenseService cloudLicenseService) : this(licenseProvider, cloudLicenseService)
     {
+        _browserLauncher = browserLauncher;
+        _handlerFactory = handlerFactory;
         _appSettings = appSettings;
         _connection = connection;
         _authenticationTypes = authenticationTypes;
@@ -92,6 +107,8 @@ public partial class ConfigurationService
             catch (HttpStatusCodeException e) when (e.StatusCode == HttpStatusCode.Unauthorized)
             {
                 _authenticationTypes.UpdateAuthenticationTypes(e.Headers.GetAuthenticationTypes());
+                _authority = e.Headers.WwwAuthenticate.Where(h => h.Scheme.Equals("Bearer", StringComparison.OrdinalIgnoreCase))
+                    .Select(h => Regex.Match(h.Parameter ?? "", "authority=\"([^\"]*)\"").Groups[1].Value).FirstOrDefault();
             }
             skip = !_authenticationTypes.AuthenticationTypes.Contains("Bearer", StringComparer.OrdinalIgnoreCase);
         }
@@ -102,8 +119,36 @@ public partial class ConfigurationService
     }
 
     /// <summary>With no user name and password, signs in through the browser when webSignIn is set.</summary>
-    public Task<ConfigurationState> ConfirmAuthMethodSelectionViewAsync(ConfigurationState state, string username, string password, bool webSignIn, CancellationToken cancellationToken)
-        => throw new NotImplementedException("issue 6: web sign-in");
+    public async Task<ConfigurationState> ConfirmAuthMethodSelectionViewAsync(ConfigurationState state, string username, string password, bool webSignIn, CancellationToken cancellationToken)
+    {
+        if (username == null && !webSignIn)
+            return state;
+        var credentials = username != null ? new NetworkCredential(username, password) : (ICredentials)new BearerCredential(await WebSignInAsync(cancellationToken).ConfigureAwait(false));
+        var url = ServerUrl(state);
+        _server = Server is { } known && known.Url == url ? known with { Credentials = credentials } : new SettingsServer(Guid.NewGuid().ToString(), url, credentials, [], false);
+        return state;
+    }
+
+    /// <summary>OpenID Connect (code flow with PKCE) against the authority the server named, answered on a free loopback port.</summary>
+    private async Task<string> WebSignInAsync(CancellationToken cancellationToken)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var redirectUri = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        listener.Stop();
+        var result = await new OidcClient(new OidcClientOptions
+        {
+            Authority = _authority ?? throw new MultiMethodAuthenticationException("The server named no sign-in authority."),
+            ClientId = "ManicTime.Tracker.Mac",
+            RedirectUri = redirectUri,
+            Scope = "openid profile email",
+            Browser = new OIDCAuthenticationBrowser(_browserLauncher.Launch, cancellationToken, null, null, false, null, null),
+            BackchannelHandler = _handlerFactory.Create(null, _authority),
+        }).LoginAsync(new LoginRequest(), cancellationToken).ConfigureAwait(false);
+        if (result.Error == "UserCancel")
+            throw new OperationCanceledException();
+        return result.IsError ? throw new MultiMethodAuthenticationException($"Web sign-in failed: {result.Error}") : result.AccessToken;
+    }
 
     private string ServerUrl(ConfigurationState state) => state.ServerAddressViewPreferences?.Url ?? Server?.Url;
 
@@ -111,7 +156,7 @@ public partial class ConfigurationService
     public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureCredentialsView(ConfigurationState state)
     {
         if (state.Source == ConfigurationSource.Cloud)
-            throw new NotImplementedException("issue 7");
+            return ConfigureCloudCredentialsView(state);
         var url = ServerUrl(state);
         var credentials = Server?.Url == url ? Server?.Credentials?.GetCredential(new Uri(url), "Basic") : null;
         var canUpdate = _appSettings.GetSnapshot().CanUpdate(GlobalAppSettingsExtensions.ServerKey);
@@ -119,7 +164,7 @@ public partial class ConfigurationService
         {
             CredentialsViewPreferences = new CredentialsViewPreferences
             {
-                Skip = StoredServerKept(state) && !CredentialsOnly(state),
+                Skip = (StoredServerKept(state) && !CredentialsOnly(state)) || (_server?.Url == url && _server.Credentials is BearerCredential),
                 Url = url,
                 DisableEditServer = true,
                 Username = state.CredentialsViewPreferences?.Username ?? credentials?.UserName ?? string.Empty,
