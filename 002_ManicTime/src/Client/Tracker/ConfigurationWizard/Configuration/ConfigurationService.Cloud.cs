@@ -3,6 +3,9 @@ using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Licensing.Cloud.CloudAuthentication;
 using ManicTime.Client.Licensing.Cloud.Settings;
+using ManicTime.Client.ServerClientSettings;
+using ManicTime.Client.ServerCommunication;
+using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 
@@ -11,8 +14,9 @@ public partial class ConfigurationService
 {
     private readonly CloudLicenseService _cloudLicenseService;
 
-    public ConfigurationService(ILicenseProvider licenseProvider, CloudLicenseService cloudLicenseService) : this(licenseProvider)
-        => _cloudLicenseService = cloudLicenseService;
+    public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
+        ServerUnauthorizedAuthenticationTypesCache authenticationTypes, CloudLicenseService cloudLicenseService)
+        : this(licenseProvider, appSettings, connection, authenticationTypes) => _cloudLicenseService = cloudLicenseService;
 
     /// <summary>The sign-in view drives its own Next once the sign-in is done.</summary>
     private (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureCloudCredentialsView(ConfigurationState state)
