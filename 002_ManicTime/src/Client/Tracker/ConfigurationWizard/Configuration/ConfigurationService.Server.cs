@@ -45,12 +45,18 @@ public partial class ConfigurationService
     private SettingsServer _server;
     private ServerDevice _device;
 
+    /// <summary>The container's constructor: the cloud part's, with what the web sign-in needs.</summary>
     public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
-        ServerUnauthorizedAuthenticationTypesCache authenticationTypes, IBrowserLauncher browserLauncher, IHttpMessageHandlerFactory handlerFactory,
-        CloudLicenseService cloudLicenseService) : this(licenseProvider, cloudLicenseService)
+        ServerUnauthorizedAuthenticationTypesCache authenticationTypes, CloudLicenseService cloudLicenseService, IBrowserLauncher browserLauncher,
+        IHttpMessageHandlerFactory handlerFactory) : this(licenseProvider, appSettings, connection, authenticationTypes, cloudLicenseService)
     {
         _browserLauncher = browserLauncher;
         _handlerFactory = handlerFactory;
+    }
+
+    public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
+        ServerUnauthorizedAuthenticationTypesCache authenticationTypes) : this(licenseProvider)
+    {
         _appSettings = appSettings;
         _connection = connection;
         _authenticationTypes = authenticationTypes;
