@@ -121,6 +121,25 @@ public sealed class ServerTests : IDisposable
         await Until(async () => app.Send("status") == "ok" && app.Dump().Contains("  label lblSentAt \"Sent just now\""));
     }
 
+    /// <summary>Job 15: the server answers 401 at start (the stored password is no longer right): the wizard opens (on the server address step).</summary>
+    [Fact]
+    public async Task UnauthorizedAtStartOpensTheWizard()
+    {
+        var credentials = new JObject { ["$type"] = "System.Net.NetworkCredential, System.Net.Primitives", ["userName"] = "u", ["password"] = "p" };
+        using var app = new AppProcess(new { server = new { id = "s1", url = _url, credentials } }).Start();
+        foreach (var command in new[] { "click btnLocalOption", "click rbTrial", "click btnPositive", "click btnPositive" })
+            await Until(async () => app.Send(command) == "ok");
+        await Until(async () => File.Exists(Path.Combine(app.DataDir, "License.json")));
+        Assert.Equal(0, app.Stop());
+
+        var userFile = Path.Combine(app.DataDir, "UserSettings.json");
+        var user = JObject.Parse(File.ReadAllText(userFile));
+        user["server"]!["credentials"]!["password"] = "changed";
+        File.WriteAllText(userFile, user.ToString());
+        app.Start();
+        await Until(async () => app.Dump().Any(l => l.Contains("tbServerUrl")));
+    }
+
     private static async Task Until(Func<Task<bool>> done)
     {
         for (var end = DateTime.UtcNow.AddSeconds(20); !await done(); await Task.Delay(300))
