@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace ManicTime.Tests;
@@ -19,24 +16,10 @@ public sealed class CloudTests
         }
     }
 
-    private static Process StartServers(int port)
-    {
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "ManicTime.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'))!;
-        var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
-        var servers = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(root, "stubs/Servers/bin", configuration!, "net10.0/Servers.dll"),
-            "--port", port.ToString()]) { RedirectStandardOutput = true })!;
-        servers.StandardOutput.ReadLine();
-        return servers;
-    }
-
     [Fact]
     public void RetrySignsInAgainAndASignInReachesTheRefusedLicence()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = ServersStandIn.FreePort();
         var url = $"http://127.0.0.1:{port}";
         using var app = new AppProcess(new { cloud = new { authority = url, licenseServer = url + "/licenses/cloud" } }).Start();
 
@@ -48,7 +31,7 @@ public sealed class CloudTests
         app.WaitFor("\"Connection failed\" [Cancel, Retry] -> Cancel");
         Assert.Contains(DumpUntil(app, "btnCloudOption"), l => l.Contains("btnCloudOption"));
 
-        var servers = StartServers(port);
+        var servers = ServersStandIn.Start(port);
         try
         {
             Assert.Equal("ok", app.Send("click btnCloudOption"));

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using ManicTime.Client;
 using ManicTime.Client.ErrorCodeHandling;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -51,18 +50,10 @@ public class PopupTests
 
         public Servers()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = ServersStandIn.FreePort();
             Url = $"http://127.0.0.1:{port}";
             File.WriteAllText(Path.Combine(Dir, "versions.json"), $"{{\"Tracker\":{{\"version\":\"99.0\",\"downloadUrl\":\"{Url}/download\"}}}}");
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "ManicTime.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'))!;
-            var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
-            _process = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(root, "stubs/Servers/bin", configuration!, "net10.0/Servers.dll"),
-                "--port", port.ToString(), "--reports", Path.Combine(Dir, "reports"), "--versions", Path.Combine(Dir, "versions.json")]) { RedirectStandardOutput = true })!;
-            _process.StandardOutput.ReadLine();
+            _process = ServersStandIn.Start(port, "--reports", Path.Combine(Dir, "reports"), "--versions", Path.Combine(Dir, "versions.json"));
         }
 
         public void Dispose()

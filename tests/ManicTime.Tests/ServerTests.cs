@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 using ManicTime.Client.DataExport;
 using ManicTime.Client.ServerCommunication;
@@ -30,18 +29,9 @@ public sealed class ServerTests : IDisposable
 
     public ServerTests()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = ServersStandIn.FreePort();
         _url = $"http://127.0.0.1:{port}";
-        var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "ManicTime.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
-        _server = Process.Start(new ProcessStartInfo("dotnet",
-            [Path.Combine(root, "stubs/Servers/bin", configuration, "net10.0/Servers.dll"), "--port", port.ToString(), "--user", "u", "--password", "p"])
-            { RedirectStandardOutput = true })!;
-        _server.StandardOutput.ReadLine(); // "listening on …"
+        _server = ServersStandIn.Start(port, "--user", "u", "--password", "p");
     }
 
     public void Dispose()

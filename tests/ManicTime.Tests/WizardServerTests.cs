@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,17 +13,9 @@ public sealed class WizardServerTests : IDisposable
 
     private void StartServer(params string[] options)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = ServersStandIn.FreePort();
         _url = $"http://127.0.0.1:{port}";
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "ManicTime.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'))!;
-        var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')))!;
-        _server = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(root, "stubs/Servers/bin", configuration, "net10.0/Servers.dll"),
-            "--port", port.ToString(), "--user", "u", "--password", "p", ..options]) { RedirectStandardOutput = true })!;
-        _server.StandardOutput.ReadLine();
+        _server = ServersStandIn.Start(port, ["--user", "u", "--password", "p", ..options]);
     }
 
     public void Dispose()
