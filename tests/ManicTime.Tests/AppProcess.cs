@@ -109,6 +109,18 @@ internal sealed class AppProcess : IDisposable
     }
 
     /// <summary>The `dump` lines, without the closing "end dump".</summary>
+    /// <summary>Dumps until a visible line has the text (the app's steps run in the background); after ~10 s the last dump.</summary>
+    public IReadOnlyList<string> DumpUntil(string text)
+    {
+        for (var i = 0; ; i++)
+        {
+            var dump = Dump();
+            if (dump.Any(l => l.Contains(text)) || i == 100)
+                return dump;
+            Thread.Sleep(100);
+        }
+    }
+
     public IReadOnlyList<string> Dump()
     {
         int from;

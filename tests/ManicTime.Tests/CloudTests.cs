@@ -5,17 +5,6 @@ namespace ManicTime.Tests;
 /// <summary>The wizard's cloud path in the whole app, against stubs/Servers (sign-in stand-in, cloud licence server that refuses).</summary>
 public sealed class CloudTests
 {
-    private static IReadOnlyList<string> DumpUntil(AppProcess app, string text)
-    {
-        for (var i = 0; ; i++)
-        {
-            var dump = app.Dump();
-            if (dump.Any(l => l.Contains(text)) || i == 100)
-                return dump;
-            Thread.Sleep(100);
-        }
-    }
-
     [Fact]
     public void RetrySignsInAgainAndASignInReachesTheRefusedLicence()
     {
@@ -24,20 +13,20 @@ public sealed class CloudTests
         using var app = new AppProcess(new { cloud = new { authority = url, licenseServer = url + "/licenses/cloud" } }).Start();
 
         // No sign-in server yet: the sign-in fails, Retry signs in again, that fails too and Cancel goes back to the first step.
-        DumpUntil(app, "btnCloudOption");
+        app.DumpUntil("btnCloudOption");
         Assert.Equal("ok", app.Send("alert 1"));
         Assert.Equal("ok", app.Send("click btnCloudOption"));
         Assert.Contains("\"Connection failed\" [Cancel, Retry] -> Retry", app.WaitFor("Connection failed"));
         app.WaitFor("\"Connection failed\" [Cancel, Retry] -> Cancel");
-        Assert.Contains(DumpUntil(app, "btnCloudOption"), l => l.Contains("btnCloudOption"));
+        Assert.Contains(app.DumpUntil("btnCloudOption"), l => l.Contains("btnCloudOption"));
 
         var servers = ServersStandIn.Start(port);
         try
         {
             Assert.Equal("ok", app.Send("click btnCloudOption"));
-            var dump = DumpUntil(app, "Licence refused.");
+            var dump = app.DumpUntil("Licence refused.");
             Assert.Contains(dump, l => l.Contains("Your cloud subscription was not confirmed: Licence refused."));
-            Assert.Contains(DumpUntil(app, "btnCloudOption"), l => l.Contains("btnCloudOption"));
+            Assert.Contains(app.DumpUntil("btnCloudOption"), l => l.Contains("btnCloudOption"));
             Assert.False(File.Exists(Path.Combine(app.DataDir, "License.json")));
             Assert.Equal(0, app.Stop());
         }

@@ -25,21 +25,9 @@ public sealed class WizardServerTests : IDisposable
         _server?.WaitForExit();
     }
 
-    // The wizard's steps run in the background: dumps until a visible line has the text.
-    private IReadOnlyList<string> DumpUntil(string text)
-    {
-        for (var i = 0; ; i++)
-        {
-            var dump = _app.Dump();
-            if (dump.Any(l => l.Contains(text)) || i == 100)
-                return dump;
-            Thread.Sleep(100);
-        }
-    }
-
     private void Click(string name)
     {
-        DumpUntil(name);
+        _app.DumpUntil(name);
         Assert.Equal("ok", _app.Send("click " + name));
     }
 
@@ -49,7 +37,7 @@ public sealed class WizardServerTests : IDisposable
         StartServer(serverOptions);
         _app.Start();
         Click("btnServerOption");
-        DumpUntil("tbServerUrl");
+        _app.DumpUntil("tbServerUrl");
         Assert.Equal("ok", _app.Send("set tbServerUrl " + _url));
         Click("btnPositive");
     }
@@ -58,7 +46,7 @@ public sealed class WizardServerTests : IDisposable
     private void ToCredentials(string password)
     {
         ToAddress();
-        DumpUntil("tbServerUsername");
+        _app.DumpUntil("tbServerUsername");
         Assert.Equal("ok", _app.Send("set tbServerUsername u"));
         Assert.Equal("ok", _app.Send("set tbServerPassword " + password));
         Assert.Equal("ok", _app.Send("click btnPositive"));
@@ -68,7 +56,7 @@ public sealed class WizardServerTests : IDisposable
     public void WrongCredentialsStayOnTheStep()
     {
         ToCredentials("wrong");
-        var dump = DumpUntil("Incorrect credentials");
+        var dump = _app.DumpUntil("Incorrect credentials");
         Assert.Contains("  label labelConnectionStatus \"Incorrect credentials\"", dump);
         Assert.Contains(dump, l => l.Contains("tbServerUsername"));
         Assert.Equal(0, _app.Stop());
@@ -81,11 +69,11 @@ public sealed class WizardServerTests : IDisposable
     {
         Click("rbPublishAsNewDevice");
         Assert.Equal("ok", _app.Send("click btnPositive"));
-        DumpUntil("Computer usage");
+        _app.DumpUntil("Computer usage");
         Assert.Equal("ok", _app.Send("click btnPositive"));
         Click("rbTrial");
         Assert.Equal("ok", _app.Send("click btnPositive"));
-        DumpUntil("successfully completed");
+        _app.DumpUntil("successfully completed");
         Assert.Equal("ok", _app.Send("click btnPositive"));
         Assert.Equal(0, _app.Stop());
         return JObject.Parse(File.ReadAllText(Path.Combine(_app.DataDir, "UserSettings.json")))["server"]!;
