@@ -14,10 +14,6 @@ public partial class ConfigurationService
 {
     private readonly CloudLicenseService _cloudLicenseService;
 
-    public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
-        ServerUnauthorizedAuthenticationTypesCache authenticationTypes, CloudLicenseService cloudLicenseService)
-        : this(licenseProvider, appSettings, connection, authenticationTypes) => _cloudLicenseService = cloudLicenseService;
-
     /// <summary>The sign-in view drives its own Next once the sign-in is done.</summary>
     private (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureCloudCredentialsView(ConfigurationState state)
         => (state, ConfigurationButtons.Basic, null);

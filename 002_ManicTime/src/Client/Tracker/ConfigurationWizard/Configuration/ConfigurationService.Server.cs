@@ -45,21 +45,17 @@ public partial class ConfigurationService
     private SettingsServer _server;
     private ServerDevice _device;
 
-    /// <summary>The container's constructor: the cloud part's, with what the web sign-in needs.</summary>
+    /// <summary>The container's constructor, with what the server, web sign-in and cloud parts need.</summary>
     public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
         ServerUnauthorizedAuthenticationTypesCache authenticationTypes, CloudLicenseService cloudLicenseService, IBrowserLauncher browserLauncher,
-        IHttpMessageHandlerFactory handlerFactory) : this(licenseProvider, appSettings, connection, authenticationTypes, cloudLicenseService)
-    {
-        _browserLauncher = browserLauncher;
-        _handlerFactory = handlerFactory;
-    }
-
-    public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
-        ServerUnauthorizedAuthenticationTypesCache authenticationTypes) : this(licenseProvider)
+        IHttpMessageHandlerFactory handlerFactory) : this(licenseProvider)
     {
         _appSettings = appSettings;
         _connection = connection;
         _authenticationTypes = authenticationTypes;
+        _cloudLicenseService = cloudLicenseService;
+        _browserLauncher = browserLauncher;
+        _handlerFactory = handlerFactory;
     }
 
     private SettingsServer StoredServer => _appSettings.GetSnapshot().GetServer();
