@@ -124,6 +124,25 @@ public sealed class LicensingTests : IDisposable
         Assert.Equal(0, app.Stop());
     }
 
+    /// <summary>Issue 11: unlicensed, Cancel goes back to the first step; with a valid licence it closes the wizard (opened from the popup).</summary>
+    [Fact]
+    public void CancelLeavesTheWizardOnlyWithAValidLicense()
+    {
+        using var app = new AppProcess().Start();
+        Click(app, "btnLocalOption");
+        Click(app, "rbTrial");
+        Click(app, "btnNegative");
+        StartTrial(app);
+
+        for (var i = 0; i < 100 && app.Send("status") != "ok"; i++)
+            Thread.Sleep(100);
+        Click(app, "menuChangeLicense");
+        Click(app, "btnLocalOption");
+        DumpUntil(app, "rbTrial");
+        Assert.Equal("ok", app.Send("click btnNegative"));
+        Assert.DoesNotContain(DumpUntil(app, "ConfigurationWizard", false), l => l.Contains("ConfigurationWizard"));
+    }
+
     [Fact]
     public void AboutShowsTheTrialAndChangesTheLicense()
     {

@@ -308,6 +308,13 @@ public class ConfigurationWizardShellViewController : NSWindowController
                 // waiting for it.
                 _configurationService.ExitAsync().Forget();
                 var editServer = CurrentConfigurationViewModel is IOverrideResponseAction { CustomResponseAction: ConfigurationResponseAction.EditServer };
+                // With a valid licence nothing is left to configure: the wizard ends as a finished one does.
+                if (!editServer && _configurationService.IsLicenseValid())
+                {
+                    _configurationSuccess = true;
+                    CloseWindow();
+                    return;
+                }
                 Initialize(editServer ? ConfigurationMode.ServerConfiguration : ConfigurationMode.Initial, editServer ? ConfigurationOpenReason.Manual : ConfigurationOpenReason.Initial);
                 ResetControllerState();
 

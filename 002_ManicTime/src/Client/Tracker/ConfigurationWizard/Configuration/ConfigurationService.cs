@@ -34,6 +34,9 @@ public partial class ConfigurationService(ILicenseProvider licenseProvider)
     /// <summary>Nothing of the local path runs on after the wizard.</summary>
     public Task ExitAsync() => Task.CompletedTask;
 
+    /// <summary>Whether the stored licence lets the tracker run (the wizard can then be left).</summary>
+    public bool IsLicenseValid() => licenseProvider.GetStatus().IsValid();
+
     public (ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?) ConfigureConfigurationSourceView(ConfigurationState state)
     {
         var license = licenseProvider.Get();
