@@ -31,7 +31,8 @@ public sealed class ServerTests : IDisposable
     {
         var port = ServersStandIn.FreePort();
         _url = $"http://127.0.0.1:{port}";
-        _server = ServersStandIn.Start(port, "--user", "u", "--password", "p");
+        File.WriteAllText(Path.Combine(_dir, "clientSettings.json"), "{\"tracking\":{\"awayWhenInactiveFor\":17}}");
+        _server = ServersStandIn.Start(port, "--user", "u", "--password", "p", "--client-settings", Path.Combine(_dir, "clientSettings.json"));
     }
 
     public void Dispose()
@@ -96,14 +97,21 @@ public sealed class ServerTests : IDisposable
         Assert.Equal("Sent just now", status.GetServerStatusViewItem(HardcodedWebClientTranslation.Instance).DataSync.SentAgoText);
     }
 
+    /// <summary>The app with this server in its deployment file, after a trial is started in the wizard.</summary>
+    private async Task<AppProcess> StartWithServerAndTrialAsync()
+    {
+        var credentials = new JObject { ["$type"] = "System.Net.NetworkCredential, System.Net.Primitives", ["userName"] = "u", ["password"] = "p" };
+        var app = new AppProcess(new { server = new { id = "s1", url = _url, credentials, timelines = new[] { new { schemaName = "ManicTime/Applications", home = "Device" } } } }).Start();
+        foreach (var command in new[] { "click btnLocalOption", "click rbTrial", "click btnPositive", "click btnPositive" })
+            await Until(async () => app.Send(command) == "ok");
+        return app;
+    }
+
     /// <summary>Job 10 as a user does it: a server in the deployment file, a trial started in the wizard, then Send now in the popup.</summary>
     [Fact]
     public async Task SendNowPublishesTodaysActivities()
     {
-        var credentials = new JObject { ["$type"] = "System.Net.NetworkCredential, System.Net.Primitives", ["userName"] = "u", ["password"] = "p" };
-        using var app = new AppProcess(new { server = new { id = "s1", url = _url, credentials, timelines = new[] { new { schemaName = "ManicTime/Applications", home = "Device" } } } }).Start();
-        foreach (var command in new[] { "click btnLocalOption", "click rbTrial", "click btnPositive", "click btnPositive" })
-            await Until(async () => app.Send(command) == "ok");
+        using var app = await StartWithServerAndTrialAsync();
 
         using var client = _connection.CreateClient(_url, new NetworkCredential("u", "p"));
         await Until(async () => app.Send("status") == "ok" && app.Send("click Send now") == "ok"
@@ -111,14 +119,20 @@ public sealed class ServerTests : IDisposable
         await Until(async () => app.Send("status") == "ok" && app.Dump().Contains("  label lblSentAt \"Sent just now\""));
     }
 
+    /// <summary>Job 15: the server's client settings fetched at start are settings: its away time shows in Preferences.</summary>
+    [Fact]
+    public async Task ServerClientSettingsShowInPreferences()
+    {
+        using var app = await StartWithServerAndTrialAsync();
+        await Until(async () => app.Send("status") == "ok" && app.Send("click btnPreferences") == "ok");
+        await Until(async () => app.Dump().Contains("  textfield txtAwayAfterXMinutesOfInactivity \"17\""));
+    }
+
     /// <summary>Job 15: the server answers 401 at start (the stored password is no longer right): the wizard opens (on the server address step).</summary>
     [Fact]
     public async Task UnauthorizedAtStartOpensTheWizard()
     {
-        var credentials = new JObject { ["$type"] = "System.Net.NetworkCredential, System.Net.Primitives", ["userName"] = "u", ["password"] = "p" };
-        using var app = new AppProcess(new { server = new { id = "s1", url = _url, credentials } }).Start();
-        foreach (var command in new[] { "click btnLocalOption", "click rbTrial", "click btnPositive", "click btnPositive" })
-            await Until(async () => app.Send(command) == "ok");
+        using var app = await StartWithServerAndTrialAsync();
         await Until(async () => File.Exists(Path.Combine(app.DataDir, "License.json")));
         Assert.Equal(0, app.Stop());
 

@@ -67,6 +67,37 @@ public sealed class SettingsTests : IDisposable
         Assert.Null(appSettings.GetSnapshot().Get<bool?>("tracking.showAwayView"));
     }
 
+    /// <summary>Issue 11: an empty object (what a legacy upgrade leaves) hides no default below it.</summary>
+    [Fact]
+    public void EmptyObjectKeepsTheDefaultsBelowIt()
+    {
+        Directory.CreateDirectory(DataDir);
+        File.WriteAllText(Path.Combine(DataDir, GlobalAppSettings.UserSettingsFileName), "{\"tracking\":{}}");
+
+        Assert.Equal(5, Load(Deployment()).GetSnapshot().Get<int>(GlobalAppSettingsExtensions.AwayWhenInactiveForKey));
+    }
+
+    /// <summary>The server's client settings lie above the deployment file and below the user's own; a forbid keeps its value.</summary>
+    [Fact]
+    public async Task ServerClientSettingsLieBetweenDeploymentAndUser()
+    {
+        var appSettings = Load(Deployment(",\"errorReports\":{\"_emailAllowOverride\":\"forbid\",\"email\":\"d\"},\"tracking\":{\"awayWhenInactiveFor\":3}"));
+        await UpdateAsync(appSettings, u => u.Update(GlobalAppSettings.ServerClientSettingsKey,
+            new { errorReports = new { email = "s" }, tracking = new { awayWhenInactiveFor = 17 }, automaticVersionCheck = new { _enabledAllowOverride = "forbid", enabled = false, url = "s" } }));
+        await UpdateAsync(appSettings, u =>
+        {
+            u.Update(GlobalAppSettingsExtensions.AutomaticVersionCheckEnabledKey, true);
+            u.Update("automaticVersionCheck.url", "u");
+        });
+
+        var snapshot = appSettings.GetSnapshot();
+        Assert.Equal("d", snapshot.Get("errorReports.email"));
+        Assert.Equal(17, snapshot.Get<int>(GlobalAppSettingsExtensions.AwayWhenInactiveForKey));
+        Assert.False(snapshot.Get<bool>(GlobalAppSettingsExtensions.AutomaticVersionCheckEnabledKey));
+        Assert.False(snapshot.CanUpdate(GlobalAppSettingsExtensions.AutomaticVersionCheckEnabledKey));
+        Assert.Equal("u", snapshot.Get("automaticVersionCheck.url"));
+    }
+
     [Fact]
     public void DeploymentFileThatDoesNotParseFailsToLoad()
     {

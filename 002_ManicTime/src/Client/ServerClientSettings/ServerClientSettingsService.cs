@@ -4,10 +4,10 @@ using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace ManicTime.Client.ServerClientSettings;
 
-/// <summary>Fetches the client settings the server gives its clients and keeps them under "serverClientSettings".</summary>
+/// <summary>Fetches the client settings the server gives its clients and keeps them under "serverClientSettings" (a layer of GlobalAppSettings).</summary>
 public class ServerClientSettingsService(GlobalAppSettings appSettings, ServerConnection connection)
 {
-    public const string SettingsKey = "serverClientSettings";
+    public const string SettingsKey = GlobalAppSettings.ServerClientSettingsKey;
 
     public async Task UpdateClientSettings(CancellationToken cancellationToken = default)
     {

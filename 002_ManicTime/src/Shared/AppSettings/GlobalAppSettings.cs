@@ -6,13 +6,16 @@ using Newtonsoft.Json.Linq;
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
 /// <summary>
-/// The application's settings: defaults &lt; read-only sources (in the order added) &lt; the user's
-/// file "UserSettings.json" in the data folder, later layers winning, except where a layer says
+/// The application's settings: defaults &lt; read-only sources (in the order added) &lt; the server's
+/// client settings (kept under "serverClientSettings" in the user's file) &lt; the user's file
+/// "UserSettings.json" in the data folder, later layers winning, except where a layer says
 /// "_override": "forbid" (all its keys) or "_&lt;key&gt;AllowOverride": "forbid" (its sibling key).
+/// An empty object hides nothing of the layers below.
 /// </summary>
 public class GlobalAppSettings
 {
     public const string UserSettingsFileName = "UserSettings.json";
+    public const string ServerClientSettingsKey = "serverClientSettings";
 
     private readonly List<IDynamicSettingsSource> _sources = [];
     private readonly SemaphoreSlim _updaterLock = new(1, 1);
@@ -58,14 +61,14 @@ public class GlobalAppSettings
     private Snapshot Merge(DynamicSettings user)
     {
         var layers = _sources.Select(a => a.Settings.GlobalSingle()).Prepend(Defaults);
-        if (user != null) layers = layers.Append(user);
+        if (user != null) layers = layers.Append(new DynamicSettings(user.Root[ServerClientSettingsKey] as JObject ?? new JObject())).Append(user);
 
         var merged = new JObject();
         var locks = new List<string>();
         foreach (var layer in layers.Select(a => a.Root))
         {
             var leaves = Leaves(layer, "").ToList();
-            foreach (var (path, value) in leaves.Where(a => !IsLocked(locks, a.Path)))
+            foreach (var (path, value) in leaves.Where(a => !IsLocked(locks, a.Path) && !(a.Value is JObject && new DynamicSettings(merged).GetToken(a.Path) != null)))
                 DynamicSettings.Set(merged, path, value.DeepClone());
             locks.AddRange(Forbidden(layer, ""));
             if (IsForbid(layer["_override"])) locks.AddRange(leaves.Select(a => a.Path));
