@@ -146,8 +146,8 @@ public class LocalLicenseViewController:
         break;
       case Client.Licensing.LicenseType.Professional:
         suggestedName = _preferences.License?.Name;
-        // PerformClick raises Activated, but the professional handler does nothing, so
-        // OnLicenseTypeSelected below is what records the selection.
+        // PerformClick raises Activated, whose handler records the selection; OnLicenseTypeSelected
+        // below records it again after any entry-mode change.
         rbProfessional.PerformClick(this);
         // A valid or locked professional license is shown read-only; the entry fields open only
         // when it is invalid and may be changed.
@@ -178,6 +178,7 @@ public class LocalLicenseViewController:
         OnLicenseTypeSelected(Client.Licensing.LicenseType.Trial);
         break;
       case "rb_professional":
+        OnLicenseTypeSelected(Client.Licensing.LicenseType.Professional);
         break;
     }
   }
