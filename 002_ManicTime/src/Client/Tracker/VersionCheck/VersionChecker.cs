@@ -40,7 +40,11 @@ public class VersionChecker(GlobalAppSettings appSettings, IHttpMessageHandlerFa
         var url = settings.Get(UrlKey);
         var name = settings.Get(ApplicationNameKey);
         if (!settings.Get<bool>(GlobalAppSettingsExtensions.AutomaticVersionCheckEnabledKey) || url == null || name == null)
+        {
+            // Nothing was checked: the next observer asks again (the check may have been turned on).
+            _lastCheck = DateTimeOffset.MinValue;
             return;
+        }
         try
         {
             url = url.TrimEnd('/') + "/" + name;
