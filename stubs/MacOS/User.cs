@@ -9,8 +9,8 @@
 //                      a pop-up button's items)                                                  -> ok | error: <why>
 //   status             click the (first) status item's button, as on the menu bar              -> ok | error: <why>
 //   close [<title>]    the close button of the window so titled (no title: the key window)      -> ok | error: <why>
-//   set <name> <text>  type into the visible text field, combo box or text view (date picker: a date) named by outlet
-//                      name or identifier                                                        -> ok | error: <why>
+//   set <name> <text>  type into the visible text field, combo box or text view (date picker: a date; scroll view: its
+//                      document view) named by outlet name or identifier                         -> ok | error: <why>
 //   alert <index>      answer the next alert with button <index> (0 = the first)                -> ok
 //   save <path> | -    answer the next save panel with <path> (- = cancel)                      -> ok
 //   menu <index>       choose item <index> in the next menu that pops up                        -> ok
@@ -151,7 +151,8 @@ namespace AppKit
         {
             var space = rest.IndexOf(' ');
             var (name, text) = space < 0 ? (rest, "") : (rest[..space], rest[(space + 1)..]);
-            switch (Find(name, false))
+            // A scroll view so named: its document view, where a click in it lands.
+            switch (Find(name, false) ?? (Windows().SelectMany(w => Visible(w.ContentView)).FirstOrDefault(v => v.OutletName == name) as NSScrollView)?.DocumentView)
             {
                 case var o when o != null && !Enabled(o): return $"error: '{name}' is disabled";
                 case NSComboBox box:
