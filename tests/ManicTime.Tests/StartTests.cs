@@ -33,16 +33,7 @@ public class StartTests
         Assert.Equal(Services, Logged(app, "Starting"));
         ClickStatusItem(app);
 
-        var socket = Path.Combine(app.Folder, $"ManicTimeTracker-{Environment.UserName}.sock");
-        using var http = new HttpClient(new SocketsHttpHandler
-        {
-            ConnectCallback = async (_, ct) =>
-            {
-                var s = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
-                await s.ConnectAsync(new UnixDomainSocketEndPoint(socket), ct);
-                return new NetworkStream(s, true);
-            }
-        });
+        using var http = SocketClient(app);
         Assert.Contains("\"version\"", http.GetStringAsync("http://localhost/api/status").Result);
 
         using var second = app.Another().Start();
@@ -62,6 +53,52 @@ public class StartTests
         Assert.Equal(0, app.WaitForExit());
         Assert.Equal(Services.Reverse(), Logged(app, "Stopping"));
     }
+
+    /// <summary>Job 12: a run that ends in console output only shows it in the console window; Close ends the app.</summary>
+    [Fact]
+    public void ForcedServerClientSettingsWithoutServerEndInTheConsoleWindow()
+    {
+        using var app = new AppProcess(new { forceServerClientSettings = true }).Start();
+        app.WaitFor("Listening on unix socket");
+        Assert.Contains("  textview tvOutput \"Failed to initialize Client settings from server.\\n\"", app.DumpUntil("tvOutput"));
+        Assert.Equal("ok", app.Send("click Close"));
+        Assert.Equal(0, app.WaitForExit());
+    }
+
+    /// <summary>Job 15: a legacy setting name is upgraded at start; an events client hears that the tracker stops.</summary>
+    [Fact]
+    public async Task LegacySettingIsUpgradedAndEventsClientHearsTheStop()
+    {
+        using var app = new AppProcess();
+        var userFile = Path.Combine(app.DataDir, "UserSettings.json");
+        Directory.CreateDirectory(app.DataDir);
+        File.WriteAllText(userFile, "{\"tracking\":{\"showAwayView\":false}}");
+        app.Start().WaitFor("Starting " + Services[^1]);
+        var user = File.ReadAllText(userFile);
+        Assert.DoesNotContain("showAwayView", user);
+        Assert.Contains("\"comingFromAwayNotification\": false", user);
+
+        // The events answer starts with the first event: the request is given a moment to reach the tracker before it stops.
+        using var http = SocketClient(app);
+        var stream = http.GetStreamAsync("http://localhost/api/events");
+        await Task.Delay(TimeSpan.FromSeconds(2));
+        var stopped = Task.Run(() => app.Stop());
+        using var events = new StreamReader(await stream);
+        string line;
+        do line = await events.ReadLineAsync(); while (line != null && line != "event: TrackerStoppingEvent");
+        Assert.Equal("event: TrackerStoppingEvent", line);
+        Assert.Equal(0, await stopped);
+    }
+
+    static HttpClient SocketClient(AppProcess app) => new(new SocketsHttpHandler
+    {
+        ConnectCallback = async (_, ct) =>
+        {
+            var s = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+            await s.ConnectAsync(new UnixDomainSocketEndPoint(Path.Combine(app.Folder, $"ManicTimeTracker-{Environment.UserName}.sock")), ct);
+            return new NetworkStream(s, true);
+        }
+    });
 
     static string[] Logged(AppProcess app, string verb) =>
         app.Output.Select(l => Regex.Match(l, $" INFO {verb} (\\w+)$")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
