@@ -102,6 +102,15 @@ internal sealed class AppProcess : IDisposable
         lock (_lines) return _lines[Await(from, l => l.StartsWith(User), null, command)][User.Length..];
     }
 
+    /// <summary>Clicks the status item, which comes once the start-up services have started (tries for ~10 s); returns the last answer.</summary>
+    public string ClickStatusItem()
+    {
+        var answer = "";
+        for (var i = 0; i < 100 && (answer = Send("status")) != "ok"; i++)
+            Thread.Sleep(100);
+        return answer;
+    }
+
     /// <summary>The first output line (stdout or stderr, since the start) containing the text.</summary>
     public string WaitFor(string text, TimeSpan? timeout = null)
     {

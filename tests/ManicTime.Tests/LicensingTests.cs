@@ -134,8 +134,7 @@ public sealed class LicensingTests : IDisposable
         Click(app, "btnNegative");
         StartTrial(app);
 
-        for (var i = 0; i < 100 && app.Send("status") != "ok"; i++)
-            Thread.Sleep(100);
+        Assert.Equal("ok", app.ClickStatusItem());
         Click(app, "menuChangeLicense");
         Click(app, "btnLocalOption");
         DumpUntil(app, "rbTrial");
@@ -148,8 +147,7 @@ public sealed class LicensingTests : IDisposable
     {
         using var app = new AppProcess().Start();
         StartTrial(app);
-        for (var i = 0; i < 100 && app.Send("status") != "ok"; i++)
-            Thread.Sleep(100);
+        Assert.Equal("ok", app.ClickStatusItem());
         Click(app, "menuAbout");
 
         var about = DumpUntil(app, "LicenseName");

@@ -31,7 +31,7 @@ public class StartTests
         app.WaitFor("Listening on unix socket");
         app.WaitFor("Starting " + Services[^1]);
         Assert.Equal(Services, Logged(app, "Starting"));
-        ClickStatusItem(app);
+        Assert.Equal("ok", app.ClickStatusItem());
 
         using var http = SocketClient(app);
         Assert.Contains("\"version\"", http.GetStringAsync("http://localhost/api/status").Result);
@@ -48,7 +48,7 @@ public class StartTests
     {
         using var app = new AppProcess().Start();
         app.WaitFor("Starting " + Services[^1]);
-        ClickStatusItem(app);
+        Assert.Equal("ok", app.ClickStatusItem());
         Assert.Equal("ok", app.Send("click Quit"));
         Assert.Equal(0, app.WaitForExit());
         Assert.Equal(Services.Reverse(), Logged(app, "Stopping"));
@@ -102,13 +102,4 @@ public class StartTests
 
     static string[] Logged(AppProcess app, string verb) =>
         app.Output.Select(l => Regex.Match(l, $" INFO {verb} (\\w+)$")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
-
-    // Clicks the status item, which comes once the start-up services have started.
-    static void ClickStatusItem(AppProcess app)
-    {
-        var answer = "";
-        for (var i = 0; i < 100 && (answer = app.Send("status")) != "ok"; i++)
-            Thread.Sleep(100);
-        Assert.Equal("ok", answer);
-    }
 }
