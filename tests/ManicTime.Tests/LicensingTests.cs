@@ -124,7 +124,7 @@ public sealed class LicensingTests : IDisposable
         Assert.Equal(0, app.Stop());
     }
 
-    /// <summary>Issue 11: unlicensed, Cancel goes back to the first step; with a valid licence it closes the wizard (opened from the popup).</summary>
+    /// <summary>Issue 11: unlicensed, Cancel goes back to the first step; with a valid licence it closes the wizard (opened from the popup), whose first step has no Next.</summary>
     [Fact]
     public void CancelLeavesTheWizardOnlyWithAValidLicense()
     {
@@ -136,6 +136,7 @@ public sealed class LicensingTests : IDisposable
 
         Assert.Equal("ok", app.ClickStatusItem());
         Click(app, "menuChangeLicense");
+        Assert.DoesNotContain(DumpUntil(app, "btnLocalOption"), l => l.Contains("btnPositive"));
         Click(app, "btnLocalOption");
         DumpUntil(app, "rbTrial");
         Assert.Equal("ok", app.Send("click btnNegative"));

@@ -49,7 +49,7 @@ public partial class ConfigurationService(ILicenseProvider licenseProvider)
             Skip = state.Source != null,
             PredeterminedConfigurationSource = state.Source,
         };
-        return (state with { ConfigurationSourceViewPreferences = preferences }, status.IsValid() ? ConfigurationButtons.Basic : ConfigurationButtons.StartupExit, null);
+        return (state with { ConfigurationSourceViewPreferences = preferences }, ConfigurationButtons.StartupExit, null);
     }
 
     public ConfigurationState ConfirmConfigurationSourceView(ConfigurationState state, ConfigurationSource configurationSource)
