@@ -64,8 +64,8 @@ public sealed class WizardServerTests : IDisposable
         Assert.DoesNotContain("\"server\"", File.Exists(settings) ? File.ReadAllText(settings) : "");
     }
 
-    // From the device step: a new device, the publish settings, a trial and finish; the server as saved.
-    private JToken ToFinish()
+    // From the device step: a new device, the publish settings, a trial and finish; the start goes on; the settings as saved.
+    private JObject ToFinish()
     {
         Click("rbPublishAsNewDevice");
         Assert.Equal("ok", _app.Send("click btnPositive"));
@@ -75,15 +75,17 @@ public sealed class WizardServerTests : IDisposable
         Assert.Equal("ok", _app.Send("click btnPositive"));
         _app.DumpUntil("successfully completed");
         Assert.Equal("ok", _app.Send("click btnPositive"));
+        _app.WaitFor("Starting TrackerStoppingNotificationStartupService");
+        Assert.DoesNotContain(_app.DumpUntil("statusbutton"), l => l.Contains("tvOutput"));
         Assert.Equal(0, _app.Stop());
-        return JObject.Parse(File.ReadAllText(Path.Combine(_app.DataDir, "UserSettings.json")))["server"]!;
+        return JObject.Parse(File.ReadAllText(Path.Combine(_app.DataDir, "UserSettings.json")));
     }
 
     [Fact]
     public void ServerPathEndsWithTheServerInSettings()
     {
         ToCredentials("p");
-        var server = ToFinish();
+        var server = ToFinish()["server"]!;
         Assert.Equal(_url, (string)server["url"]);
         Assert.Equal("u", (string)server["credentials"]!["userName"]);
         Assert.Equal(["ManicTime/Applications", "ManicTime/Documents", "ManicTime/ComputerUsage", "ManicTime/Tags"], server["timelines"]!.Select(t => (string)t["schemaName"]!));
@@ -93,8 +95,28 @@ public sealed class WizardServerTests : IDisposable
     public void WebSignInEndsWithTheServerInSettings()
     {
         ToAddress("--web-sign-in");
-        var server = ToFinish();
+        var server = ToFinish()["server"]!;
         Assert.Equal(_url, (string)server["url"]);
         Assert.NotEmpty((string)server["credentials"]!["accessToken"]!);
+    }
+
+    /// <summary>Issue 14: forced client settings and a 401 at start; the right password in the wizard fetches them and the start goes on.</summary>
+    [Fact]
+    public void WizardAfterA401FetchesTheForcedClientSettings()
+    {
+        var clientSettings = Path.Combine(_app.Folder, "clientSettings.json");
+        File.WriteAllText(clientSettings, "{\"tracking\":{\"awayWhenInactiveFor\":17}}");
+        StartServer("--client-settings", clientSettings);
+        var deployment = JObject.Parse(File.ReadAllText(_app.DeploymentFile));
+        deployment["forceServerClientSettings"] = true;
+        deployment["server"] = JObject.Parse($$"""{"url":"{{_url}}","credentials":{"$type":"System.Net.NetworkCredential, System.Net.Primitives","userName":"u","password":"wrong" } }""");
+        File.WriteAllText(_app.DeploymentFile, deployment.ToString());
+        _app.Start();
+        _app.DumpUntil("tbServerUrl");
+        Assert.Equal("ok", _app.Send("click btnPositive"));
+        _app.DumpUntil("tbServerPassword");
+        Assert.Equal("ok", _app.Send("set tbServerPassword p"));
+        Assert.Equal("ok", _app.Send("click btnPositive"));
+        Assert.Equal(17, (int)ToFinish()["serverClientSettings"]!["tracking"]!["awayWhenInactiveFor"]!);
     }
 }

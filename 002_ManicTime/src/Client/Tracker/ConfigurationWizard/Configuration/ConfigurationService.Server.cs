@@ -41,6 +41,7 @@ public partial class ConfigurationService
     private readonly ServerUnauthorizedAuthenticationTypesCache _authenticationTypes;
     private readonly IBrowserLauncher _browserLauncher;
     private readonly IHttpMessageHandlerFactory _handlerFactory;
+    private readonly ServerClientSettingsService _serverClientSettingsService;
     private string _authority;
     private SettingsServer _server;
     private ServerDevice _device;
@@ -48,7 +49,7 @@ public partial class ConfigurationService
     /// <summary>The container's constructor, with what the server, web sign-in and cloud parts need.</summary>
     public ConfigurationService(ILicenseProvider licenseProvider, GlobalAppSettings appSettings, ServerConnection connection,
         ServerUnauthorizedAuthenticationTypesCache authenticationTypes, CloudLicenseService cloudLicenseService, IBrowserLauncher browserLauncher,
-        IHttpMessageHandlerFactory handlerFactory) : this(licenseProvider)
+        IHttpMessageHandlerFactory handlerFactory, ServerClientSettingsService serverClientSettingsService) : this(licenseProvider)
     {
         _appSettings = appSettings;
         _connection = connection;
@@ -56,6 +57,7 @@ public partial class ConfigurationService
         _cloudLicenseService = cloudLicenseService;
         _browserLauncher = browserLauncher;
         _handlerFactory = handlerFactory;
+        _serverClientSettingsService = serverClientSettingsService;
     }
 
     private SettingsServer StoredServer => _appSettings.GetSnapshot().GetServer();

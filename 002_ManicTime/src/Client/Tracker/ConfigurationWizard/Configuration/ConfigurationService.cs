@@ -77,7 +77,11 @@ public partial class ConfigurationService(ILicenseProvider licenseProvider)
     public async Task<(ConfigurationState, ConfigurationButtons, ConfigurationResponseAction?)> ConfigureFinishConfigurationViewAsync(ConfigurationState state, CancellationToken cancellationToken)
     {
         if (state.Source == ConfigurationSource.Server && _server != null)
+        {
             await SaveServerAsync(cancellationToken).ConfigureAwait(false);
+            // The server's client settings are fetched as at start, once the server is stored.
+            await _serverClientSettingsService.UpdateClientSettings(cancellationToken).ConfigureAwait(false);
+        }
         return (state with { FinishViewPreferences = new FinishViewPreferences() }, ConfigurationButtons.BasicDefaultFocus, null);
     }
 }
