@@ -27,4 +27,36 @@ internal static class ServersStandIn
         process.StandardOutput.ReadLine(); // "listening on …"
         return process;
     }
+
+    /// <summary>A sync server that answers only its version and the unsigned device list (a Basic sign-in is needed) and keeps
+    /// every other request waiting; returns its address. It stops with the listener.</summary>
+    public static string Silent(out TcpListener listener)
+    {
+        var server = listener = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                var client = await server.AcceptTcpClientAsync();
+                _ = Task.Run(async () =>
+                {
+                    var stream = client.GetStream();
+                    var reader = new StreamReader(stream);
+                    while (await reader.ReadLineAsync() is { } request)
+                    {
+                        var headers = new List<string>();
+                        while (await reader.ReadLineAsync() is { Length: > 0 } header) headers.Add(header);
+                        if (request.StartsWith("GET /api/version "))
+                            await stream.WriteAsync("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: 22\r\n\r\n{\"version\":\"2025.1.0\"}"u8.ToArray());
+                        else if (request.StartsWith("GET /api/devices ") && !headers.Any(h => h.StartsWith("Authorization:", StringComparison.OrdinalIgnoreCase)))
+                            await stream.WriteAsync("HTTP/1.1 401 Unauthorized\r\nWWW-Authenticate: Basic\r\nContent-Length: 0\r\n\r\n"u8.ToArray());
+                        else
+                            await Task.Delay(Timeout.Infinite);
+                    }
+                });
+            }
+        });
+        return $"http://127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}";
+    }
 }

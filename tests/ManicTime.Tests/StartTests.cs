@@ -65,6 +65,28 @@ public class StartTests
         Assert.Equal(0, app.WaitForExit());
     }
 
+    /// <summary>Issue 18: forced client settings from a server that does not answer within the wait end the same way.</summary>
+    [Fact]
+    public void ForcedServerClientSettingsFromAServerThatDoesNotAnswerEndInTheConsoleWindow()
+    {
+        var url = ServersStandIn.Silent(out var server);
+        using var _ = server;
+        using var app = new AppProcess($$"""{"forceServerClientSettings": true, "server": {"url": "{{url}}", "credentials": {"$type": "System.Net.NetworkCredential, System.Net.Primitives", "userName": "u", "password": "p" } } }""").Start();
+        app.WaitFor("Starting InitializeServerClientSettingsStartupService");
+        Assert.Contains("  textview tvOutput \"Failed to initialize Client settings from server.\\n\"", app.DumpUntil("tvOutput"));
+    }
+
+    /// <summary>Issue 18: a data folder that cannot be made fails the start before the app is built; it logs why and ends.</summary>
+    [Fact]
+    public void DataFolderThatCannotBeMadeEndsTheStart()
+    {
+        using var app = new AppProcess();
+        File.WriteAllText(Path.Combine(app.Folder, "file"), "");
+        File.WriteAllText(app.DeploymentFile, $$$"""{"paths": {"dataDir": "{{{app.Folder}}}/file/data"}}""");
+        app.Start().WaitFor("DirectoryNotFoundException");
+        Assert.Equal(0, app.WaitForExit());
+    }
+
     /// <summary>Job 15: a legacy setting name is upgraded at start; an events client hears that the tracker stops.</summary>
     [Fact]
     public async Task LegacySettingIsUpgradedAndEventsClientHearsTheStop()

@@ -57,7 +57,7 @@ internal class MacServerClientSettingsInitializer(
 
                 // The event is created before the window opens so a close that happens at once is
                 // not missed.
-                var closedHandler = new ManualResetEvent(false);
+                using var closedHandler = new ManualResetEvent(false);
                 using var subscription = licenseWindowClosedObservable.Subscribe(_ =>
                 {
                     closedHandler.SafeSet();
@@ -83,7 +83,7 @@ internal class MacServerClientSettingsInitializer(
             }
         }
 
-        if (serverSettingsForced && completedTask.IsFaulted)
+        if (serverSettingsForced && (completedTask != task || completedTask.IsFaulted))
         {
             ConsoleWriter.Error("Failed to initialize Client settings from server.");
             return false;

@@ -106,15 +106,15 @@ public class AppDelegate : NSApplicationDelegate
 
         try
         {
-            using var startupServiceProvider = WebClientStartupHandler.OnAppSettingsInitialized(appSettings);
-            
-            var fileLogger = startupServiceProvider.GetRequiredService<FileLoggerWriter>();
-        
             // Captured on the launch thread so later callbacks from the thread pool or Rx can post
             // AppKit work back to the main thread; everything that touches _statusBar or windows
             // goes through this context.
             _mainSynchronizationContext = SynchronizationContext.Current!;
 
+            using var startupServiceProvider = WebClientStartupHandler.OnAppSettingsInitialized(appSettings);
+            
+            var fileLogger = startupServiceProvider.GetRequiredService<FileLoggerWriter>();
+        
             // Data dir can be created now - other directories should be done in configure services
             var dataDir = appSettings.GetSnapshot().DataDir();
             Directory.CreateDirectory(dataDir);
@@ -214,8 +214,6 @@ public class AppDelegate : NSApplicationDelegate
         catch (Exception ex)
         {
             ApplicationLog.WriteError(ex);
-            // _mainSynchronizationContext may still be null if the failure happened before it was
-            // captured; ShowErrorWindowOrShutdown posts through it.
             ShowErrorWindowOrShutdown(TrayIconService.ShouldShowTrayIcon(appSettings.GetSnapshot()),  ex);
         }
     }
@@ -365,11 +363,11 @@ public class AppDelegate : NSApplicationDelegate
             bool showed = false;
             try
             {
-                if (showTrayIcon)
+                // Without services (the start failed before they were built) there is no error
+                // window, so the app shuts down.
+                if (showTrayIcon && Services?.GetService<ErrorService>() is { } errorService)
                 {
-                    // showed becomes true even if no ErrorService is registered, so in that case
-                    // the app neither shows an error nor shuts down.
-                    Services?.GetService<ErrorService>()?.ShowError(exception, true);
+                    errorService.ShowError(exception, true);
                     
                     showed = true;
                 }
