@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -8,6 +9,7 @@ namespace ManicTime.Tests;
 public sealed class WizardServerTests : IDisposable
 {
     private Process _server;
+    private TcpListener _silent;
     private string _url;
     private readonly AppProcess _app = new();
 
@@ -23,6 +25,7 @@ public sealed class WizardServerTests : IDisposable
         _app.Dispose();
         _server?.Kill();
         _server?.WaitForExit();
+        _silent?.Stop();
     }
 
     private void Click(string name)
@@ -34,7 +37,7 @@ public sealed class WizardServerTests : IDisposable
     // From the start: Server and the stand-in's address.
     private void ToAddress(params string[] serverOptions)
     {
-        StartServer(serverOptions);
+        if (_url == null) StartServer(serverOptions);
         _app.Start();
         Click("btnServerOption");
         _app.DumpUntil("tbServerUrl");
@@ -62,6 +65,20 @@ public sealed class WizardServerTests : IDisposable
         Assert.Equal(0, _app.Stop());
         var settings = Path.Combine(_app.DataDir, "UserSettings.json");
         Assert.DoesNotContain("\"server\"", File.Exists(settings) ? File.ReadAllText(settings) : "");
+    }
+
+    /// <summary>Issue 18: the step's own cancel stops the connection test that Next started; the wizard stays on the step.</summary>
+    [Fact]
+    public void CancelStopsTheConnectionTestThatNextStarted()
+    {
+        _url = ServersStandIn.Silent(out _silent);
+        ToCredentials("p");
+        _app.DumpUntil("Testing connection...");
+        Assert.Equal("ok", _app.Send("click btnTestConnectionCancel"));
+        var dump = _app.DumpUntil("\"Cancelled\"");
+        Assert.Contains("  label labelConnectionStatus \"Cancelled\"", dump);
+        Assert.Contains("  button btnPositive \"Next\"", dump);
+        Assert.Contains(dump, l => l.Contains("tbServerUsername"));
     }
 
     // From the device step: a new device, the publish settings, a trial and finish; the start goes on; the settings as saved.

@@ -161,8 +161,11 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
                 return state;
 
             // A null result means the test failed or was cancelled; it is surfaced as cancellation
-            // so the wizard does not advance with unverified credentials.
-            var settingsServer = await TestConnectionOnUi(cancellationToken).ConfigureAwait(false);
+            // so the wizard does not advance with unverified credentials. The step's own cancel
+            // button cancels this test too.
+            using var cancellation = _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            var settingsServer = await TestConnectionOnUi(cancellation.Token).ConfigureAwait(false);
+            _cancellationTokenSource = null;
             if (settingsServer == null)
                 throw new TaskCanceledException(null, null, cancellationToken);
 
