@@ -186,9 +186,9 @@ public partial class AuthMethodSelectionViewController : NSViewController, IAuth
         }
         finally
         {
-            // Runs on success as well, re-enabling the button even when the deployment file fixes
+            // Runs on success as well; the button stays disabled when the deployment file fixes
             // the user.
-            InvokeOnMainThread(() => btnWebSignIn.Enabled = true);
+            InvokeOnMainThread(() => btnWebSignIn.Enabled = !_userDefinedInDeploymentFile);
         }
     }
 }

@@ -329,9 +329,16 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
                             }, new[] { "Cancel", "Retry" });
                     });
 
-                // Stops waiting if the view disappears. The resulting OperationCanceledException
-                // escapes from inside the catch.
-                mre.Wait(cancellationToken);
+                // Stops waiting if the view disappears; that ends the attempt as a cancelled sign-in
+                // does, without the user's Cancel.
+                try
+                {
+                    mre.Wait(cancellationToken);
+                }
+                catch (OperationCanceledException)
+                {
+                    return null;
+                }
 
                 if (isCancel)
                 {

@@ -46,8 +46,10 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             labelTagMergeExistingDevice.Hidden = labelTagMergeNewDevice.Hidden = !_preferences.ShowTagMergeWarning;
             var action = new Selector("rbg");
             rbPublishAsNewDevice.Action = action;
+            rbPublishAsNewDevice.Activated -= RbPublishAsNewDeviceOnActivated;
             rbPublishAsNewDevice.Activated += RbPublishAsNewDeviceOnActivated;
             rbPublishAsExistingDevice.Action = action;
+            rbPublishAsExistingDevice.Activated -= RbPublishAsExistingDeviceOnActivated;
             rbPublishAsExistingDevice.Activated += RbPublishAsExistingDeviceOnActivated;
 
             // Last update times are formatted before the table is built, so the table only holds
@@ -55,8 +57,9 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             var environments = _preferences.Environments.Select(a => new TableViewItem(a.EnvironmentId, a.DisplayName, FormatLastUpdateTime(a.LastUpdateTime))).ToArray();
 
             var bounds = deviceListContentView.Bounds;
-            // Each appearance builds a new table and adds it as another subview, and the Activated
-            // handlers are added again.
+            // Each appearance builds a new table in place of the one before; the Activated
+            // handlers above are added once.
+            foreach (var view in deviceListContentView.Subviews) view.RemoveFromSuperview();
             _tableSetup = new TableSetup();
             var tableView = _tableSetup.SetupTableView(bounds, environments);
             deviceListContentView.AddSubview(tableView);
@@ -184,8 +187,9 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             var device = _preferences.Skip || GetPublishAsNewDevice() ? null : GetSelectedDevice();
 
             var environmentId = device?.EnvironmentId;
-            // The first call passes the stored acknowledgement, which stays false until the user
-            // has confirmed a takeover in this controller.
+            // Each confirm starts unacknowledged, so a takeover is confirmed for the device chosen
+            // now, not for one the user agreed to earlier.
+            _acknowledgeTakeoverOnConfirmPrompt = false;
             var changedState = _configurationService.ConfirmDeviceSelectionView(state, _acknowledgeTakeoverOnConfirmPrompt, environmentId, _preferences);
             var showTakeoverPromptOnConfirm = changedState.DeviceSelectionViewPreferences.ShowTakeoverPromptOnConfirm;
             if (showTakeoverPromptOnConfirm)
@@ -197,8 +201,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
                                     "so use this option only if selected device will no longer be active.";
 
                 var mre = new ManualResetEventSlim(false);
-                // Result 0 is "Yes"; the flag stays true after that, so later confirms skip this
-                // prompt.
+                // Result 0 is "Yes".
                 Action<int> onResult = a =>
                                        {
                                            if (a == 0)

@@ -45,9 +45,10 @@ public partial class PublishSettingsViewController : NSViewController, IPublishS
         // visibility, never this flag.
         _showTagMergeWarningIfSendingTags = _preferences.ShowTagMergeWarning;
 
-        // Rebuilt on every appearance, so GetUiSettings reads only the switches created by the
-        // latest layout.
+        // Rebuilt on every appearance, in place of the stack before, so GetUiSettings reads only
+        // the switches created by the latest layout.
         _timelineList = new List<(SettingsServerTimeline, NSButton)>();
+        contentViewTimelines.Subviews.Each(v => v.RemoveFromSuperview());
         
         var stackPanel = new NSStackView(contentViewTimelines.Bounds)
         {
@@ -169,9 +170,9 @@ public partial class PublishSettingsViewController : NSViewController, IPublishS
         {
             // Single throws when no "ManicTime/Tags" timeline, or more than one, is in the list,
             // so this page expects exactly one tags timeline among the available ones. The match
-            // here is case-sensitive, while the button decoration above matches ignoring case.
+            // ignores case, as the button decoration above does.
             var showWarning = _showTagMergeWarningIfSendingTags &&
-                              _timelineList.Single(a => a.timeline.SchemaName == "ManicTime/Tags").switchControl.State ==
+                              _timelineList.Single(a => a.timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags")).switchControl.State ==
                               NSCellStateValue.On;
 
             // _tagMergeWarning is only assigned while building the tags row, so it stays null
