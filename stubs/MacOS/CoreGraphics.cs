@@ -42,6 +42,8 @@ namespace CoreFoundation
     {
         /// <summary>The stand-in's handles are those of its own NSObjects, so only an NSString's handle gives text.</summary>
         public static string FromHandle(ObjCRuntime.NativeHandle handle) => ObjCRuntime.Runtime.GetNSObject(handle)?.ToString();
+        /// <summary>The stand-in's handles are not reference-counted, so releasing one changes nothing.</summary>
+        public static string FromHandle(ObjCRuntime.NativeHandle handle, bool releaseHandle) => FromHandle(handle);
     }
 }
 

@@ -116,11 +116,11 @@ public partial class ExportDataViewController : NSWindowController
 
 				// Throws when no timeline of the chosen type exists; the catch shows its message
 				// to the user.
-				var timeline = _timelineService.GetTimelinesAsync (_cancellationTokenSource.Token).Result
+				var timeline = (await _timelineService.GetTimelinesAsync (_cancellationTokenSource.Token))
 					.FirstOrDefault (t => t.Schema.Type.Name == timelineTypeName) ?? 
 					throw new InvalidOperationException($"The {timelineTypeName} timeline does not exist.");
 
-				var activityReaderResult = _activityReader.GetActivitiesAsync(timeline, fromDate, toDate, _cancellationTokenSource.Token).Result;
+				var activityReaderResult = await _activityReader.GetActivitiesAsync(timeline, fromDate, toDate, _cancellationTokenSource.Token);
 
 				using (IFileDataExporter writer = 
 					await _fileDataExportService.OpenAsync(dlg.Url.AbsoluteUrl.Path, ExportType.Csv, _globalAppSettings.GetSnapshot().GetExportSettings(), CancellationToken.None))

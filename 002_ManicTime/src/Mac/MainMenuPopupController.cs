@@ -160,7 +160,8 @@ internal class MainMenuPopupController : NSViewController
 
         // The overlay is added on top of the pop-up button so clicks go to
         // HandleBtnPopUpOffTheRecordClick instead of the button's own menu. This runs on every
-        // appearance, so each showing adds another overlay.
+        // appearance, so the overlay of the showing before is removed first.
+        foreach (var overlay in View.Subviews.OfType<MouseHandlerNSViewOverlay>()) overlay.RemoveFromSuperview();
         var popupMouseHandler = new MouseHandlerNSViewOverlay(btnPopUpOffTheRecord, HandleBtnPopUpOffTheRecordClick);
         View.AddSubview(popupMouseHandler);
 

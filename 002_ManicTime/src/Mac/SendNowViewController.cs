@@ -138,10 +138,16 @@ namespace ManicTime.Mac
 				{
 					// Runs off the UI thread, so waiting for the sync to finish delays opening the
 					// server page until the server holds the latest data, without freezing the
-					// popup.
-					_serverCompleteSynchronizationService.SynchronizeServerAsync(publishServer.Id, CancellationToken.None).Wait();
-					NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(new Uri(publishServer.Url).ToString()));
-				});
+					// popup. A failed sync still opens the page, and its error is logged.
+					try
+					{
+						_serverCompleteSynchronizationService.SynchronizeServerAsync(publishServer.Id, CancellationToken.None).Wait();
+					}
+					finally
+					{
+						NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(new Uri(publishServer.Url).ToString()));
+					}
+				}).Forget();
 			}
 			
 			_closePopupWindow(sender);

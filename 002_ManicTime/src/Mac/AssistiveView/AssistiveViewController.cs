@@ -90,10 +90,11 @@ namespace ManicTime.Mac.AssistiveView
 		private async Task UpdateDontShowAgainWindowSetting()
 		{
 			_globalAppSettings.GetSnapshot();
-			// After ConfigureAwait(false) the rest may run off the main thread, yet it still reads
-			// the checkbox state.
+			// The checkbox is read here, on the main thread before the window closes; after
+			// ConfigureAwait(false) the rest may run off the main thread.
+			var dontShowAgain = cbDontShowAgain.State == NSCellStateValue.On;
 			using var updater = await _globalAppSettings.GetUpdaterAsync().ConfigureAwait(false);
-			updater.Update("tracking.dontShowAccessibilityView", cbDontShowAgain.State == NSCellStateValue.On, UpdateOptions.DynamicSettingsFile);
+			updater.Update("tracking.dontShowAccessibilityView", dontShowAgain, UpdateOptions.DynamicSettingsFile);
 			await updater.CommitAsync().ConfigureAwait(false);
 		}
 

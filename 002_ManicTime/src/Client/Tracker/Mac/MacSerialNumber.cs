@@ -20,7 +20,7 @@ namespace ManicTime.Client.Tracker.Mac
 		    var key = (NSString)"IOPlatformSerialNumber";
 		    nint serialNumber = NativeFunctions.IORegistryEntryCreateCFProperty (platformExpert, key.Handle, IntPtr.Zero, 0);      
 		    if (serialNumber != IntPtr.Zero) {
-				    result = CoreFoundation.CFString.FromHandle (serialNumber);
+				    result = CoreFoundation.CFString.FromHandle (serialNumber, true);
 				}
 		    // The service handle is released only when one was obtained.
 		    NativeFunctions.IOObjectRelease (platformExpert);
