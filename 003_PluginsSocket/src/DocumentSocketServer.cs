@@ -71,7 +71,7 @@ namespace Plugins.Socket
 
         public static DocumentInfo GetDocument(string? processName, int? processId)
         {
-            var document = GetCurrentDocumentTabAsync(processName, processId);
+            var document = GetCurrentDocumentTab(processName, processId);
             return document == null ? null : SelectDocumentInfo(document);
         }
 
@@ -87,23 +87,21 @@ namespace Plugins.Socket
                 document = ShortenUrl(d.Url, documentType);
             }
 
-            string parsedDocument = document;
-            if (parsedDocument == null)
+            if (document == null)
             {
                 return null;
             }
 
-            string text = d.DocumentName;
-            if (text == null)
+            string name = d.DocumentName;
+            if (name == null)
             {
-                text = ParseDocumentName(parsedDocument, documentType);
+                name = ParseDocumentName(document, documentType);
             }
 
-            string name = text;
             return new DocumentInfo()
             {
                 Name = name,
-                Document = parsedDocument,
+                Document = document,
                 DocumentType = documentType,
                 DocumentGroup = d.DocumentGroup
             };
@@ -121,7 +119,7 @@ namespace Plugins.Socket
             var isFile = !string.Equals(type, ApplicationTracker.WEB_PAGE_PREFIX, StringComparison.Ordinal);
             if (!isFile)
             {
-                Uri uri = uri = new Uri(url);
+                Uri uri = new Uri(url);
                 if (uri == null)
                 {
                     return null;
@@ -155,10 +153,10 @@ namespace Plugins.Socket
 
         public static bool? IsPrivate(string processName, int? processId)
         {
-            var document = GetCurrentDocumentTabAsync(processName, processId);
+            var document = GetCurrentDocumentTab(processName, processId);
             return document == null ? null : document.IsPrivate;
         }
-        private static BrowserMessage GetCurrentDocumentTabAsync(string processName, int? processId)
+        private static BrowserMessage GetCurrentDocumentTab(string processName, int? processId)
         {
             BrowserMessage document = processId.HasValue ? DocumentCacheById.GetValueOrDefault(processId.Value) : null;
             if (document != null || processName == null) return document;

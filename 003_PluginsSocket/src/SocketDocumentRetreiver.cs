@@ -4,11 +4,11 @@ namespace Plugins.Socket
 {
     public class SocketDocumentRetreiver : IDocumentRetreiver
     {
-        private readonly DocumentSocketServer response;
+        private readonly DocumentSocketServer server;
 
         public SocketDocumentRetreiver()
         {
-            this.response = new DocumentSocketServer();
+            this.server = new DocumentSocketServer();
         }
         public DocumentInfo GetDocument(ApplicationInfo application)
         {

@@ -19,9 +19,7 @@ namespace Plugins.Socket
                 }
                 else
                 {
-                    { 
-                        return ApplicationStatus.Productive; 
-                    }
+                    return ApplicationStatus.Productive;
                 }
             }
             else
