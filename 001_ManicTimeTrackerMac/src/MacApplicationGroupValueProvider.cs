@@ -32,14 +32,14 @@ namespace ManicTimeTracker.Mac
 
 		public override int Color(ApplicationChanged applicationChanged)
 		{
-			var hash = this.FullPath(applicationChanged)?.ToLowerInvariant();
+			var key = this.FullPath(applicationChanged)?.ToLowerInvariant();
 			// A null path skips the cache both ways, so its colour is recomputed on every call.
-			if (hash != null && this._colorCache.TryGetValue(hash, out var value))
+			if (key != null && this._colorCache.TryGetValue(key, out var value))
 				return value;
 			// Derived from the 32 pixel icon, which itself comes from the icon cache.
 			value = this._imageServiceProvider.GetAverageColor(this.Icon32(applicationChanged));
-			if (hash != null)
-				this._colorCache[hash] = value;
+			if (key != null)
+				this._colorCache[key] = value;
 			return value;
 		}
 
@@ -57,8 +57,6 @@ namespace ManicTimeTracker.Mac
 
 		static byte[] ExtractImage(NSImage img, int width)
 		{
-			img.Representations();
-
 			// for some reason asking specific size still gives first image if file has multiple images
 			var imageRep = img.Representations().FirstOrDefault(t => t.PixelsWide == width);
 			// No representation of exactly this pixel width gives null instead of a scaled image.
@@ -69,8 +67,6 @@ namespace ManicTimeTracker.Mac
 
 			using var data = dstImage.AsTiff();
 			using var dstRep = NSBitmapImageRep.ImageRepFromData(data) as NSBitmapImageRep;
-			var height = dstRep.Size.Height;
-			var _ = dstRep.Size.Width;
 			using (var properties = new NSDictionary())
 			using (var imageData = dstRep.RepresentationUsingTypeProperties(NSBitmapImageFileType.Png, properties))
 			using (var stream = imageData.AsStream())
@@ -90,13 +86,13 @@ namespace ManicTimeTracker.Mac
 				var fullPath = FullPath(applicationChanged);
 				// Keys are lower-cased so paths differing only in case share one cache entry; a
 				// null path throws here and is logged below.
-				var hash = fullPath.ToLowerInvariant();
-				if (!this._iconCache.TryGetValue(hash, out var value))
+				var key = fullPath.ToLowerInvariant();
+				if (!this._iconCache.TryGetValue(key, out var value))
 				{
 					value = CreateIcons(fullPath);
 					// A tuple with null entries is cached too, so a failed lookup is not retried
 					// until it is evicted.
-					this._iconCache[hash] = value;
+					this._iconCache[key] = value;
 				}
 				return value;
 			}
