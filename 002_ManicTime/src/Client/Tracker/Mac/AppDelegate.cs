@@ -330,9 +330,9 @@ public class AppDelegate : NSApplicationDelegate
         return dataDir;
     }
 
-    private void OnOffTheRecordChanged(ScheduledOffTheRecordStateChanged obj)
+    private void OnOffTheRecordChanged(ScheduledOffTheRecordStateChanged stateChanged)
     {
-        RefreshStatusBarIcon(obj.IsOffTheRecord);
+        RefreshStatusBarIcon(stateChanged.IsOffTheRecord);
     }
     
     

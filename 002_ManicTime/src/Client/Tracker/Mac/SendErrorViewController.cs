@@ -118,7 +118,7 @@ public class SendErrorViewController : NSWindowController
 
 		// Closing by any route, title bar or code, ends here: the app exits when asked to and the
 		// controller is disposed, so nothing may touch outlets after the window closes.
-		Window.WillClose += (a, b) => 
+		Window.WillClose += (_, _) => 
 		{ 
 			if (_exitOnClose)
 			{
@@ -130,7 +130,7 @@ public class SendErrorViewController : NSWindowController
 	}
 
 	[Action("OnCancel:")]
-	private void OnCancel (NSObject a) 
+	private void OnCancel (NSObject sender) 
 	{ 
 		Window.Close (); 
  
@@ -143,9 +143,9 @@ public class SendErrorViewController : NSWindowController
 	}
 
 	[Action("OnSend:")]
-	private void OnSend (NSObject a) 
+	private void OnSend (NSObject sender) 
 	{ 
-		SendErrorReport((NSButton)a).Forget();
+		SendErrorReport((NSButton)sender).Forget();
 	}
  
 	async Task SendErrorReport(NSButton sendButton) 
