@@ -34,10 +34,10 @@ namespace ManicTime.Client.Tracker.Mac
             if (exceptionInfo.ErrorCodeInfo != null) {
                 var filter = ErrorCodeFilter.CreateFromErrorCodeAndClientInfo(exceptionInfo.ErrorCodeInfo, SystemInfo.Current, License.Current);
                 // A null cache behaves like missing help, leading to the send-error window.
-                var error = _errorCodeResourceCache?.GetHelp(filter, "en");
-                if (error != null) {
+                var errorCodeResource = _errorCodeResourceCache?.GetHelp(filter, "en");
+                if (errorCodeResource != null) {
                     var controller = _niceErrorViewController();
-                    controller.Init(exception, error, closeOnExit);
+                    controller.Init(exception, errorCodeResource, closeOnExit);
                     ManicTime.Mac.WindowHelper.OpenTopWindow(controller);
                     return;
                 }
