@@ -17,11 +17,9 @@ public class AutoStartupService : IStartupService
     {
         string agentName = "com." + _lastPathPart + ".mac.start.plist";
 
-        string path = Path.Combine(
+        return Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
             "Library", "LaunchAgents", agentName);
-
-        return path;
     }
 
 
@@ -29,7 +27,7 @@ public class AutoStartupService : IStartupService
     {
         // With no data dir set, the agent is named "com.manictime-debug.mac.start.plist". The
         // trailing separator is trimmed so "/a/b/Data/" gives "Data" rather than an empty name.
-        string dataDir = (string)globalAppSettings.GetSnapshot().Get("paths.dataDir") ?? "manictime-debug";
+        string dataDir = globalAppSettings.GetSnapshot().Get("paths.dataDir") ?? "manictime-debug";
         _lastPathPart = Path.GetFileName(dataDir.TrimEnd(Path.DirectorySeparatorChar));
     }
 
