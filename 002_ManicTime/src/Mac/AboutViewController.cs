@@ -144,11 +144,11 @@ namespace ManicTime.Mac
         private AppKit.NSTextField VersionInfo { get; set; }
 
         [Action("OnChangeLicense:")]
-        void OnChangeLicense(NSObject d)
+        void OnChangeLicense(NSObject sender)
         {
             // Opens the wizard in license mode as a manual open, with TrialExpired as the status
             // argument.
-            _configurationWizardWindowController.ShowWindow(ConfigurationState.ConfigurationMode.License, ConfigurationState.ConfigurationOpenReason.Manual, LicenseStatus.TrialExpired, d);
+            _configurationWizardWindowController.ShowWindow(ConfigurationState.ConfigurationMode.License, ConfigurationState.ConfigurationOpenReason.Manual, LicenseStatus.TrialExpired, sender);
         }
 
         /// <summary>

@@ -58,8 +58,8 @@ namespace ManicTime.Mac
             
             if (totalSeconds < 31104000) 
             {
-				int test = (int)Math.Floor(timeAgo.Days / 30.0);
-				return (test > 1 ? test + " months" : "one month") + " ago";
+				int months = (int)Math.Floor(timeAgo.Days / 30.0);
+				return (months > 1 ? months + " months" : "one month") + " ago";
             }
 
             int count = (int)Math.Floor(timeAgo.Days / 365.0);

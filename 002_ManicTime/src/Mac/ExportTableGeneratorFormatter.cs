@@ -27,9 +27,9 @@ namespace ManicTime.Mac
             return dateTime;
         }
 
-        public TimeSpan FormatAsDuration(TimeSpan dateTime)
+        public TimeSpan FormatAsDuration(TimeSpan timeSpan)
         {
-            return dateTime;
+            return timeSpan;
         }
 
         public TimeSpan FormatAsDuration(DateTime dateTime)

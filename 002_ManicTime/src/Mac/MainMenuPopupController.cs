@@ -183,7 +183,7 @@ internal class MainMenuPopupController : NSViewController
         base.ViewWillAppear();
     }
 
-    private bool HandleBtnPopUpOffTheRecordClick(NSEvent arg1)
+    private bool HandleBtnPopUpOffTheRecordClick(NSEvent mouseEvent)
     {
         var setOffTheRecord = false;
         // The item's state tracks the recording state inversely: On means tracking is on the

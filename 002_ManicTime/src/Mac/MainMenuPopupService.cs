@@ -7,10 +7,10 @@ namespace ManicTime.Mac
     class MainMenuPopupService 
     {
         private static NSPopover _popover;
-        private static GlobalEventMonitor _globalMouseDownEventHandler;
+        private static GlobalEventMonitor _globalMouseDownEventMonitor;
         private static NSStatusBarButton _menuButton;
         
-        public static void Initialize(NSStatusBarButton statusItem, MainMenuPopupController mainMenuPopupController)
+        public static void Initialize(NSStatusBarButton menuButton, MainMenuPopupController mainMenuPopupController)
         {
             if (_menuButton != null)
             {
@@ -23,7 +23,7 @@ namespace ManicTime.Mac
             // elsewhere are handled by the global monitor, which closes the popup.
             NSEvent.AddLocalMonitorForEventsMatchingMask(NSEventMask.LeftMouseDown | NSEventMask.RightMouseDown, OnApplicationMouseButtonDown);
 
-            _globalMouseDownEventHandler = new GlobalEventMonitor(NSEventMask.LeftMouseDown | NSEventMask.RightMouseDown, OnGlobalMouseButtonDown);
+            _globalMouseDownEventMonitor = new GlobalEventMonitor(NSEventMask.LeftMouseDown | NSEventMask.RightMouseDown, OnGlobalMouseButtonDown);
 
             mainMenuPopupController.Initialize(ClosePopupWindow);
             
@@ -32,7 +32,7 @@ namespace ManicTime.Mac
                 ContentViewController = mainMenuPopupController
             };
 
-            _menuButton = statusItem;
+            _menuButton = menuButton;
         }
         
         private static void ClosePopupWindow(NSObject sender)
@@ -44,7 +44,7 @@ namespace ManicTime.Mac
                 _menuButton.Highlighted = false;
             }
 
-            _globalMouseDownEventHandler.Stop();
+            _globalMouseDownEventMonitor.Stop();
         }
         
         private static void OnGlobalMouseButtonDown(NSEvent sender)
@@ -72,13 +72,13 @@ namespace ManicTime.Mac
             {
                 ClosePopup(sender);
                 _menuButton.Highlighted = false;
-                _globalMouseDownEventHandler.Stop();
+                _globalMouseDownEventMonitor.Stop();
             } 
             else 
             {
                 OpenPopup();
                 _menuButton.Highlighted = true;
-                _globalMouseDownEventHandler.Start();
+                _globalMouseDownEventMonitor.Start();
             }
         }
         

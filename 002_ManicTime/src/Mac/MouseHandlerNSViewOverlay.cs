@@ -26,7 +26,7 @@ namespace ManicTime.Mac
         /// Returning true lets the first click on an inactive window reach MouseDown instead of
         /// only activating the window.
         /// </summary>
-        public override bool AcceptsFirstMouse(NSEvent a_theEvent)
+        public override bool AcceptsFirstMouse(NSEvent theEvent)
         {
             return true;
         }

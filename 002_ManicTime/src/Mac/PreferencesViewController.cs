@@ -161,10 +161,10 @@ public class PreferencesViewController : AppKit.NSWindowController
             if (scrState != wasScreenshotsEnabled)
             {
                 // When no server is configured, the server settings are left untouched.
-                var syncData = settings.GetServer()?.SetPublishScreenshots(scrState);
-                if (syncData != null)
+                var server = settings.GetServer()?.SetPublishScreenshots(scrState);
+                if (server != null)
                 {
-                    updater.SetServer(syncData);
+                    updater.SetServer(server);
                 }
                 
                 var scrPath = _screenshotStore.GetRootDirectory();

@@ -129,9 +129,9 @@ namespace ManicTime.Mac
 
 		partial void OnGoToServer(NSObject sender)
 		{
-			var syncSetup = _globalAppSettings.GetSnapshot();
+			var snapshot = _globalAppSettings.GetSnapshot();
 			
-			var publishServer = syncSetup.GetServer();
+			var publishServer = snapshot.GetServer();
 			if (publishServer != null)
 			{
 				Task.Run(() =>

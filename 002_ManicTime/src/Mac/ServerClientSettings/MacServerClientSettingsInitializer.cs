@@ -57,10 +57,10 @@ internal class MacServerClientSettingsInitializer(
 
                 // The event is created before the window opens so a close that happens at once is
                 // not missed.
-                using var closedHandler = new ManualResetEvent(false);
+                using var closedEvent = new ManualResetEvent(false);
                 using var subscription = licenseWindowClosedObservable.Subscribe(_ =>
                 {
-                    closedHandler.SafeSet();
+                    closedEvent.SafeSet();
                 });
                 configurationWizardWindowController.ShowWindow(
                     ConfigurationState.ConfigurationMode.Normal,
@@ -68,7 +68,7 @@ internal class MacServerClientSettingsInitializer(
                     LicenseStatus.LicenseRequired);
                 // Blocks with no timeout until the licence window closes or the token is
                 // cancelled.
-                await closedHandler.WaitOneAsync(Timeout.InfiniteTimeSpan, cancellationToken)
+                await closedEvent.WaitOneAsync(Timeout.InfiniteTimeSpan, cancellationToken)
                     .ConfigureAwait(false);
                 
                 var hasServerClientSettings = appSettings.GetSnapshot().Get("serverClientSettings") != null;
