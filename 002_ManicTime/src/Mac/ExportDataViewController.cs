@@ -27,7 +27,7 @@ public partial class ExportDataViewController : NSWindowController
 	private readonly FileDataExportService _fileDataExportService;
 	private readonly TimeProvider _timeProvider;
 
-	public ExportDataViewController(nint handle) : base((NativeHandle) handle)
+	public ExportDataViewController(nint handle) : base(handle)
 	{
 	}
 

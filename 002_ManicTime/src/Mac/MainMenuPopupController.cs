@@ -185,11 +185,10 @@ internal class MainMenuPopupController : NSViewController
 
     private bool HandleBtnPopUpOffTheRecordClick(NSEvent mouseEvent)
     {
-        var setOffTheRecord = false;
         // The item's state tracks the recording state inversely: On means tracking is on the
         // record (see OnOffTheRecordChanged). When it is not On, a click resumes tracking at once
         // rather than opening the pause menu.
-        setOffTheRecord = menuItemOffTheRecordState.State == NSCellStateValue.On;
+        var setOffTheRecord = menuItemOffTheRecordState.State == NSCellStateValue.On;
         if (!setOffTheRecord)
         {
             _manualOffTheRecordSchedule.SetOffTheRecord(setOffTheRecord);

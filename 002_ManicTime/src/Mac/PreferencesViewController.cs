@@ -78,16 +78,13 @@ public class PreferencesViewController : AppKit.NSWindowController
         ctrlEnableScreenshots.State = settings.Get<bool>("screenshots.enabled") ? NSCellStateValue.On : NSCellStateValue.Off;
         ctrlEnableScreenshots.Enabled = settings.CanUpdate("screenshots.enabled");
 
-        //loading available modes
-        _ = cbScreenshotCaptureMode.Values;
         //loading screenshot settings
-        var screenCaptureMode = settings.GetTrackingScreenshotsSettings();
-        _screenshotSettings = screenCaptureMode;
+        _screenshotSettings = settings.GetTrackingScreenshotsSettings();
         // The combo box order is fixed: index 0 is active window and index 1 is full screen.
         // WindowWillClose maps SelectedIndex back with the same rule, so reordering the values
         // breaks the round trip.
         cbScreenshotCaptureMode.Select(
-            screenCaptureMode.CaptureMode == ScreenCaptureMode.ActiveWindow
+            _screenshotSettings.CaptureMode == ScreenCaptureMode.ActiveWindow
                 ? cbScreenshotCaptureMode.Values[0]
                 : cbScreenshotCaptureMode.Values[1]
         );

@@ -89,7 +89,6 @@ namespace ManicTime.Mac.AssistiveView
 
 		private async Task UpdateDontShowAgainWindowSetting()
 		{
-			_globalAppSettings.GetSnapshot();
 			// The checkbox is read here, on the main thread before the window closes; after
 			// ConfigureAwait(false) the rest may run off the main thread.
 			var dontShowAgain = cbDontShowAgain.State == NSCellStateValue.On;

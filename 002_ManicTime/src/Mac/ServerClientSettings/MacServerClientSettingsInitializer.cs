@@ -47,7 +47,7 @@ internal class MacServerClientSettingsInitializer(
         // unless settings are forced.
         if (completedTask == task && task.Exception != null)
         {
-            var baseException = (Exception)task.Exception.GetBaseException(); 
+            var baseException = task.Exception.GetBaseException(); 
             // A 401 means the server wants a licence or login, so the wizard is shown instead of
             // failing outright.
             if (baseException is HttpStatusCodeException { StatusCode: System.Net.HttpStatusCode.Unauthorized } e)
