@@ -311,7 +311,7 @@ internal class MainMenuPopupController : NSViewController
             if (Version.TryParse(versionUpdate?.Version, out var remoteVersion) && remoteVersion > installedVersion)
                 {
                     _newVersionDownloadUrl = versionUpdate.MustNotBeNull().DownloadUrl;
-                    title.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt32(1), range);
+                    title.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt32((int)NSUnderlineStyle.Single), range);
                     title.AddAttribute(NSStringAttributeKey.ForegroundColor, NSColor.Red, range);
                 }
 

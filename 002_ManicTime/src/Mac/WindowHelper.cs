@@ -92,7 +92,7 @@ namespace ManicTime.Mac
             {
                 // NSAlert returns 1000 for the first button, 1001 for the second and so on;
                 // subtracting gives a zero-based button index.
-                onResult((int)result - 1000);
+                onResult((int)result - (int)NSAlertButtonReturn.First);
             });
         }
     }
