@@ -68,12 +68,12 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             _tableSetup.SetEnabled(false);
         }
 
-        void RbPublishAsNewDeviceOnActivated(object a, EventArgs b)
+        void RbPublishAsNewDeviceOnActivated(object sender, EventArgs e)
         {
             _tableSetup.SetEnabled(false);
         }
 
-        void RbPublishAsExistingDeviceOnActivated(object a, EventArgs b)
+        void RbPublishAsExistingDeviceOnActivated(object sender, EventArgs e)
         {
             _tableSetup.SetEnabled(true);
         }

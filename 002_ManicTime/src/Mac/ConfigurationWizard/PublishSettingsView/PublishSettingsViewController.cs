@@ -159,7 +159,7 @@ public partial class PublishSettingsViewController : NSViewController, IPublishS
         return (timelines, publishScreenshots);
     }
 
-    private void SwitchViewOnActivated(object a, EventArgs b)
+    private void SwitchViewOnActivated(object sender, EventArgs e)
     {
         RefreshTagMergeWarning();
     }
@@ -234,7 +234,7 @@ public partial class PublishSettingsViewController : NSViewController, IPublishS
         return Task.FromResult(confirmedState);
     }
 
-    private void BtnConfigureConnectionOnActivated(object a, EventArgs b)
+    private void BtnConfigureConnectionOnActivated(object sender, EventArgs e)
     {
         // Editing the server goes through the wizard's cancel button. CustomResponseAction is set
         // before the click so the cancel handling sees EditServer. Nothing happens if

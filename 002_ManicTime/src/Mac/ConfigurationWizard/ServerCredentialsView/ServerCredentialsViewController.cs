@@ -106,13 +106,13 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
             base.ViewWillDisappear();
         }
 
-        void BtnErrorDetailsOnActivated(object a, EventArgs b)
+        void BtnErrorDetailsOnActivated(object sender, EventArgs e)
         {
             if (_lastException != null)
                 _errorService.ShowError(_lastException, false);
         }
 
-        void BtnTestConnectionOnActivated (object a, EventArgs b)
+        void BtnTestConnectionOnActivated (object sender, EventArgs e)
         {
             // A non-null source means a test is still running, so a second click is ignored
             // instead of starting a parallel test.
@@ -133,10 +133,10 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
         /// The status text and hidden button only change the display; the running test ends when
         /// the token is honoured and then updates the status to "Cancelled".
         /// </summary>
-        void BtnTestConnectionCancelOnActivated(object a, EventArgs b)
+        void BtnTestConnectionCancelOnActivated(object sender, EventArgs e)
         {
             labelConnectionStatus.StringValue = "Cancelling...";
-            ((NSButton)a).Hidden = true;
+            ((NSButton)sender).Hidden = true;
             _cancellationTokenSource?.Cancel();
         }
 
