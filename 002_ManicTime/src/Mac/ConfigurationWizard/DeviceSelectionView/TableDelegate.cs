@@ -6,7 +6,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView;
 internal class TableDelegate : NSTableViewDelegate
 {
     private readonly TableViewItem[] _values;
-    private const string identifer = "myCellIdentifier";
+    private const string identifier = "myCellIdentifier";
 
     /// <summary>
     /// A negative index means no row is selected and yields null instead of throwing.
@@ -23,11 +23,11 @@ internal class TableDelegate : NSTableViewDelegate
     {
         // Reuses a recycled text field with this identifier; a new one is built only when none is
         // free.
-        NSTextField nsTextField = (NSTextField)tableView.MakeView(identifer, this);
+        NSTextField nsTextField = (NSTextField)tableView.MakeView(identifier, this);
         if(nsTextField == null)
         {
             nsTextField = new NSTextField();
-            nsTextField.Identifier = identifer;
+            nsTextField.Identifier = identifier;
             nsTextField.Bordered = false;
             nsTextField.Selectable = true;
             nsTextField.DrawsBackground = false;

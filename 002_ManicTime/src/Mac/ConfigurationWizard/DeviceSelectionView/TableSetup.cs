@@ -18,16 +18,16 @@ internal class TableSetup : IDisposable
         // Must run before SelectedItem, SetEnabled or Dispose, which all use this field.
         _tableView = new NSTableView { Frame = frame };
 
-        NSTableColumn nsTableColumn = new NSTableColumn("device");
-        nsTableColumn.HeaderCell.StringValue = "Device";
-        nsTableColumn.Width = 140;
+        NSTableColumn deviceColumn = new NSTableColumn("device");
+        deviceColumn.HeaderCell.StringValue = "Device";
+        deviceColumn.Width = 140;
 
-        NSTableColumn nsTableColumn2 = new NSTableColumn("lastUpdated");
-        nsTableColumn2.HeaderCell.StringValue = "Last updated";
-        nsTableColumn2.Width = 220;
+        NSTableColumn lastUpdatedColumn = new NSTableColumn("lastUpdated");
+        lastUpdatedColumn.HeaderCell.StringValue = "Last updated";
+        lastUpdatedColumn.Width = 220;
 
-        _tableView.AddColumn(nsTableColumn);
-        _tableView.AddColumn(nsTableColumn2);
+        _tableView.AddColumn(deviceColumn);
+        _tableView.AddColumn(lastUpdatedColumn);
 
         TableDelegate tableDelegate = new TableDelegate(items);
         // The data source shares this delegate so both read the same items.
@@ -41,7 +41,7 @@ internal class TableSetup : IDisposable
 
         return new NSScrollView(frame)
         {
-            AutoresizingMask = (NSViewResizingMask)((long)NSViewResizingMask.HeightSizable | (long)NSViewResizingMask.WidthSizable),
+            AutoresizingMask = NSViewResizingMask.HeightSizable | NSViewResizingMask.WidthSizable,
             DocumentView = _tableView
         };
     }
