@@ -183,7 +183,7 @@ public class ConfigurationWizardShellViewController : NSWindowController
         this.contentView.Subviews
             .OfType<IConfigurationWizardView>()
             .Cast<NSView>()
-            .Each(g => g.RemoveFromSuperview());
+            .Each(view => view.RemoveFromSuperview());
 
         var controllerView = viewController.View;
 

@@ -106,10 +106,10 @@ public partial class AuthMethodSelectionViewController : NSViewController, IAuth
     {
         // Does nothing until the wizard has handed over its next command; the button is enabled
         // before the click so the click can go through.
-        _invokeNextCommand?.Invoke(x =>
+        _invokeNextCommand?.Invoke(button =>
         {
-            x.Enabled = true;
-            x.PerformClick(this);
+            button.Enabled = true;
+            button.PerformClick(this);
         });
     }
 

@@ -184,10 +184,10 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
 
             // Enables Next and clicks it so the wizard moves on without any input from the user.
             _invokeNextCommand.Invoke(
-                b =>
+                button =>
                 {
-                    b.Enabled = true;
-                    b.PerformClick(this);
+                    button.Enabled = true;
+                    button.PerformClick(this);
                 });
         }
 
@@ -196,23 +196,23 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
             var license = _cloudLicenseService.GetLicense();
 
             AuthorizeAsync(license)
-                .ContinueWith(a =>
+                .ContinueWith(task =>
                 {
                     // AuthorizeAsync raises OperationCanceledException when the user picks Cancel
                     // in the error dialog. That cancels the task, so the wizard's Cancel command
-                    // is run. A faulted task would throw from a.Result instead.
-                    if (a.IsCanceled)
+                    // is run. A faulted task would throw from task.Result instead.
+                    if (task.IsCanceled)
                     {
                         _invokeCancelCommand.Invoke(
-                            b =>
+                            button =>
                             {
-                                b.PerformClick(this);
+                                button.PerformClick(this);
                             });
 
                         return;
                     }
 
-                    OnAuthorizationComplete(a.Result);
+                    OnAuthorizationComplete(task.Result);
                 })
                 .Forget();
         }
@@ -244,10 +244,8 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
             // The OIDC client gives this callback the authorize URL, and the callback loads it
             // into the embedded web view.
             var oidcBrowser = new OIDCAuthenticationBrowser(
-                a =>
+                url =>
                 {
-                    var url = a;
- 
                     InvokeOnMainThread(
                         () =>
                         {
@@ -316,11 +314,11 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
                     () =>
                     {
                         WindowHelper.ShowConfirmBox(View.Window, "There was an error configuring your cloud subscription. Please login again.",
-                            "Connection failed", a =>
+                            "Connection failed", result =>
                             {
                                 // Button index 0 is "Cancel", the first entry in the buttons
                                 // array.
-                                if (a == 0)
+                                if (result == 0)
                                 {
                                     isCancel = true;
                                 }

@@ -54,7 +54,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
 
             // Last update times are formatted before the table is built, so the table only holds
             // display strings.
-            var environments = _preferences.Environments.Select(a => new TableViewItem(a.EnvironmentId, a.DisplayName, FormatLastUpdateTime(a.LastUpdateTime))).ToArray();
+            var environments = _preferences.Environments.Select(environment => new TableViewItem(environment.EnvironmentId, environment.DisplayName, FormatLastUpdateTime(environment.LastUpdateTime))).ToArray();
 
             var bounds = deviceListContentView.Bounds;
             // Each appearance builds a new table in place of the one before; the Activated
@@ -124,11 +124,11 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
                         // ConfigureAsync runs off the main thread (ConfigureAwait(false)), so it
                         // blocks here until the confirm box on the main thread reports a result.
                         var mre = new ManualResetEventSlim(false);
-                        Action<int> onResult = a =>
+                        Action<int> onResult = result =>
                                                {
                                                    // Result 0 is the first button, "Yes"; any other
                                                    // result leaves the takeover unacknowledged.
-                                                   if (a == 0)
+                                                   if (result == 0)
                                                    {
                                                        _acknowledgeTakeoverPrompt = true;
                                                    }
@@ -202,9 +202,9 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
 
                 var mre = new ManualResetEventSlim(false);
                 // Result 0 is "Yes".
-                Action<int> onResult = a =>
+                Action<int> onResult = result =>
                                        {
-                                           if (a == 0)
+                                           if (result == 0)
                                            {
                                                _acknowledgeTakeoverOnConfirmPrompt = true;
                                            }

@@ -55,15 +55,15 @@ public partial class PublishSettingsViewController : NSViewController, IPublishS
             Orientation = NSUserInterfaceLayoutOrientation.Vertical
         };
 
-        _preferences.AvailableTimelines.Each(a =>
+        _preferences.AvailableTimelines.Each(timeline =>
         {
-            var schemaDisplayName = ChangeLogSchemas.GetDisplayName(a.SchemaName) ?? a.SchemaName;
-            var checked_ = _preferences.PublishTimelineTypes.Contains(a.SchemaName, StringComparer.OrdinalIgnoreCase);
+            var schemaDisplayName = ChangeLogSchemas.GetDisplayName(timeline.SchemaName) ?? timeline.SchemaName;
+            var checked_ = _preferences.PublishTimelineTypes.Contains(timeline.SchemaName, StringComparer.OrdinalIgnoreCase);
             var enabled = _preferences.CanUpdateTimelines;
             
             // The tags switch is wrapped in a horizontal row that also holds the merge warning.
             // The button returned is still the bare switch, so its state is what gets read later.
-            var button = a.SchemaName.EqualsIgnoringCase("ManicTime/Tags") 
+            var button = timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags") 
                 ? CreateAndAttachButton(schemaDisplayName, checked_, enabled, true, view =>
                 {
                     var subStackPanel = new NSStackView(contentViewTimelines.Bounds)
@@ -88,7 +88,7 @@ public partial class PublishSettingsViewController : NSViewController, IPublishS
                 : CreateAndAttachButton(schemaDisplayName, checked_, enabled, true);
 
             
-            _timelineList.Add((a, button));
+            _timelineList.Add((timeline, button));
         });
         
         // Created after the timeline loop, so screenshots is always the last row of the stack.
@@ -239,10 +239,10 @@ public partial class PublishSettingsViewController : NSViewController, IPublishS
         // Editing the server goes through the wizard's cancel button. CustomResponseAction is set
         // before the click so the cancel handling sees EditServer. Nothing happens if
         // SetInvokeCommands was never called.
-        _invokeCancelCommand?.Invoke(c =>
+        _invokeCancelCommand?.Invoke(button =>
         {
             CustomResponseAction = ConfigurationResponseAction.EditServer;
-            c.PerformClick(this);
+            button.PerformClick(this);
         });
     }
 
