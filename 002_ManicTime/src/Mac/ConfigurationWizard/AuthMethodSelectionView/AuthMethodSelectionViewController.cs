@@ -158,9 +158,7 @@ public partial class AuthMethodSelectionViewController : NSViewController, IAuth
 
         try
         {
-            var resultState = await _configurationService.ConfirmAuthMethodSelectionViewAsync(state, null, null, true, cancellationToken).ConfigureAwait(false);
-
-            return resultState;
+            return await _configurationService.ConfirmAuthMethodSelectionViewAsync(state, null, null, true, cancellationToken).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
         {
