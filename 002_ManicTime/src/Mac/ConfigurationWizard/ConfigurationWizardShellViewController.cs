@@ -277,7 +277,7 @@ public class ConfigurationWizardShellViewController : NSWindowController
     private async Task DoMoveNextAsync(ConfigurationRequestAction requestAction)
     {
         Task onCompleteTask = null;
-        // This cancels the token handed to the previous view's RegisterCommands before waiting on
+        // This cancels the token handed to the previous view's SetInvokeCommands before waiting on
         // the lock. A view being replaced can then no longer toggle the overlay or the buttons,
         // even while an earlier step still holds the lock. The ??= only matters on the first call,
         // when there is nothing to revoke yet.
@@ -347,7 +347,7 @@ public class ConfigurationWizardShellViewController : NSWindowController
                         return;
                     }
 
-                    // A view with OverrideNextStepKeyDefault keeps the positive button disabled
+                    // A view with OverridesNextCommand keeps the positive button disabled
                     // here and enables it itself through the registered callbacks.
                     var overrideNextStepCommand = nextView is IConfigurationViewCommandInvoker { OverridesNextCommand: true };
 
@@ -372,20 +372,20 @@ public class ConfigurationWizardShellViewController : NSWindowController
                         InvokeOnMainThread(() => { SetRefreshing(isRefreshing); });
                     }
 
-                    void SetPositiveButtonEnabled(Action<NSButton> btn)
+                    void InvokeNextCommand(Action<NSButton> buttonAction)
                     {
                         if (revokeCommandsCancellationToken.IsCancellationRequested)
                             return;
 
-                        InvokeOnMainThread(() => { btn(btnPositive); });
+                        InvokeOnMainThread(() => { buttonAction(btnPositive); });
                     }
 
-                    void SetNegativeButtonEnabled(Action<NSButton> btn)
+                    void InvokeCancelCommand(Action<NSButton> buttonAction)
                     {
                         if (revokeCommandsCancellationToken.IsCancellationRequested)
                             return;
 
-                        InvokeOnMainThread(() => { btn(btnNegative); });
+                        InvokeOnMainThread(() => { buttonAction(btnNegative); });
                     }
 
                     if (nextView is IConfigurationViewCommandInvoker commandInvoker)
@@ -393,8 +393,8 @@ public class ConfigurationWizardShellViewController : NSWindowController
                         commandInvoker.SetInvokeCommands(
                             SetIsRefreshingEnabled,
                             ref _onCancelTaskHandler,
-                            SetPositiveButtonEnabled,
-                            SetNegativeButtonEnabled);
+                            InvokeNextCommand,
+                            InvokeCancelCommand);
                     }
 
                     InvokeOnMainThread(() =>
