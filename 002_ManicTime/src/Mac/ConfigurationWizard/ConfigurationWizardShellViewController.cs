@@ -403,10 +403,9 @@ public class ConfigurationWizardShellViewController : NSWindowController
                         // keep whatever the previous step configured.
                         if (_controllerState.ButtonConfiguration.HasValue)
                             ButtonConfiguration = _controllerState.ButtonConfiguration.Value;
-                        // The double cast goes through NSObject because nextView is typed as an
-                        // interface. Every view factory in ResetControllerState builds an
-                        // NSViewController.
-                        CurrentConfigurationViewModel = (NSViewController)(NSObject)nextView;
+                        // nextView is typed as an interface, and every view factory in
+                        // ResetControllerState builds an NSViewController.
+                        CurrentConfigurationViewModel = (NSViewController)nextView;
                     });
                 }
                 catch (OperationCanceledException)
