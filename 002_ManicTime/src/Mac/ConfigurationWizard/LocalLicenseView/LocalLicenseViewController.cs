@@ -100,13 +100,13 @@ public class LocalLicenseViewController:
 
     if (!String.IsNullOrEmpty(message))
     {
-      var newview = new WarningBannerView(labelStatus.Frame)
+      var banner = new WarningBannerView(labelStatus.Frame)
       {
         AutoresizingMask = labelStatus.AutoresizingMask,
         Text = message
       };
 
-      labelStatus.Superview.AddSubview(newview);
+      labelStatus.Superview.AddSubview(banner);
 
       // Shifts the box down by one status-label height to make room for the banner placed where
       // the hidden label sits.
