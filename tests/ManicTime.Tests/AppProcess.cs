@@ -117,19 +117,19 @@ internal sealed class AppProcess : IDisposable
         lock (_lines) return _lines[Await(0, l => l.Contains(text), timeout, text)];
     }
 
-    /// <summary>The `dump` lines, without the closing "end dump".</summary>
-    /// <summary>Dumps until a visible line has the text (the app's steps run in the background); after ~10 s the last dump.</summary>
-    public IReadOnlyList<string> DumpUntil(string text)
+    /// <summary>Dumps until a visible line has the text, or with present false until none has (the app's steps run in the background); after ~10 s the last dump.</summary>
+    public IReadOnlyList<string> DumpUntil(string text, bool present = true)
     {
         for (var i = 0; ; i++)
         {
             var dump = Dump();
-            if (dump.Any(l => l.Contains(text)) || i == 100)
+            if (dump.Any(l => l.Contains(text)) == present || i == 100)
                 return dump;
             Thread.Sleep(100);
         }
     }
 
+    /// <summary>The `dump` lines, without the closing "end dump".</summary>
     public IReadOnlyList<string> Dump()
     {
         int from;

@@ -73,21 +73,9 @@ public sealed class LicensingTests : IDisposable
         Assert.Equal(LicenseStatus.LicenseRequired, provider.GetStatus());
     }
 
-    // The wizard's steps run in the background: dumps until a visible line has the text (or, with present false, none has).
-    private static IReadOnlyList<string> DumpUntil(AppProcess app, string text, bool present = true)
-    {
-        for (var i = 0; ; i++)
-        {
-            var dump = app.Dump();
-            if (dump.Any(l => l.Contains(text)) == present || i == 100)
-                return dump;
-            Thread.Sleep(100);
-        }
-    }
-
     private static void Click(AppProcess app, string name)
     {
-        DumpUntil(app, name);
+        app.DumpUntil(name);
         Assert.Equal("ok", app.Send("click " + name));
     }
 
@@ -97,9 +85,9 @@ public sealed class LicensingTests : IDisposable
         Click(app, "btnLocalOption");
         Click(app, "rbTrial");
         Assert.Equal("ok", app.Send("click btnPositive"));
-        Assert.Contains(DumpUntil(app, "successfully completed"), l => l.Contains("ManicTime configuration has successfully completed"));
+        Assert.Contains(app.DumpUntil("successfully completed"), l => l.Contains("ManicTime configuration has successfully completed"));
         Assert.Equal("ok", app.Send("click btnPositive"));
-        Assert.DoesNotContain(DumpUntil(app, "ConfigurationWizard", false), l => l.Contains("ConfigurationWizard"));
+        Assert.DoesNotContain(app.DumpUntil("ConfigurationWizard", false), l => l.Contains("ConfigurationWizard"));
     }
 
     [Fact]
@@ -112,7 +100,7 @@ public sealed class LicensingTests : IDisposable
         Assert.Equal("ok", app.Send("set tbLicenseKey 20991231-AAAABBBB"));
         Assert.Equal("ok", app.Send("click btnPositive"));
         Assert.Contains("\"Invalid license\" \"Invalid license key or name.\"", app.WaitFor("alert"));
-        Assert.Contains(DumpUntil(app, "button btnPositive \"Next\""), l => l == "  textfield tbLicenseKey \"20991231-AAAABBBB\"");
+        Assert.Contains(app.DumpUntil("button btnPositive \"Next\""), l => l == "  textfield tbLicenseKey \"20991231-AAAABBBB\"");
 
         Assert.Equal("ok", app.Send("click btnNegative"));
         StartTrial(app);
@@ -136,11 +124,11 @@ public sealed class LicensingTests : IDisposable
 
         Assert.Equal("ok", app.ClickStatusItem());
         Click(app, "menuChangeLicense");
-        Assert.DoesNotContain(DumpUntil(app, "btnLocalOption"), l => l.Contains("btnPositive"));
+        Assert.DoesNotContain(app.DumpUntil("btnLocalOption"), l => l.Contains("btnPositive"));
         Click(app, "btnLocalOption");
-        DumpUntil(app, "rbTrial");
+        app.DumpUntil("rbTrial");
         Assert.Equal("ok", app.Send("click btnNegative"));
-        Assert.DoesNotContain(DumpUntil(app, "ConfigurationWizard", false), l => l.Contains("ConfigurationWizard"));
+        Assert.DoesNotContain(app.DumpUntil("ConfigurationWizard", false), l => l.Contains("ConfigurationWizard"));
     }
 
     [Fact]
@@ -151,13 +139,13 @@ public sealed class LicensingTests : IDisposable
         Assert.Equal("ok", app.ClickStatusItem());
         Click(app, "menuAbout");
 
-        var about = DumpUntil(app, "LicenseName");
+        var about = app.DumpUntil("LicenseName");
         Assert.Contains("  label LicenseName \"Trial\"", about);
         Assert.Contains($"  label License1_2 \"{LicenseProvider.TrialDays} days left\"", about);
         Assert.DoesNotContain(about, l => l.Contains("License2_2"));
 
         Click(app, "Change license");
-        Assert.Contains(DumpUntil(app, "btnLocalOption"), l => l.StartsWith("window") && l.EndsWith("ConfigurationWizardShellViewController"));
+        Assert.Contains(app.DumpUntil("btnLocalOption"), l => l.StartsWith("window") && l.EndsWith("ConfigurationWizardShellViewController"));
         Assert.Equal(0, app.Stop());
     }
 }
