@@ -75,7 +75,8 @@ public sealed class WizardServerTests : IDisposable
         ToCredentials("p");
         _app.DumpUntil("Testing connection...");
         Assert.Equal("ok", _app.Send("click btnTestConnectionCancel"));
-        var dump = _app.DumpUntil("\"Cancelled\"");
+        _app.DumpUntil("\"Cancelled\"");
+        var dump = _app.DumpUntil("\"Next\" disabled", present: false); // the shell enables Next once the step has given up
         Assert.Contains("  label labelConnectionStatus \"Cancelled\"", dump);
         Assert.Contains("  button btnPositive \"Next\"", dump);
         Assert.Contains(dump, l => l.Contains("tbServerUsername"));
